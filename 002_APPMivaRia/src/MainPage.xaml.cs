@@ -1,6 +1,6 @@
 using APP_MivaRia.Clases;
 using APP_MivaRia.Clases.ConexionSqlite;
-using APP_MivaRia.Clases.ConexionSqlite.ElementosSQLite;
+using static APP_MivaRia.Clases.ConexionSqlite.ElementosSQLite;
 using APP_MivaRia.Interficies;
 using APP_MivaRia.UserControls;
 using System;

@@ -1,6 +1,6 @@
 using APP_MivaRia.Clases;
 using APP_MivaRia.Clases.ConexionSqlite;
-using APP_MivaRia.Clases.ConexionSqlite.ElementosSQLite;
+using static APP_MivaRia.Clases.ConexionSqlite.ElementosSQLite;
 using APP_MivaRia.Interficies;
 using System;
 using System.Collections.Generic;
@@ -831,7 +831,7 @@ namespace APP_MivaRia
             }
             if (Resultado == E_EstadoGuardarRegistros.OK)
             {
-                if (Variables.Conexion == E_ConexionTipo.WIFI3G)
+                if (Variables.Conexion == E_Conexion.ONLINE)
                 {
                     switch (iTipoCap)
                     {
@@ -1737,7 +1737,7 @@ namespace APP_MivaRia
 
                 // The picker's parent row holds a vertical stack whose second child is the result
                 // label built in InsertaFila_Doble.
-                Label lbl = (Label)((StackLayout)((StackLayout)((StackLayout)ccpTMP.Parent).Children[0]).Children[1]);
+                Label lbl = (Label)((StackLayout)((StackLayout)ccpTMP.Parent).Children[0]).Children[1];
                 lbl.Text = ccpTMP.getDescSeleccionado();
                 lbl.IsVisible = true;
 

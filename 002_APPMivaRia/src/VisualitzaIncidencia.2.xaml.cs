@@ -4,8 +4,22 @@ namespace APP_MivaRia
 {
     public partial class VisualitzaIncidencia : ContentPage
     {
+        private UserControls.MenuSuperior MenuSuperior;
+        private Label lblPlan, lblCap, lblTituloRegistro, lblSubTituloRegistro, lblRangoRegistro, lblTempRegistro, lblTituloObservacionesFin;
+        private Label lblFechaIncidencia, lblFechaIncidenciaDesc, lblTipoIncidencia, lblTipoIncidenciaDesc, lblAccCorrectora, lblAccCorrectoraDesc;
+        private Label lblObservaciones, lblObservacionesDesc, lblObservacionesFinales, lblObservacionesFinalesDesc, lblFechaCierre, lblFechaCierreDesc;
+        private StackLayout stackTemperaturas, stackTitulo, stackFechaIncidencia, stackTipoIncidencia, stackAccCorrectora, stackObservaciones;
+        private StackLayout stackObservacionesFin, stackFechaCierre, stackCerradas, StackFoto, StackCerrar, StackGuardar;
+        private Image ImgIncidenciaCerrada, ImgIncidencia, BtnImgFoto;
+        private ScrollView scrDatos;
+        private UserControls.CustomEditor txtObservaciones;
+        private Frame frameObservaciones;
+        private UserControls.ModalCargando modalCargando;
+        private UserControls.ModalImagen modalImagen;
+        private ContentView popup_imagen;
+
         /// <summary>
-        /// Builds the page in code; every tappable element routes to Evento_Pulsar, distinguished
+        /// Builds the page in code; every tappable element routes to OnTapItem, distinguished
         /// by ClassId.
         /// </summary>
         private void InitializeComponent()
@@ -17,7 +31,7 @@ namespace APP_MivaRia
             TapGestureRecognizer CrearPulsacion()
             {
                 var pulsacion = new TapGestureRecognizer();
-                pulsacion.Tapped += Evento_Pulsar;
+                pulsacion.Tapped += OnTapItem;
                 return pulsacion;
             }
 

@@ -6,7 +6,6 @@ using Xamarin.Forms.Xaml;
 
 namespace APP_MivaRia
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
 
     public partial class VisualitzaIncidencia : ContentPage
     {

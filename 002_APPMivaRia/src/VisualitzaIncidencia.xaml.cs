@@ -222,18 +222,19 @@ namespace APP_MivaRia
                             {
                                 //Actualitzar Tabla Incidencias
                                 Incidencia.Inc_Obs2 = this.txtObservaciones.Text;
-                                DataBase.actualizarObsInc(Incidencia);
-                                await Utils.ModalOk(this, "I_GuardatIncidencia");
+                                await Utils.GuardaIncidencia(Incidencia, "M");
+                                await Utils.AbreModal(Utils.Mensaje("I_GuardatIncidencia"), Utils.Mensaje("T_OK"), "", false);
                                 await Navigation.PopAsync();
                             }
                             else
                             {
                                 this.modalCargando.IsVisible = true;
                                 //Actualitzem la incidencia
-                                if (await Utils.ActualitzarIncidencia(this.oPlan.Codigo, this.oCapitulo.Codigo, Incidencia.Item_Cod.ToString(), this.Incidencia.Inc_Obs2, this.Incidencia.Inc_ImgPath))
+                                Incidencia.Pla_Cod = oPlan.Codigo; Incidencia.Cap_Cod = oCapitulo.Codigo;
+                                if (await Utils.GuardaIncidencia(Incidencia, "M"))
                                 {
                                     this.modalCargando.IsVisible = false;
-                                    await Utils.ModalOk(this, "I_GuardatIncidencia");
+                                    await Utils.AbreModal(Utils.Mensaje("I_GuardatIncidencia"), Utils.Mensaje("T_OK"), "", false);
                                     // The pop is queued on the main thread after the confirmation
                                     // modal closes.
                                     Device.BeginInvokeOnMainThread(async () =>
@@ -244,7 +245,7 @@ namespace APP_MivaRia
                                 else
                                 {
                                     this.modalCargando.IsVisible = false;
-                                    await Utils.ModalInformacion(this, "I_NoGuardatIncidencia");
+                                    await Utils.AbreModal(Utils.Mensaje("I_NoGuardatIncidencia"), Utils.Mensaje("T_OK"), "", false);
                                 }
                             }
                             return;
@@ -279,39 +280,31 @@ namespace APP_MivaRia
                             {
                                 // Guardamos la incidencia
                                 Incidencia.Inc_Obs2 = this.txtObservaciones.Text;
-                                DataBase.actualizarObsInc(Incidencia);
+                                await Utils.GuardaIncidencia(Incidencia, "M");
                                 // The closing date is recorded as day/month/year from the device
                                 // clock.
-                                Incidencia.Inc_Fecha_Cierre = DateTime.Now.ToString("dd/MM/yyyy");
-                                Incidencia.Inc_Estat = "T";
-                                // The notes are saved with actualizarObsInc first, and then the
-                                // record is marked closed with Inc_Estat "T" and the plan and
-                                // chapter codes.
-                                DataBase.CerrarIncidencia(Incidencia, oPlan.Codigo, oCapitulo.Codigo);
+                                Incidencia.Inc_FechaCierre = DateTime.Now.ToString("dd/MM/yyyy");
+                                Incidencia.sii_estat = "T";
+                                // The notes are saved with "M" first, and then the record is
+                                // closed with "C" and the plan and chapter codes.
+                                Incidencia.Pla_Cod = oPlan.Codigo; Incidencia.Cap_Cod = oCapitulo.Codigo; await Utils.GuardaIncidencia(Incidencia, "C");
 
                                 this.modalCargando.IsVisible = false;
-                                await Utils.ModalOk(this, "I_CerrarOfflineIncidencia");
+                                await Utils.AbreModal(Utils.Mensaje("I_CerrarOfflineIncidencia"), Utils.Mensaje("T_OK"), "", false);
                                 await Navigation.PopAsync();
                             }
                             else
                             {
-                                // The last argument is sent as an empty string; the image argument
-                                // is also empty because of the clearing above.
-                                if (await Utils.ActualitzarIncidencia2(
-                                    this.oPlan.Codigo,
-                                    this.oCapitulo.Codigo,
-                                    this.Incidencia.Item_Cod.ToString(),
-                                    this.Incidencia.Inc_Obs2,
-                                    this.Incidencia.Inc_ImgPath,
-                                    ""
-                                    ))
+                                // The image is sent empty because of the clearing above.
+                                Incidencia.Pla_Cod = oPlan.Codigo; Incidencia.Cap_Cod = oCapitulo.Codigo;
+                                if (await Utils.GuardaIncidencia(Incidencia, "C"))
                                 {
                                     // Setting sii_estat to "T" here makes a later back press leave
                                     // without the unsaved-changes question.
                                     this.Incidencia.sii_estat = "T";
 
                                     this.modalCargando.IsVisible = false;
-                                    await Utils.ModalOk(this, "I_CerrarIncidencia");
+                                    await Utils.AbreModal(Utils.Mensaje("I_CerrarIncidencia"), Utils.Mensaje("T_OK"), "", false);
 
                                     Device.BeginInvokeOnMainThread(async () =>
                                     {
@@ -321,7 +314,7 @@ namespace APP_MivaRia
                                 else
                                 {
                                     this.modalCargando.IsVisible = false;
-                                    await Utils.ModalInformacion(this, "I_NoGuardatIncidencia");
+                                    await Utils.AbreModal(Utils.Mensaje("I_NoGuardatIncidencia"), Utils.Mensaje("T_OK"), "", false);
                                 }
                             }
 

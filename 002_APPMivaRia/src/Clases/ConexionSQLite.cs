@@ -3,7 +3,7 @@ using System;
 using System.Threading.Tasks;
 using SQLite;
 using APP_MivaRia.Clases.ConexionSqlite;
-using APP_MivaRia.Clases.ConexionSqlite.ElementosSQLite;
+using static APP_MivaRia.Clases.ConexionSqlite.ElementosSQLite;
 
 namespace APP_MivaRia.Clases
 {

@@ -1,4 +1,3 @@
-using APP_MivaRia.Resources;
 using System;
 using System.Collections.Generic;
 using Xamarin.Forms;

@@ -228,14 +228,14 @@ namespace APP_MivaRia.UserControls
 
         /// <summary>
         /// A single index takes precedence over MultiSelectedString. When neither is set, the
-        /// labels are left as they are. Outside LARGO the list icon is hidden, and the label is
+        /// labels are left as they are. Outside FRAME the list icon is hidden, and the label is
         /// shown only for CORTO.
         /// </summary>
         public void SeleccionaItem()
         {
             if (SelectedIndex != -1)
             {
-                if (tipoControl == E_TipoPicker.LARGO)
+                if (tipoControl == E_TipoPicker.FRAME)
                 {
                     lblFrame.Text = ListaItems[SelectedIndex].Descripcion;
                     lblFrame.TextColor = Color.Black;
@@ -252,7 +252,7 @@ namespace APP_MivaRia.UserControls
             }
             else if (MultiSelectedString != "")
             {
-                if (tipoControl == E_TipoPicker.LARGO)
+                if (tipoControl == E_TipoPicker.FRAME)
                 {
                     lblFrame.Text = MultiSelectedString;
                     lblFrame.TextColor = Color.Black;
@@ -289,7 +289,7 @@ namespace APP_MivaRia.UserControls
             }
             else
             {
-                if (tipoControl == E_TipoPicker.LARGO)
+                if (tipoControl == E_TipoPicker.FRAME)
                 {
                     lblFrame.Text = sDesc;
                 }
@@ -336,7 +336,7 @@ namespace APP_MivaRia.UserControls
             }
             else
             {
-                if (tipoControl == E_TipoPicker.LARGO)
+                if (tipoControl == E_TipoPicker.FRAME)
                 {
                     lblFrame.Text = sDescMulti;
                 }
@@ -373,12 +373,12 @@ namespace APP_MivaRia.UserControls
         }
 
         /// <summary>
-        /// LARGO shows the framed field. CORTO shows the compact row with its label. Any other
+        /// FRAME shows the framed field. CORTO shows the compact row with its label. Any other
         /// value shows the compact row with only the icon.
         /// </summary>
         public void rePintaPicker()
         {
-            if (tipoControl == E_TipoPicker.LARGO)
+            if (tipoControl == E_TipoPicker.FRAME)
             {
                 frmPicker.IsVisible = true;
                 stackPeqeno.IsVisible = false;

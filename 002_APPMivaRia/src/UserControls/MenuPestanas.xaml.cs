@@ -1,5 +1,4 @@
 using APP_MivaRia.Clases;
-using APP_MivaRia.ServiceRef;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -5,6 +5,7 @@ using Xamarin.Forms.Xaml;
 using Xamarin.Forms.Shapes;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
+using Application = Xamarin.Forms.Application;
 using APP_MivaRia.Clases;
 
 namespace APP_MivaRia.UserControls

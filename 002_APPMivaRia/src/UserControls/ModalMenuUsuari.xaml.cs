@@ -1,12 +1,11 @@
 using APP_MivaRia.Clases;
 using APP_MivaRia.Clases.ConexionSqlite;
 using APP_MivaRia.Interficies;
-using APP_MivaRia.Popups;
-using APP_MivaRia.WsMivaRia_5_0;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
+using Application = Xamarin.Forms.Application;
 using Xamarin.Forms.Xaml;
 
 namespace APP_MivaRia.UserControls

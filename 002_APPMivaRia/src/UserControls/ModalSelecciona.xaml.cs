@@ -1,5 +1,4 @@
 using APP_MivaRia.Clases;
-using APP_MivaRia.Data;
 using APP_MivaRia.Interficies;
 using System;
 using System.Collections.Generic;

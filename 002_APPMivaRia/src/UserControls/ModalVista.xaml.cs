@@ -2,6 +2,7 @@ using APP_MivaRia.Clases;
 using System;
 
 using Xamarin.Forms;
+using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using Xamarin.Forms.Xaml;
 
@@ -15,7 +16,7 @@ namespace APP_MivaRia.UserControls
         public ModalVista(View vVistaAMostrar)
         {
             // OverFullScreen keeps the page underneath drawn behind the transparent background.
-            Page.SetModalPresentationStyle(
+            Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.SetModalPresentationStyle(
             base.On<iOS>(),
             UIModalPresentationStyle.OverFullScreen);
 

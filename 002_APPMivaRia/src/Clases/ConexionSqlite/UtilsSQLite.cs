@@ -1,6 +1,5 @@
 using APP_MivaRia.Clases.ConexionSqlite;
-using ElementosSQLite;
-using ElementosSQLServer;
+using static APP_MivaRia.Clases.ConexionSqlite.ElementosSQLite;
 using SQLite;
 using System;
 using System.Collections.Generic;
@@ -789,7 +788,7 @@ namespace APP_MivaRia.Clases.ConexionSqlite
         {
             // This call is outside the try block, so a failure here propagates to the caller
             // instead of becoming a status.
-            List<APP_MivaRia.Clases.Cls_Usuario> lUsuario = await conexionBBDD.DevuelveUsuario();
+            IList<APP_MivaRia.Clases.Cls_Usuario> lUsuario = await conexionBBDD.DevuelveUsuario();
             Cls_RetornoString_SQLite cRet = new Cls_RetornoString_SQLite();
             try
             {
@@ -1256,7 +1255,7 @@ namespace APP_MivaRia.Clases.ConexionSqlite
         }
 
 
-        public async static Task<Cls_RetornoString_SQLite> InsertaTablaValorCapituloTCS(IList<ElementosSQLite.Cls_Parametro_Capitulo_TCS> listaTablaCAPTCS)
+        public async static Task<Cls_RetornoString_SQLite> InsertaTablaValorCapituloTCS(IList<Cls_Parametro_Capitulo_TCS> listaTablaCAPTCS)
         {
             Cls_RetornoString_SQLite cRet = new Cls_RetornoString_SQLite();
             try
@@ -1450,7 +1449,7 @@ namespace APP_MivaRia.Clases.ConexionSqlite
             return cRet;
         }
 
-        public async static Task<Cls_RetornoString_SQLite> InsertaPlanesDoc(IList<ElementosSQLite.Cls_Planes_Doc> listaPlanes)
+        public async static Task<Cls_RetornoString_SQLite> InsertaPlanesDoc(IList<Cls_Planes_Doc> listaPlanes)
         {
             Cls_RetornoString_SQLite cRet = new Cls_RetornoString_SQLite();
             try
@@ -1472,7 +1471,7 @@ namespace APP_MivaRia.Clases.ConexionSqlite
             return cRet;
         }
 
-        public async static Task<Cls_RetornoString_SQLite> InsertaCapitulosDoc(IList<ElementosSQLite.Cls_Capitulo_Documentacion> listaCapitulos)
+        public async static Task<Cls_RetornoString_SQLite> InsertaCapitulosDoc(IList<Cls_Capitulo_Documentacion> listaCapitulos)
         {
             Cls_RetornoString_SQLite cRet = new Cls_RetornoString_SQLite();
             try
@@ -1514,7 +1513,7 @@ namespace APP_MivaRia.Clases.ConexionSqlite
         /// Headers are stored first, and values are stored only if the headers succeeded. A null
         /// list on either side is skipped, not treated as a failure.
         /// </summary>
-        public async static Task<Cls_RetornoString_SQLite> InsertaItemsDocumentacion(ElementosSQLite.Cls_Cabeceras_Valores_Documentacion oDocumentacion)
+        public async static Task<Cls_RetornoString_SQLite> InsertaItemsDocumentacion(Cls_Cabeceras_Valores_Documentacion oDocumentacion)
         {
             Cls_RetornoString_SQLite cRet = new Cls_RetornoString_SQLite();
             bool bCorrecto = true;
