@@ -71,7 +71,7 @@ namespace APP_MivaRia
                 cId = ((StackLayout)sender).ClassId;
             }
 
-            if(cId == "stackTituloPlan" || cId == "StackVolver")
+            if(cId == "stackTitulo" || cId == "StackVolver")
             {
                 await Navigation.PopAsync();
             }

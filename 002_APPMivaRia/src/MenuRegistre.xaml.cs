@@ -416,7 +416,7 @@ namespace APP_MivaRia
         {
             StackLayout tmpStack = (StackLayout)sender;
             int intCodigo = int.Parse(tmpStack.ClassId);
-            if (((Entry)tmpStack.Children[1]).IsVisible)
+            if (((Label)tmpStack.Children[1]).IsVisible)
             {
                 if (Variables.lRegistrosCapitulo[intCodigo].Incidencia_Tipo == -1)
                 {

@@ -1,4 +1,6 @@
 using System;
+using System.Net;
+using System.Text;
 using System.Threading.Tasks;
 using APP_MivaRia.Clases;
 using APP_MivaRia.UserControls.PopUpDialog;
@@ -24,6 +26,34 @@ namespace APP_MivaRia.Tests
             Assert.DoesNotContain("<", sSinValor);
             Assert.NotEqual("", sSinValor);
             Assert.NotEqual("", Utils.DevuelveValorXML(sXml, "Token"));
+        }
+
+        [Fact]
+        public async Task LlamarWS_ValorVacioErrorHttpYSinConexion()
+        {
+            using (var listener = new HttpListener())
+            {
+                listener.Prefixes.Add("http://127.0.0.1:" + Servidor.Puerto + "/");
+                listener.Start();
+                Task respuestas = Task.Run(async () =>
+                {
+                    foreach (int iHttp in new[] { 200, 500 })
+                    {
+                        var ctx = await listener.GetContextAsync();
+                        ctx.Response.StatusCode = iHttp;
+                        byte[] b = Encoding.UTF8.GetBytes("<Cls_Retorno_CAMPO_STRING><RESP_Status>0</RESP_Status><RESP_Desc>OK</RESP_Desc><Valor /></Cls_Retorno_CAMPO_STRING>");
+                        await ctx.Response.OutputStream.WriteAsync(b, 0, b.Length);
+                        ctx.Response.Close();
+                    }
+                });
+                Cls_Retorno_CAMPO_STRING cRet = await Utils.LlamarWS_Cls_Retorno_CAMPO_STRING("CARGA_LISTA", "Token=x&SgcCod=1");
+                Assert.Equal(0, cRet.RESP_Status);
+                Assert.Equal("OK", cRet.RESP_Desc);
+                Assert.Equal("", cRet.Valor);
+                Assert.Equal(-998, (await Utils.LlamarWS_Cls_Retorno_CAMPO_STRING("CARGA_LISTA", "")).RESP_Status);
+                await respuestas;
+            }
+            Assert.Equal(-999, (await Utils.LlamarWS_Cls_Retorno_CAMPO_STRING("CARGA_LISTA", "")).RESP_Status);
         }
 
         [Fact]

@@ -13,10 +13,10 @@ namespace APP_MivaRia.Clases
         ////Variables Fijas de la APP
         public static readonly string UserWS = "WS_USER_PLACEHOLDER";
         public static readonly string PassWS = "WS_PASSWORD_PLACEHOLDER";
-        public static readonly string URLWS = "https://ws.app.example/ws_service.asmx/";
+        public static readonly string URLWS = Environment.GetEnvironmentVariable("MIVARIA_URLWS") ?? "https://ws.app.example/ws_service.asmx/";
 
         public static Uri Uri_Logo;
-        public static readonly string URL_LOGO = "https://app.example/instalaciones_logo/"; 
+        public static readonly string URL_LOGO = Environment.GetEnvironmentVariable("MIVARIA_URL_LOGO") ?? "https://app.example/instalaciones_logo/"; 
         public static bool IMAGEN_UCS_DESCARGADA = false;
 
         /// <summary>

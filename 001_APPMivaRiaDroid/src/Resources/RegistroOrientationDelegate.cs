@@ -1,0 +1,1 @@
+[assembly: Xamarin.Forms.Dependency(typeof(APP_MivaRia.Droid.Resources.OrientationDelegate))]
