@@ -186,6 +186,7 @@ namespace APP_MivaRia
             {
                 ImgIncidencia.Source = ImageSource.FromStream(() => { return new MemoryStream(System.Convert.FromBase64String(cParametresInc.Registre.sImagen)); });
                 ImgIncidencia.IsVisible = true;
+                sImagen = cParametresInc.Registre.sImagen;
             }
             else
                 ImgIncidencia.IsVisible = false;
@@ -300,12 +301,13 @@ namespace APP_MivaRia
                         break;
                     case "StackFoto":
                     case "BtnImgFoto":
-                        // The same button toggles: with a photo showing it hides the preview and
-                        // restores the icon, otherwise it asks for camera or gallery.
+                        // The same button toggles: with a photo showing it drops the photo, hides the
+                        // preview and restores the icon, otherwise it asks for camera or gallery.
                         if (ImgIncidencia.IsVisible)
                         {
                             ImgIncidencia.IsVisible = false;
                             BtnImgFoto.Source = "icono_imagen.png";
+                            sImagen = "";
                         }
                         else
                         {
@@ -440,8 +442,8 @@ namespace APP_MivaRia
                             break;
                     }
                     if (bHaymateria) itx.ValorContingut = lblTempRegistro.Text;
-                    // sImagen holds only a photo taken on this page. If none was taken, the saved
-                    // image is overwritten with an empty string, even when one was preloaded.
+                    // sImagen holds the preloaded photo or one taken on this page, and is empty
+                    // when there is none or it was removed.
                     itx.sImagen = sImagen;
                 }
             }

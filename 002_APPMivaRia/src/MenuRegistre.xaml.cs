@@ -817,7 +817,8 @@ namespace APP_MivaRia
                         Plan = oPlan,
                         Capitulo = oCapitulo,
                         TipoCap = iTipoCap,
-                        Registre = cItemTMP
+                        Registre = cItemTMP,
+                        Valor = cItemTMP.ValorContingut
                     };
 
                     bIncidenciaAbierta = true;
@@ -2016,8 +2017,7 @@ namespace APP_MivaRia
         #region Metodos Utiles
         /// <summary>
         /// Asks for camera or gallery and returns the photo as Base64 with its file name. On cancel
-        /// or failure it returns an empty document, never null, so callers overwrite the stored
-        /// value with empty fields.
+        /// or failure it returns null, so the caller leaves the stored value as it was.
         /// </summary>
         private async Task<Cls_Documento_Adjunto> PideFotoUsuario_DocAdj()
         {
@@ -2064,7 +2064,7 @@ namespace APP_MivaRia
                     cDocAdj.NomDoc = sRuta;
                 }
             }
-            return cDocAdj;
+            return file == null ? null : cDocAdj;
         }
         #endregion
     }

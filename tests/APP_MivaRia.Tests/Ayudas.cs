@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
+using APP_MivaRia.Clases;
 using APP_MivaRia.Droid;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
@@ -14,19 +16,38 @@ namespace APP_MivaRia.Tests
     // (siempre en el hilo UI de la pantalla sustituta, Pantalla).
     public static class Ayudas
     {
-        // HOME nuevo (SQLite vacío), MainActivity creada y OnCreate como en el dispositivo; vuelve
-        // cuando se ve la primera página. 'antes' prepara la actividad antes de arrancar.
-        public static async Task<MainActivity> ArrancaApp(Action<MainActivity> antes = null)
+        // Arranque como en el dispositivo: MainActivity creada y OnCreate; vuelve cuando se ve la primera
+        // página. Cada arranque es un proceso nuevo (los estáticos de la app vuelven a su valor
+        // inicial); con 'instalacionNueva' el SQLite de la app empieza vacío. 'antes' prepara la actividad.
+        public static async Task<MainActivity> ArrancaApp(Action<MainActivity> antes = null, bool instalacionNueva = true)
         {
             Pantalla.Reinicia();
-            string home = Path.Combine(Path.GetTempPath(), "mivaria-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(home);
-            Environment.SetEnvironmentVariable("HOME", home);
+            ReiniciaEstaticos();
+            if (instalacionNueva) await new ConexionSQLite().DropALLTables();
             var actividad = new MainActivity();
             antes?.Invoke(actividad);
             await Pantalla.Arranca(actividad);
             await Pantalla.Espera(() => Pantalla.PaginaActual);
             return actividad;
+        }
+
+        // Valor inicial de cada campo estático no readonly de la app, tomado antes del primer arranque.
+        // La conexión SQLite (readonly) se abre una vez por proceso, así que HOME es uno por proceso.
+        static Dictionary<FieldInfo, object> inicial;
+
+        static void ReiniciaEstaticos()
+        {
+            if (inicial == null)
+            {
+                string home = Path.Combine(Path.GetTempPath(), "mivaria-" + Guid.NewGuid().ToString("N"));
+                Directory.CreateDirectory(Path.Combine(home, "Documents"));
+                Environment.SetEnvironmentVariable("HOME", home);
+                inicial = new[] { typeof(App).Assembly, typeof(MainActivity).Assembly }.SelectMany(a => a.GetTypes())
+                    .Where(t => !t.ContainsGenericParameters)
+                    .SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    .Where(f => !f.IsLiteral && !f.IsInitOnly).ToDictionary(f => f, f => f.GetValue(null));
+            }
+            foreach (var campo in inicial) campo.Key.SetValue(null, campo.Value);
         }
 
         // Inicia sesión en el login con el centro 1-1 y espera la página de tareas de hoy.

@@ -20,7 +20,11 @@ namespace APP_MivaRia.Clases
         /// </summary>
         private static readonly Lazy<SQLiteAsyncConnection> lazyInitializer = new Lazy<SQLiteAsyncConnection>(() =>
         {
-            return new SQLiteAsyncConnection(ConstantsSqlite.DatabasePath, ConstantsSqlite.Flags, true);
+            SQLiteAsyncConnection con = new SQLiteAsyncConnection(ConstantsSqlite.DatabasePath, ConstantsSqlite.Flags, true);
+            // The bundled SQLite is built with SQLITE_DQS=0, and the queries here write their
+            // string literals in double quotes: turn that legacy form back on (SQLITE_DBCONFIG_DQS_DML).
+            SQLitePCL.raw.sqlite3_db_config(con.GetConnection().Handle, 1013, 1, out int _);
+            return con;
         });
 
         public int iError = 0;

@@ -3437,14 +3437,14 @@ namespace APP_MivaRia.Clases
 
             switch (TipoCap)
             {
-                // Types 31 and 32 save only the items that have a value. A single filled item is
-                // enough for success.
+                // Types 31 and 32 save only the items that have a value or an incident (the hidden
+                // I/Y items carry only their incident). A single filled item is enough for success.
                 case 31:
                 case 32:
                     resultado = false;
                     foreach (Cls_Item item in ListaItemsClon)
                     {
-                        if (item.ValorContingut != "" && item.ValorContingut != null)
+                        if ((item.ValorContingut != "" && item.ValorContingut != null) || item.Incidencia_Tipo != -1)
                         {
                             resultado = true;
 
@@ -3962,9 +3962,9 @@ namespace APP_MivaRia.Clases
         {
             UserControls.CustomControlPicker c = new UserControls.CustomControlPicker
             {
+                tituloModal = sTituloModal,
                 tipoControl = E_TipoPicker.FRAME,
                 tipoModal = E_TipoModal.COMBO,
-                tituloModal = sTituloModal,
                 customClassId = sCod,
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 VerticalOptions = LayoutOptions.FillAndExpand,
@@ -4138,9 +4138,9 @@ namespace APP_MivaRia.Clases
             {
                 if (fecha != null && fecha != "")
                 {
-                    // The parts are read as year/month/day, in that order. Text that cannot be
-                    // parsed leaves today's date in the picker.
-                    d.Date = new DateTime(int.Parse(fecha.Split('/')[0]), int.Parse(fecha.Split('/')[1]), int.Parse(fecha.Split('/')[2]));
+                    // The parts are read as day/month/year, the dd/MM/yyyy the date handlers
+                    // store. Text that cannot be parsed leaves today's date in the picker.
+                    d.Date = new DateTime(int.Parse(fecha.Split('/')[2]), int.Parse(fecha.Split('/')[1]), int.Parse(fecha.Split('/')[0]));
                 }
             }
             catch (Exception ef)

@@ -1574,7 +1574,8 @@ namespace APP_MivaRia.Clases.ConexionSqlite
         }
 
         /// <summary>
-        /// Collects every answered item (non-empty ValorContingut) of a chapter type for upload.
+        /// Collects every answered item (non-empty ValorContingut, or an incident only, as the
+        /// hidden I/Y items carry) of a chapter type for upload.
         /// Rows are sorted by plan, chapter and line. Multi types add Multi_Id so each recorded
         /// instance stays together, and Item_Cod comes last.
         /// </summary>
@@ -1586,7 +1587,7 @@ namespace APP_MivaRia.Clases.ConexionSqlite
                 string consulta = " SELECT DISTINCT it.*" +
                         " FROM Cls_Item  it JOIN Cls_TareasCapitulos tc on it.Cap_Cod = tc.Cap_Cod AND it.Pla_Cod = tc.Pla_Cod" +
                         " WHERE tc.Stc_Cod = " + iTipoCap.ToString() +
-                        " AND NOT ValorContingut = \"\"  ORDER BY it.Pla_Cod, it.Cap_Cod, it.Linea";
+                        " AND (NOT ValorContingut = \"\" OR it.Incidencia_Tipo <> -1)  ORDER BY it.Pla_Cod, it.Cap_Cod, it.Linea";
                 switch (iTipoCap)
                 {
                     case 30:
