@@ -1,0 +1,257 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using APP_MivaRia.Clases;
+using APP_MivaRia.Clases.ConexionSqlite;
+using APP_MivaRia.UserControls;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using Xunit;
+
+namespace APP_MivaRia.Tests
+{
+    // Trabajo sin conexión (J6, J7): descarga al SQLite, trabajo sobre él y vuelta a línea.
+    public class OfflineTests
+    {
+        [Fact]
+        public async Task PasarSinConexionDescargaConProgresoYLasListasSalenDelSqlite()
+        {
+            var ws = await Servidor.Arranca();
+            await Ayudas.ArrancaApp();
+            await Ayudas.Entra();
+            ModalVista progreso = null;
+            Application.Current.ModalPushed += (s, e) => progreso ??= e.Modal as ModalVista;
+
+            await PasaSinConexion();
+
+            Assert.Equal(Utils.Mensaje("I_AvisoOFFLINEHeader").Replace("#fecha", DateTime.Now.ToString("dd/MM/yyyy")), (await Ayudas.EsperaAlerta(Utils.Mensaje("I_Avis"))).Mensaje);
+            // La página de progreso llegó al último paso de la descarga.
+            var barra = progreso.FindByName<StackLayout>("Content").Children.OfType<CustomProgressBar>().Single();
+            Assert.Equal(1, barra.FindByName<ProgressBar>("pbBarraProgresoSecundario").Progress);
+            await ws.DisposeAsync();
+            await Ayudas.PulsaTexto("Control de temperaturas y limpieza");
+            await Ayudas.ConTexto<Label>("Cámaras frigoríficas");
+            await Ayudas.PulsaTexto(Utils.Mensaje("T_tareas_espo"));
+            await Ayudas.PulsaTexto("Plan de limpieza a fondo");
+            await Ayudas.ConTexto<Label>("Limpieza a fondo en dos fases");
+            Assert.Empty(Pantalla.Alertas.Skip(1));
+            Assert.Empty(Pantalla.Fallos);
+        }
+
+        [Fact]
+        public async Task AlVolverAAbrirConElUsuarioSinConexionEntraEnPlanesHoySinConexion()
+        {
+            var ws = await Servidor.Arranca();
+            await Ayudas.ArrancaApp();
+            await Ayudas.Entra();
+            await PasaSinConexion();
+            await ws.DisposeAsync();
+
+            // Otra MainActivity sobre el mismo SQLite, como al volver a abrir la app.
+            await Ayudas.ArrancaApp(instalacionNueva: false);
+
+            await Ayudas.EsperaPagina<PlanesHoy>();
+            await Ayudas.ConTexto<Label>(Utils.Mensaje("T_Offline"));
+            await Ayudas.ConTexto<Label>("Recepción y producción");
+            Assert.Empty(Pantalla.Alertas);
+            Assert.Empty(Pantalla.Fallos);
+        }
+
+        [Fact]
+        public async Task Un31RegistradoSinConexionLlegaAlServidorAlVolverEnLinea()
+        {
+            await using var ws = await Servidor.Arranca();
+            await Registra31SinConexion();
+            // Contadores del SQLite.
+            await Contador("Cámaras frigoríficas", 1, "3");
+            await Contador("Cámaras frigoríficas", 2, "1");
+
+            // En línea, los del servidor: tiene el valor y la incidencia.
+            await PasaEnLinea();
+            await Ayudas.PulsaTexto("Control de temperaturas y limpieza");
+            await Contador("Cámaras frigoríficas", 1, "3");
+            await Contador("Cámaras frigoríficas", 2, "2");
+            Assert.Empty(Pantalla.Fallos);
+            // El usuario guardado vuelve a estar en línea: al abrir otra vez la app sale el login con su usuario.
+            await Ayudas.ArrancaApp(instalacionNueva: false);
+            await Pantalla.Espera(() => Pantalla.PaginaActual.FindByName<Entry>("txtUsuario").Text == "usuario1");
+            Assert.IsType<MainPage>(Pantalla.PaginaActual);
+        }
+
+        [Fact]
+        public async Task Un33YUnaFaseDe37RegistradosSinConexionLleganAlServidor()
+        {
+            await using var ws = await Servidor.Arranca();
+            await Ayudas.ArrancaApp();
+            await Ayudas.Entra();
+            await PasaSinConexion();
+            await Ayudas.PulsaTexto(Utils.Mensaje("T_tareas_espo"));
+            await Ayudas.PulsaTexto("Registros esporádicos");
+            await Ayudas.PulsaTexto("Recepción de materias primas");
+            await Ayudas.EsperaPagina<MenuRegistre>();
+
+            // Peso fuera de rango: incidencia.
+            await Teclea("Peso lote A (kg)", "120");
+            await Incidencia("Producto no conforme", "Rechazar la mercancía");
+            await Teclea("Peso lote B (kg)", "20");
+            var fecha = await Celda<DatePicker>("Fecha de caducidad");
+            await Pantalla.EnUI(() => fecha.Date = DateTime.Today.AddDays(10));
+            var hora = await Celda<TimePicker>("Hora de llegada");
+            await Pantalla.EnUI(() => hora.Time = new TimeSpan(7, 30, 0));
+            await Ayudas.Toca(await Celda<StackLayout>("Tiempo de descarga"));
+            var crono = await Ayudas.Vista<ModalCronometro>("modalcrono");
+            await Ayudas.Toca(Bajo(crono).OfType<Image>().First());
+            await Pantalla.Espera(() => Bajo(crono).OfType<Label>().Any(l => l.Text == "0:00:01"));
+            await Ayudas.Toca(Bajo(crono).OfType<Image>().First(i => i.ClassId == "img_guardar"));
+            await Elige(await PorTitulo("Producto"), "Pollo entero");
+            await Pantalla.Espera(() => Bajo(Pantalla.PaginaActual).OfType<Entry>().Any(e => e.Text == "Avícola del Vallès"));
+            await Guarda();
+            await Ayudas.EsperaPagina<CapitulosEspor>();
+
+            await Contador("Recepción de materias primas", 3, "1");
+            await Ayudas.Toca(await Ayudas.Vista<StackLayout>("stackTituloPlan"));
+            await Ayudas.PulsaTexto("Plan de limpieza a fondo");
+            await Ayudas.PulsaTexto("Limpieza a fondo en dos fases");
+            await Ayudas.EsperaPagina<MenuRegistre>();
+            await Elige(await PorTitulo("Producto de limpieza"), "Detergente alcalino");
+            await Guarda();
+            await Contador("Limpieza a fondo en dos fases", 2, "1");
+
+            // En línea: la tarea pendiente del 37 y la incidencia del 33 están en el servidor.
+            await PasaEnLinea();
+            await Ayudas.PulsaTexto(Utils.Mensaje("T_tareas_espo"));
+            await Ayudas.PulsaTexto("Plan de limpieza a fondo");
+            await Contador("Limpieza a fondo en dos fases", 2, "1");
+            await Ayudas.Toca(await Ayudas.Vista<StackLayout>("stackTituloPlan"));
+            await Ayudas.PulsaTexto("Registros esporádicos");
+            await Contador("Recepción de materias primas", 3, "2");
+            Assert.Empty(Pantalla.Fallos);
+        }
+
+        [Fact]
+        public async Task LaConsultaDeIncidenciasSinConexionMuestraLasRegistradasSinConexion()
+        {
+            await using var ws = await Servidor.Arranca();
+            await Registra31SinConexion();
+
+            await Ayudas.PulsaTexto(Utils.Mensaje("T_incidencias"));
+            await Ayudas.PulsaTexto("Control de temperaturas y limpieza");
+            await Ayudas.PulsaTexto("Cámaras frigoríficas");
+            await Ayudas.EsperaPagina<ConsultaIncidenciasReg>();
+            // La del SQLite: la registrada hoy sin conexión.
+            await Pantalla.Espera(() => Bajo(Pantalla.PaginaActual).OfType<Label>().Any(l => l.Text?.StartsWith(DateTime.Now.ToString("dd/MM/yyyy ")) == true && l.Text.EndsWith(" Cámaras frigoríficas (Control de temperaturas y limpieza)")));
+            Assert.Empty(Pantalla.Fallos);
+        }
+
+        [Fact]
+        public async Task UnItemRechazadoAlVolverEnLineaSaleEnLosResultadosYElRestoSeGuarda()
+        {
+            await using var ws = await Servidor.Arranca();
+            await Registra31SinConexion();
+            // El valor guardado deja de ser un número: GUARDA_ITEMS_OFFLINE rechaza ese ítem.
+            await new ConexionSQLite().ExecutaQuerrySinRetorno("UPDATE Cls_Item SET ValorContingut = ? WHERE Cap_Cod = ? AND Item_Cod = ?", "abc", "101", 1);
+
+            await Ayudas.Toca(await Ayudas.PorClassId<Image>("img_usuari"));
+            await Ayudas.Pulsa(await Ayudas.PorClassId<Button>("btnOnline"));
+            await Ayudas.ConTexto<Label>(Utils.Mensaje("T_ResultatsOFFON"));
+            await Ayudas.ConTexto<Label>("Valor no numérico en 'Cámara 1 - carne (ºC)': 'abc'");
+            await Ayudas.PulsaTexto(Utils.Mensaje("Audt_G_Aceptar"));
+            await Ayudas.PulsaTexto(Utils.Mensaje("T_Si"));
+
+            // En línea: la incidencia obligatoria llegó, el valor rechazado sigue pendiente.
+            await Pantalla.Espera(() => Variables.Conexion == E_Conexion.ONLINE && Pantalla.Modales.Count == 0 && Pantalla.PaginaActual is PlanesHoy);
+            await Ayudas.PulsaTexto("Control de temperaturas y limpieza");
+            await Contador("Cámaras frigoríficas", 1, "4");
+            await Contador("Cámaras frigoríficas", 2, "2");
+            Assert.Empty(Pantalla.Fallos);
+        }
+
+        // ---------- ayudas ----------
+        // Sin conexión, registra el capítulo 101 (un valor y la incidencia obligatoria) y vuelve a CapitulosHoy.
+        static async Task Registra31SinConexion()
+        {
+            await Ayudas.ArrancaApp();
+            await Ayudas.Entra();
+            await PasaSinConexion();
+            await Ayudas.PulsaTexto("Control de temperaturas y limpieza");
+            await Ayudas.PulsaTexto("Cámaras frigoríficas");
+            await Ayudas.EsperaPagina<MenuRegistre>();
+            await Teclea("Cámara 1 - carne (ºC)", "3");
+            await Guarda();
+            await Incidencia("Equipo averiado", "Avisar al servicio técnico");
+            await Ayudas.EsperaPagina<CapitulosHoy>();
+        }
+
+        // Menú de usuario > pasar a sin conexión; vuelve en PlanesHoy ya sin conexión.
+        static async Task PasaSinConexion()
+        {
+            await Ayudas.Toca(await Ayudas.PorClassId<Image>("img_usuari"));
+            await Ayudas.Pulsa(await Ayudas.PorClassId<Button>("btnOffline"));
+            await Pantalla.Espera(() => Variables.Conexion == E_Conexion.OFFLINE && Pantalla.Modales.Count == 0 && Pantalla.PaginaActual is PlanesHoy);
+        }
+
+        static async Task PasaEnLinea()
+        {
+            await Ayudas.Toca(await Ayudas.PorClassId<Image>("img_usuari"));
+            await Ayudas.Pulsa(await Ayudas.PorClassId<Button>("btnOnline"));
+            await Pantalla.Espera(() => Variables.Conexion == E_Conexion.ONLINE && Pantalla.Modales.Count == 0 && Pantalla.PaginaActual is PlanesHoy);
+        }
+
+        // La etiqueta de la columna del capítulo (CapitulosHoy: 1 = pendientes, 2 = incidencias; CapitulosEspor: 2 = registros, 3 = incidencias) cuando muestra ese valor.
+        static Task<Label> Contador(string capitulo, int columna, string valor) => Pantalla.Espera(() =>
+        {
+            var ls = Bajo(Pantalla.PaginaActual).OfType<Label>().ToList();
+            string fila = ls.FirstOrDefault(l => l.Text == capitulo)?.ClassId.Split(';')[0];
+            return ls.FirstOrDefault(l => l.ClassId == fila + ";" + columna && l.Text == valor);
+        });
+
+        static async Task Teclea(string item, string numero)
+        {
+            await Ayudas.Toca(await Celda<StackLayout>(item));
+            var teclado = await Ayudas.Vista<TecladoNumerico>("cTecladoNum");
+            await Pantalla.Espera(() => ((View)teclado.Parent).IsVisible);
+            foreach (char c in numero) await Ayudas.Pulsa(Bajo(teclado).OfType<Button>().First(b => b.Text == c.ToString()));
+            await Ayudas.Toca(Bajo(teclado).OfType<Image>().First(i => i.ClassId == "img_guardar"));
+        }
+
+        static async Task Incidencia(string tipo, string accion)
+        {
+            await Ayudas.EsperaPagina<Incidencias>();
+            var tipos = await Ayudas.Vista<CustomControlPicker>("cmbTipoIncidencia");
+            // Las listas de la incidencia se llenan al cargar la página.
+            await Pantalla.Espera(() => tipos.ListaItems?.Count > 0);
+            await Elige(tipos, tipo);
+            await Elige(await Ayudas.Vista<CustomControlPicker>("cmbAccionCorrectora"), accion);
+            await Ayudas.Toca(await Ayudas.PorClassId<StackLayout>("StackGuardar"));
+            await Ayudas.PulsaTexto(Utils.Mensaje("T_Si"));
+        }
+
+        // El control del ítem con esa etiqueta: comparte su ClassId (el índice del registro).
+        static Task<T> Celda<T>(string item) where T : View => Pantalla.Espera(() =>
+        {
+            var vs = Bajo(Pantalla.PaginaActual).ToList();
+            string id = vs.OfType<Label>().FirstOrDefault(l => l.Text == item && l.ClassId != null)?.ClassId;
+            return vs.OfType<T>().FirstOrDefault(v => !(v is Label) && id != null && v.ClassId == id);
+        });
+
+        static Task<CustomControlPicker> PorTitulo(string titulo) =>
+            Pantalla.Espera(() => Bajo(Pantalla.PaginaActual).OfType<CustomControlPicker>().FirstOrDefault(p => p.tituloModal == titulo));
+
+        static async Task Elige(CustomControlPicker lista, string opcion)
+        {
+            await Ayudas.Toca(lista);
+            await Ayudas.EsperaPagina<ModalSeleccionaPage>();
+            await Ayudas.PulsaTexto(opcion);
+            await Pantalla.Espera(() => !(Pantalla.PaginaActual is ModalSeleccionaPage));
+        }
+
+        static async Task Guarda()
+        {
+            await Ayudas.Toca(await Ayudas.PorClassId<StackLayout>("img_guardar"));
+            await Ayudas.PulsaTexto(Utils.Mensaje("T_Si"));
+        }
+
+        static IEnumerable<Element> Bajo(Element e) => new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(Bajo));
+    }
+}
