@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Threading.Tasks;
 using APP_MivaRia.Clases;
 using APP_MivaRia.Droid;
+using APP_MivaRia.UserControls;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
@@ -94,6 +95,85 @@ namespace APP_MivaRia.Tests
         public static Task Pulsa(Button boton) => Pantalla.EnUI(() => boton.SendClicked());
 
         public static Task Escribe(Entry entry, string texto) => Pantalla.EnUI(() => entry.Text = texto);
+
+        // ---------- páginas de registros ----------
+        // Todo el árbol bajo el elemento, visible o no.
+        public static IEnumerable<Element> Bajo(Element e) =>
+            new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(Bajo));
+
+        // El control del ítem con esa etiqueta, que comparte su ClassId (el índice del registro), o el
+        // del registro siguiente (la pareja del tipo 35).
+        public static Task<T> Celda<T>(string item, int siguiente = 0) where T : View => Pantalla.Espera(() =>
+        {
+            var vs = Bajo(Pantalla.PaginaActual).ToList();
+            string id = vs.OfType<Label>().FirstOrDefault(l => l.Text == item && int.TryParse(l.ClassId, out _))?.ClassId;
+            return id == null ? null : vs.OfType<T>().FirstOrDefault(v => !(v is Label) && v.ClassId == (int.Parse(id) + siguiente).ToString());
+        });
+
+        // La lista del ítem con esa etiqueta, o el selector de línea que muestra ese texto.
+        public static Task<CustomControlPicker> Lista(string texto) => Pantalla.Espera(() =>
+        {
+            var vs = Bajo(Pantalla.PaginaActual).ToList();
+            string id = vs.OfType<Label>().FirstOrDefault(l => l.Text == texto && l.ClassId != null)?.ClassId;
+            return vs.OfType<CustomControlPicker>().FirstOrDefault(p => p.customClassId == id || Bajo(p).OfType<Label>().Any(l => l.IsVisible && l.Text == texto));
+        });
+
+        // Cuando la página ha acabado de cargar, abre la lista y elige la opción en ModalSeleccionaPage.
+        public static async Task Elige(CustomControlPicker lista, string opcion)
+        {
+            await Pantalla.Espera(() => Pantalla.PaginaActual.FindByName<View>("modalCargando")?.IsVisible != true);
+            await Toca(lista);
+            await EsperaPagina<ModalSeleccionaPage>();
+            await PulsaTexto(opcion);
+            await Pantalla.Espera(() => !(Pantalla.PaginaActual is ModalSeleccionaPage));
+        }
+
+        // Toca la celda numérica del ítem, teclea el número ('-' es la tecla ±) y lo acepta.
+        public static async Task Teclea(string item, string numero)
+        {
+            await Toca(await Celda<StackLayout>(item));
+            var teclado = await Vista<TecladoNumerico>("cTecladoNum");
+            await Pantalla.Espera(() => ((View)teclado.Parent).IsVisible);
+            foreach (char c in numero)
+                await Pulsa(await Pantalla.EnUI(() => Bajo(teclado).OfType<Button>().First(b => b.Text == (c == '-' ? "±" : c.ToString()))));
+            await Toca(await Pantalla.EnUI(() => Bajo(teclado).OfType<Image>().First(i => i.ClassId == "img_guardar")));
+            await Pantalla.Espera(() => !((View)teclado.Parent).IsVisible);
+        }
+
+        public static async Task Guarda()
+        {
+            await Toca(await PorClassId<StackLayout>("img_guardar"));
+            await PulsaTexto(Utils.Mensaje("T_Si"));
+        }
+
+        // En el formulario de la incidencia: elige el tipo y la acción correctora y la guarda.
+        public static async Task RegistraIncidencia(string tipo, string accion)
+        {
+            await EsperaPagina<Incidencias>();
+            await Elige(await Vista<CustomControlPicker>("cmbTipoIncidencia"), tipo);
+            await Elige(await Vista<CustomControlPicker>("cmbAccionCorrectora"), accion);
+            await Toca(await PorClassId<StackLayout>("StackGuardar"));
+            await PulsaTexto(Utils.Mensaje("T_Si"));
+        }
+
+        // La etiqueta de la columna del capítulo cuando muestra ese valor, acabada la carga de la lista
+        // (CapitulosHoy: 1 = pendientes, 2 = incidencias; CapitulosEspor: 2 = registros, 3 = incidencias; " " = cero).
+        public static Task<Label> Contador(string capitulo, int columna, string valor) => Pantalla.Espera(() =>
+        {
+            if (Pantalla.PaginaActual.FindByName<View>("modalCargando")?.IsVisible != false) return null;
+            var ls = Bajo(Pantalla.PaginaActual).OfType<Label>().ToList();
+            string fila = ls.FirstOrDefault(l => l.Text == capitulo)?.ClassId.Split(';')[0];
+            return ls.FirstOrDefault(l => l.ClassId == fila + ";" + columna && l.Text == valor);
+        });
+
+        // La cámara y la galería sustitutas devuelven desde ahora una foto PNG de 1x1 con ese nombre.
+        public static void Foto(string nombre = "foto")
+        {
+            string f = Path.Combine(Path.GetTempPath(), "mivaria-" + Guid.NewGuid().ToString("N"), nombre + ".png");
+            Directory.CreateDirectory(Path.GetDirectoryName(f));
+            File.WriteAllBytes(f, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAIAAACQd1PeAAAADElEQVR42mP4//8/AAX+Av4zEpUUAAAAAElFTkSuQmCC"));
+            Environment.SetEnvironmentVariable("MIVARIA_FOTO", f);
+        }
 
         static IEnumerable<Element> EnPantalla() =>
             PopupNavigation.Instance.PopupStack.Reverse().Append(Pantalla.PaginaActual).SelectMany(Arbol);

@@ -24,7 +24,7 @@ namespace APP_MivaRia.Tests
         public async Task UnTickRojoConFotoQuedaAbiertoEnLasIncidenciasDelCapitulo()
         {
             await using var ws = await Inicia();
-            Foto();
+            Ayudas.Foto();
             await AbreTickRojo();
             await Elige("cmbTipoIncidencia", "Limpieza deficiente");
             await Elige("cmbAccionCorrectora", "Repetir la limpieza");
@@ -39,7 +39,7 @@ namespace APP_MivaRia.Tests
             await Ayudas.Toca(await Ayudas.PorClassId<StackLayout>("img_guardar"));
             await Responde("T_Si");
             await Ayudas.EsperaPagina<CapitulosHoy>();
-            await Ayudas.Toca(await Pantalla.Espera(() => Circulo("1;2", "1")));
+            await Ayudas.Toca(await Ayudas.Contador("Revisión de limpieza diaria", 2, "1"));
             await AbreLaDeHoy();
             await Ayudas.ConTexto<Label>("Limpieza deficiente");
             await Ayudas.ConTexto<Label>("Repetir la limpieza");
@@ -52,7 +52,7 @@ namespace APP_MivaRia.Tests
         public async Task VolverAGuardarLaIncidenciaConservaLaFotoYQuitarlaLaQuita()
         {
             await using var ws = await Inicia();
-            Foto();
+            Ayudas.Foto();
             await AbreTickRojo();
             await Elige("cmbTipoIncidencia", "Limpieza deficiente");
             await Elige("cmbAccionCorrectora", "Repetir la limpieza");
@@ -89,8 +89,8 @@ namespace APP_MivaRia.Tests
             await Ayudas.PulsaTexto(Plan10);
             await Ayudas.PulsaTexto("Cámaras frigoríficas");
             await Ayudas.EsperaPagina<MenuRegistre>();
-            await Teclea("0", "3");
-            await Teclea("4", "2");
+            await Ayudas.Teclea("Cámara 1 - carne (ºC)", "3");
+            await Ayudas.Teclea("Abatidor: temperatura tras la avería (ºC)", "2");
             await Ayudas.Toca(await Ayudas.PorClassId<StackLayout>("img_guardar"));
             await Responde("T_Si");
 
@@ -103,8 +103,8 @@ namespace APP_MivaRia.Tests
 
             // Sin volver a pulsar guardar: 2 pendientes menos y una incidencia más, que lleva el valor tecleado.
             await Ayudas.EsperaPagina<CapitulosHoy>();
-            await Pantalla.Espera(() => Circulo("0;1", "3"));
-            await Ayudas.Toca(await Pantalla.Espera(() => Circulo("0;2", "2")));
+            await Ayudas.Contador("Cámaras frigoríficas", 1, "3");
+            await Ayudas.Toca(await Ayudas.Contador("Cámaras frigoríficas", 2, "2"));
             await AbreLaDeHoy();
             await Ayudas.ConTexto<Label>("Equipo averiado");
             await Ayudas.ConTexto<Label>("2");
@@ -130,7 +130,7 @@ namespace APP_MivaRia.Tests
         public async Task LasObservacionesFinalesYLaFotoDeUnaAbiertaSeGuardan()
         {
             await using var ws = await Inicia();
-            Foto();
+            Ayudas.Foto();
             await Ayudas.PulsaTexto(Plan10);
             await AbreLaAbiertaDeCamaras();
             await Ayudas.ConTexto<Label>("( 0 )  " + Utils.Mensaje("I_SepRango") + "  ( 3 )");
@@ -161,7 +161,7 @@ namespace APP_MivaRia.Tests
             await Ayudas.EsperaPagina<ConsultaIncidenciasReg>();
             await Ayudas.Toca(await Ayudas.PorClassId<StackLayout>("StackVolver"));
             await Ayudas.EsperaPagina<CapitulosHoy>();
-            await Pantalla.Espera(() => Circulo("0;2", " "));
+            await Ayudas.Contador("Cámaras frigoríficas", 2, " ");
 
             // En la consulta con las cerradas ninguna lleva lápiz, y la cerrada es de sólo lectura.
             await AbreConsulta(Plan10, "Cámaras frigoríficas");
@@ -182,14 +182,6 @@ namespace APP_MivaRia.Tests
             await Ayudas.ArrancaApp();
             await Ayudas.Entra();
             return ws;
-        }
-
-        // La cámara y la galería sustitutas devuelven una foto de 1x1 (hasta Dispose).
-        static void Foto()
-        {
-            string f = Path.Combine(Path.GetTempPath(), "mivaria-foto-" + Guid.NewGuid().ToString("N") + ".png");
-            File.WriteAllBytes(f, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8DwHwAFBQIAX8jx0gAAAABJRU5ErkJggg=="));
-            Environment.SetEnvironmentVariable("MIVARIA_FOTO", f);
         }
 
         // En Revisión de limpieza diaria, el primer tick: blanco → verde → elegir el rojo abre la incidencia.
@@ -232,7 +224,7 @@ namespace APP_MivaRia.Tests
         static async Task AbreLaAbiertaDeCamaras()
         {
             await Ayudas.EsperaPagina<CapitulosHoy>();
-            await Ayudas.Toca(await Pantalla.Espera(() => Circulo("0;2", "1")));
+            await Ayudas.Toca(await Ayudas.Contador("Cámaras frigoríficas", 2, "1"));
             await Ayudas.EsperaPagina<ConsultaIncidenciasReg>();
             await Ayudas.PulsaTexto(await Pantalla.Espera(() => Filas(Plan10).SingleOrDefault()));
             await Ayudas.EsperaPagina<VisualitzaIncidencia>();
@@ -247,17 +239,6 @@ namespace APP_MivaRia.Tests
             await Ayudas.EsperaPagina<VisualitzaIncidencia>();
         }
 
-        // Teclea el número en el teclado de la celda numérica de ese índice y lo guarda.
-        static async Task Teclea(string celda, string numero)
-        {
-            await Ayudas.Toca(await Ayudas.PorClassId<StackLayout>(celda));
-            var teclado = await Ayudas.Vista<TecladoNumerico>("cTecladoNum");
-            await Pantalla.Espera(() => ((View)teclado.Parent).IsVisible);
-            foreach (char c in numero) await Ayudas.Pulsa(await Ayudas.ConTexto<Button>(c.ToString()));
-            await Ayudas.Toca(await Pantalla.EnUI(() => Todo(teclado).OfType<Image>().First(i => i.ClassId == "img_guardar")));
-            await Pantalla.Espera(() => !((View)teclado.Parent).IsVisible);
-        }
-
         // Responde a la pregunta abierta con el botón de ese texto y espera a que se cierre.
         static async Task Responde(string codigo)
         {
@@ -267,26 +248,13 @@ namespace APP_MivaRia.Tests
             await Pantalla.Espera(() => !PopupNavigation.Instance.PopupStack.Contains(popup));
         }
 
-        // Cuando se va la capa de carga, abre el combo, elige en la página modal de selección y espera a que se cierre.
-        static async Task Elige(string combo, string opcion)
-        {
-            await Pantalla.Espera(() => !Pantalla.PaginaActual.FindByName<View>("modalCargando").IsVisible);
-            await Ayudas.Toca(await Ayudas.Vista<CustomControlPicker>(combo));
-            await Ayudas.EsperaPagina<ModalSeleccionaPage>();
-            await Ayudas.PulsaTexto(opcion);
-            await Pantalla.Espera(() => Pantalla.Modales.Count == 0);
-        }
+        static async Task Elige(string combo, string opcion) => await Ayudas.Elige(await Ayudas.Vista<CustomControlPicker>(combo), opcion);
 
-        static IEnumerable<Element> Todo(Element e) => new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(Todo));
-
-        static IEnumerable<T> Vistas<T>() where T : Element => Todo(Pantalla.PaginaActual).OfType<T>();
+        static IEnumerable<T> Vistas<T>() where T : Element => Ayudas.Bajo(Pantalla.PaginaActual).OfType<T>();
 
         static IEnumerable<string> Textos() => Vistas<Label>().Where(l => l.IsVisible && !string.IsNullOrEmpty(l.Text)).Select(l => l.Text);
 
         // Filas de la lista de incidencias: "fecha hora capítulo (plan)".
         static IEnumerable<string> Filas(string plan) => Textos().Where(t => char.IsDigit(t[0]) && t.EndsWith("(" + plan + ")"));
-
-        // La etiqueta de esa celda ("fila;columna") de la lista de capítulos cuando muestra ese número.
-        static Label Circulo(string celda, string numero) => Vistas<Label>().FirstOrDefault(l => l.ClassId == celda && l.Text == numero);
     }
 }

@@ -64,14 +64,14 @@ namespace APP_MivaRia.Tests
             await using var ws = await Servidor.Arranca();
             await Registra31SinConexion();
             // Contadores del SQLite.
-            await Contador("Cámaras frigoríficas", 1, "3");
-            await Contador("Cámaras frigoríficas", 2, "1");
+            await Ayudas.Contador("Cámaras frigoríficas", 1, "3");
+            await Ayudas.Contador("Cámaras frigoríficas", 2, "1");
 
             // En línea, los del servidor: tiene el valor y la incidencia.
             await PasaEnLinea();
             await Ayudas.PulsaTexto("Control de temperaturas y limpieza");
-            await Contador("Cámaras frigoríficas", 1, "3");
-            await Contador("Cámaras frigoríficas", 2, "2");
+            await Ayudas.Contador("Cámaras frigoríficas", 1, "3");
+            await Ayudas.Contador("Cámaras frigoríficas", 2, "2");
             Assert.Empty(Pantalla.Fallos);
             // El usuario guardado vuelve a estar en línea: al abrir otra vez la app sale el login con su usuario.
             await Ayudas.ArrancaApp(instalacionNueva: false);
@@ -92,40 +92,40 @@ namespace APP_MivaRia.Tests
             await Ayudas.EsperaPagina<MenuRegistre>();
 
             // Peso fuera de rango: incidencia.
-            await Teclea("Peso lote A (kg)", "120");
-            await Incidencia("Producto no conforme", "Rechazar la mercancía");
-            await Teclea("Peso lote B (kg)", "20");
-            var fecha = await Celda<DatePicker>("Fecha de caducidad");
+            await Ayudas.Teclea("Peso lote A (kg)", "120");
+            await Ayudas.RegistraIncidencia("Producto no conforme", "Rechazar la mercancía");
+            await Ayudas.Teclea("Peso lote B (kg)", "20");
+            var fecha = await Ayudas.Celda<DatePicker>("Fecha de caducidad");
             await Pantalla.EnUI(() => fecha.Date = DateTime.Today.AddDays(10));
-            var hora = await Celda<TimePicker>("Hora de llegada");
+            var hora = await Ayudas.Celda<TimePicker>("Hora de llegada");
             await Pantalla.EnUI(() => hora.Time = new TimeSpan(7, 30, 0));
-            await Ayudas.Toca(await Celda<StackLayout>("Tiempo de descarga"));
+            await Ayudas.Toca(await Ayudas.Celda<StackLayout>("Tiempo de descarga"));
             var crono = await Ayudas.Vista<ModalCronometro>("modalcrono");
-            await Ayudas.Toca(Bajo(crono).OfType<Image>().First());
-            await Pantalla.Espera(() => Bajo(crono).OfType<Label>().Any(l => l.Text == "0:00:01"));
-            await Ayudas.Toca(Bajo(crono).OfType<Image>().First(i => i.ClassId == "img_guardar"));
-            await Elige(await PorTitulo("Producto"), "Pollo entero");
-            await Pantalla.Espera(() => Bajo(Pantalla.PaginaActual).OfType<Entry>().Any(e => e.Text == "Avícola del Vallès"));
-            await Guarda();
+            await Ayudas.Toca(Ayudas.Bajo(crono).OfType<Image>().First());
+            await Pantalla.Espera(() => Ayudas.Bajo(crono).OfType<Label>().Any(l => l.Text == "0:00:01"));
+            await Ayudas.Toca(Ayudas.Bajo(crono).OfType<Image>().First(i => i.ClassId == "img_guardar"));
+            await Ayudas.Elige(await Ayudas.Lista("Producto"), "Pollo entero");
+            await Pantalla.Espera(() => Ayudas.Bajo(Pantalla.PaginaActual).OfType<Entry>().Any(e => e.Text == "Avícola del Vallès"));
+            await Ayudas.Guarda();
             await Ayudas.EsperaPagina<CapitulosEspor>();
 
-            await Contador("Recepción de materias primas", 3, "1");
+            await Ayudas.Contador("Recepción de materias primas", 3, "1");
             await Ayudas.Toca(await Ayudas.Vista<StackLayout>("stackTituloPlan"));
             await Ayudas.PulsaTexto("Plan de limpieza a fondo");
             await Ayudas.PulsaTexto("Limpieza a fondo en dos fases");
             await Ayudas.EsperaPagina<MenuRegistre>();
-            await Elige(await PorTitulo("Producto de limpieza"), "Detergente alcalino");
-            await Guarda();
-            await Contador("Limpieza a fondo en dos fases", 2, "1");
+            await Ayudas.Elige(await Ayudas.Lista("Producto de limpieza"), "Detergente alcalino");
+            await Ayudas.Guarda();
+            await Ayudas.Contador("Limpieza a fondo en dos fases", 2, "1");
 
             // En línea: la tarea pendiente del 37 y la incidencia del 33 están en el servidor.
             await PasaEnLinea();
             await Ayudas.PulsaTexto(Utils.Mensaje("T_tareas_espo"));
             await Ayudas.PulsaTexto("Plan de limpieza a fondo");
-            await Contador("Limpieza a fondo en dos fases", 2, "1");
+            await Ayudas.Contador("Limpieza a fondo en dos fases", 2, "1");
             await Ayudas.Toca(await Ayudas.Vista<StackLayout>("stackTituloPlan"));
             await Ayudas.PulsaTexto("Registros esporádicos");
-            await Contador("Recepción de materias primas", 3, "2");
+            await Ayudas.Contador("Recepción de materias primas", 3, "2");
             Assert.Empty(Pantalla.Fallos);
         }
 
@@ -140,7 +140,7 @@ namespace APP_MivaRia.Tests
             await Ayudas.PulsaTexto("Cámaras frigoríficas");
             await Ayudas.EsperaPagina<ConsultaIncidenciasReg>();
             // La del SQLite: la registrada hoy sin conexión.
-            await Pantalla.Espera(() => Bajo(Pantalla.PaginaActual).OfType<Label>().Any(l => l.Text?.StartsWith(DateTime.Now.ToString("dd/MM/yyyy ")) == true && l.Text.EndsWith(" Cámaras frigoríficas (Control de temperaturas y limpieza)")));
+            await Pantalla.Espera(() => Ayudas.Bajo(Pantalla.PaginaActual).OfType<Label>().Any(l => l.Text?.StartsWith(DateTime.Now.ToString("dd/MM/yyyy ")) == true && l.Text.EndsWith(" Cámaras frigoríficas (Control de temperaturas y limpieza)")));
             Assert.Empty(Pantalla.Fallos);
         }
 
@@ -162,8 +162,8 @@ namespace APP_MivaRia.Tests
             // En línea: la incidencia obligatoria llegó, el valor rechazado sigue pendiente.
             await Pantalla.Espera(() => Variables.Conexion == E_Conexion.ONLINE && Pantalla.Modales.Count == 0 && Pantalla.PaginaActual is PlanesHoy);
             await Ayudas.PulsaTexto("Control de temperaturas y limpieza");
-            await Contador("Cámaras frigoríficas", 1, "4");
-            await Contador("Cámaras frigoríficas", 2, "2");
+            await Ayudas.Contador("Cámaras frigoríficas", 1, "4");
+            await Ayudas.Contador("Cámaras frigoríficas", 2, "2");
             Assert.Empty(Pantalla.Fallos);
         }
 
@@ -177,9 +177,9 @@ namespace APP_MivaRia.Tests
             await Ayudas.PulsaTexto("Control de temperaturas y limpieza");
             await Ayudas.PulsaTexto("Cámaras frigoríficas");
             await Ayudas.EsperaPagina<MenuRegistre>();
-            await Teclea("Cámara 1 - carne (ºC)", "3");
-            await Guarda();
-            await Incidencia("Equipo averiado", "Avisar al servicio técnico");
+            await Ayudas.Teclea("Cámara 1 - carne (ºC)", "3");
+            await Ayudas.Guarda();
+            await Ayudas.RegistraIncidencia("Equipo averiado", "Avisar al servicio técnico");
             await Ayudas.EsperaPagina<CapitulosHoy>();
         }
 
@@ -197,61 +197,5 @@ namespace APP_MivaRia.Tests
             await Ayudas.Pulsa(await Ayudas.PorClassId<Button>("btnOnline"));
             await Pantalla.Espera(() => Variables.Conexion == E_Conexion.ONLINE && Pantalla.Modales.Count == 0 && Pantalla.PaginaActual is PlanesHoy);
         }
-
-        // La etiqueta de la columna del capítulo (CapitulosHoy: 1 = pendientes, 2 = incidencias; CapitulosEspor: 2 = registros, 3 = incidencias) cuando muestra ese valor.
-        static Task<Label> Contador(string capitulo, int columna, string valor) => Pantalla.Espera(() =>
-        {
-            var ls = Bajo(Pantalla.PaginaActual).OfType<Label>().ToList();
-            string fila = ls.FirstOrDefault(l => l.Text == capitulo)?.ClassId.Split(';')[0];
-            return ls.FirstOrDefault(l => l.ClassId == fila + ";" + columna && l.Text == valor);
-        });
-
-        static async Task Teclea(string item, string numero)
-        {
-            await Ayudas.Toca(await Celda<StackLayout>(item));
-            var teclado = await Ayudas.Vista<TecladoNumerico>("cTecladoNum");
-            await Pantalla.Espera(() => ((View)teclado.Parent).IsVisible);
-            foreach (char c in numero) await Ayudas.Pulsa(Bajo(teclado).OfType<Button>().First(b => b.Text == c.ToString()));
-            await Ayudas.Toca(Bajo(teclado).OfType<Image>().First(i => i.ClassId == "img_guardar"));
-        }
-
-        static async Task Incidencia(string tipo, string accion)
-        {
-            await Ayudas.EsperaPagina<Incidencias>();
-            var tipos = await Ayudas.Vista<CustomControlPicker>("cmbTipoIncidencia");
-            // Las listas de la incidencia se llenan al cargar la página.
-            await Pantalla.Espera(() => tipos.ListaItems?.Count > 0);
-            await Elige(tipos, tipo);
-            await Elige(await Ayudas.Vista<CustomControlPicker>("cmbAccionCorrectora"), accion);
-            await Ayudas.Toca(await Ayudas.PorClassId<StackLayout>("StackGuardar"));
-            await Ayudas.PulsaTexto(Utils.Mensaje("T_Si"));
-        }
-
-        // El control del ítem con esa etiqueta: comparte su ClassId (el índice del registro).
-        static Task<T> Celda<T>(string item) where T : View => Pantalla.Espera(() =>
-        {
-            var vs = Bajo(Pantalla.PaginaActual).ToList();
-            string id = vs.OfType<Label>().FirstOrDefault(l => l.Text == item && l.ClassId != null)?.ClassId;
-            return vs.OfType<T>().FirstOrDefault(v => !(v is Label) && id != null && v.ClassId == id);
-        });
-
-        static Task<CustomControlPicker> PorTitulo(string titulo) =>
-            Pantalla.Espera(() => Bajo(Pantalla.PaginaActual).OfType<CustomControlPicker>().FirstOrDefault(p => p.tituloModal == titulo));
-
-        static async Task Elige(CustomControlPicker lista, string opcion)
-        {
-            await Ayudas.Toca(lista);
-            await Ayudas.EsperaPagina<ModalSeleccionaPage>();
-            await Ayudas.PulsaTexto(opcion);
-            await Pantalla.Espera(() => !(Pantalla.PaginaActual is ModalSeleccionaPage));
-        }
-
-        static async Task Guarda()
-        {
-            await Ayudas.Toca(await Ayudas.PorClassId<StackLayout>("img_guardar"));
-            await Ayudas.PulsaTexto(Utils.Mensaje("T_Si"));
-        }
-
-        static IEnumerable<Element> Bajo(Element e) => new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(Bajo));
     }
 }

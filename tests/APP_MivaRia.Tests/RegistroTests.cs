@@ -18,19 +18,15 @@ namespace APP_MivaRia.Tests
             await using var ws = await Servidor.Arranca();
             await AbreCapitulo("Control de temperaturas y limpieza", "Cámaras frigoríficas");
             await Contadores("Cámaras frigoríficas", "5", "1");
-            await PulsaTexto("Cámaras frigoríficas");
+            await Ayudas.PulsaTexto("Cámaras frigoríficas");
 
-            await Teclea("Cámara 1 - carne (ºC)", "3");
-            await Teclea("Cámara 2 - pescado (ºC)", "2");
-            await Teclea("Congelador (ºC)", "-20");
-            await Teclea("Humedad cámara 1 (%)", "60");
-            await Guarda();
+            await Ayudas.Teclea("Cámara 1 - carne (ºC)", "3");
+            await Ayudas.Teclea("Cámara 2 - pescado (ºC)", "2");
+            await Ayudas.Teclea("Congelador (ºC)", "-20");
+            await Ayudas.Teclea("Humedad cámara 1 (%)", "60");
+            await Ayudas.Guarda();
             // El ítem I obliga a registrar su incidencia antes de enviar.
-            await Ayudas.EsperaPagina<Incidencias>();
-            await Elige(await Ayudas.Vista<CustomControlPicker>("cmbTipoIncidencia"), "Equipo averiado");
-            await Elige(await Ayudas.Vista<CustomControlPicker>("cmbAccionCorrectora"), "Avisar al servicio técnico");
-            await Ayudas.Toca(await Ayudas.PorClassId<StackLayout>("StackGuardar"));
-            await PulsaTexto(Utils.Mensaje("T_Si"));
+            await Ayudas.RegistraIncidencia("Equipo averiado", "Avisar al servicio técnico");
 
             // Todos los ítems hechos hoy y una incidencia abierta más.
             await Contadores("Cámaras frigoríficas", " ", "2");
@@ -42,9 +38,9 @@ namespace APP_MivaRia.Tests
         {
             await using var ws = await Servidor.Arranca();
             await AbreCapitulo("Control de temperaturas y limpieza", "Cámaras frigoríficas");
-            await PulsaTexto("Cámaras frigoríficas");
+            await Ayudas.PulsaTexto("Cámaras frigoríficas");
 
-            await Teclea("Cámara 1 - carne (ºC)", "9");
+            await Ayudas.Teclea("Cámara 1 - carne (ºC)", "9");
 
             await Ayudas.EsperaPagina<Incidencias>();
             await Ayudas.ConTexto<Label>("9");
@@ -52,7 +48,7 @@ namespace APP_MivaRia.Tests
             // Volver sin guardar la incidencia deja la celda sin valor.
             await Sal(Utils.Mensaje("T_Si"));
             await Ayudas.EsperaPagina<MenuRegistre>();
-            var celda = await Celda<StackLayout>("Cámara 1 - carne (ºC)");
+            var celda = await Ayudas.Celda<StackLayout>("Cámara 1 - carne (ºC)");
             Assert.False(await Pantalla.EnUI(() => celda.Children[1].IsVisible));
             Assert.Empty(Pantalla.Fallos);
         }
@@ -62,11 +58,11 @@ namespace APP_MivaRia.Tests
         {
             await using var ws = await Servidor.Arranca();
             await AbreCapitulo("Control de temperaturas y limpieza", "Revisión de limpieza diaria");
-            await PulsaTexto("Revisión de limpieza diaria");
+            await Ayudas.PulsaTexto("Revisión de limpieza diaria");
 
-            await Ayudas.Toca(await Celda<Image>("Suelos y desagües limpios"));
-            await Ayudas.Toca(await Celda<Image>("Cubos de basura tapados"));
-            await Guarda();
+            await Ayudas.Toca(await Ayudas.Celda<Image>("Suelos y desagües limpios"));
+            await Ayudas.Toca(await Ayudas.Celda<Image>("Cubos de basura tapados"));
+            await Ayudas.Guarda();
 
             await Contadores("Revisión de limpieza diaria", "1", " ");
             Assert.Empty(Pantalla.Fallos);
@@ -77,12 +73,12 @@ namespace APP_MivaRia.Tests
         {
             await using var ws = await Servidor.Arranca();
             await AbreCapitulo("Recepción y producción", "Recepción de mercancía");
-            await PulsaTexto("Recepción de mercancía");
+            await Ayudas.PulsaTexto("Recepción de mercancía");
 
-            await Elige(await Lista("Producto refrigerado"), "Pollo entero");
+            await Ayudas.Elige(await Ayudas.Lista("Producto refrigerado"), "Pollo entero");
             await Ayudas.ConTexto<Label>("Pollo entero");
-            await Ayudas.Toca(await Celda<Image>("Producto refrigerado", 1));
-            await Guarda();
+            await Ayudas.Toca(await Ayudas.Celda<Image>("Producto refrigerado", 1));
+            await Ayudas.Guarda();
 
             await Contadores("Recepción de mercancía", "1", " ");
             Assert.Empty(Pantalla.Fallos);
@@ -93,10 +89,10 @@ namespace APP_MivaRia.Tests
         {
             await using var ws = await Servidor.Arranca();
             await AbreCapitulo("Recepción y producción", "Recepción de mercancía");
-            await PulsaTexto("Recepción de mercancía");
+            await Ayudas.PulsaTexto("Recepción de mercancía");
 
-            await Elige(await Lista("Producto refrigerado"), "Pollo entero");
-            await Guarda();
+            await Ayudas.Elige(await Ayudas.Lista("Producto refrigerado"), "Pollo entero");
+            await Ayudas.Guarda();
 
             Alerta alerta = await Ayudas.EsperaAlerta(Utils.Mensaje("E_ErrorGuardaItem"));
             Assert.Equal(Utils.Mensaje("E_faltan_campos"), alerta.Mensaje);
@@ -110,9 +106,9 @@ namespace APP_MivaRia.Tests
         {
             await using var ws = await Servidor.Arranca();
             await AbreCapitulo("Control de temperaturas y limpieza", "Cámaras frigoríficas");
-            await PulsaTexto("Cámaras frigoríficas");
+            await Ayudas.PulsaTexto("Cámaras frigoríficas");
 
-            await PulsaTexto("Cámara 1 - carne (ºC)");
+            await Ayudas.PulsaTexto("Cámara 1 - carne (ºC)");
 
             await Ayudas.ConTexto<Label>("Cómo medir");
             await Ayudas.ConTexto<Label>("Lea el termómetro de la puerta con la cámara cerrada. Rango correcto: 0 a 5 ºC.");
@@ -125,15 +121,15 @@ namespace APP_MivaRia.Tests
             await using var ws = await Servidor.Arranca();
             await Ayudas.ArrancaApp();
             await Ayudas.Entra();
-            await PulsaTexto(Utils.Mensaje("T_tareas_espo"));
-            await PulsaTexto("Registros esporádicos");
-            await PulsaTexto("Recepción de materias primas");
+            await Ayudas.PulsaTexto(Utils.Mensaje("T_tareas_espo"));
+            await Ayudas.PulsaTexto("Registros esporádicos");
+            await Ayudas.PulsaTexto("Recepción de materias primas");
             await Ayudas.EsperaPagina<MenuRegistre>();
 
-            await Elige(await Lista("Producto"), "Ternera");
+            await Ayudas.Elige(await Ayudas.Lista("Producto"), "Ternera");
 
             string id = (await Ayudas.ConTexto<Label>("Proveedor")).ClassId;
-            await Pantalla.Espera(() => Bajo(Pantalla.PaginaActual).OfType<Entry>().Any(e => e.ClassId == id && e.IsVisible && e.Text == "Carnes Montseny"));
+            await Pantalla.Espera(() => Ayudas.Bajo(Pantalla.PaginaActual).OfType<Entry>().Any(e => e.ClassId == id && e.IsVisible && e.Text == "Carnes Montseny"));
             Assert.Empty(Pantalla.Fallos);
         }
 
@@ -142,8 +138,8 @@ namespace APP_MivaRia.Tests
         {
             await using var ws = await Servidor.Arranca();
             await AbreCapitulo("Control de temperaturas y limpieza", "Cámaras frigoríficas");
-            await PulsaTexto("Cámaras frigoríficas");
-            await Teclea("Cámara 1 - carne (ºC)", "3");
+            await Ayudas.PulsaTexto("Cámaras frigoríficas");
+            await Ayudas.Teclea("Cámara 1 - carne (ºC)", "3");
 
             await Sal(Utils.Mensaje("T_No"));
             Assert.IsType<MenuRegistre>(Pantalla.PaginaActual);
@@ -154,35 +150,21 @@ namespace APP_MivaRia.Tests
         }
 
         // ---------- ayudas ----------
-        static Task PulsaTexto(string t) => Ayudas.PulsaTexto(t);
-
         static async Task AbreCapitulo(string plan, string capitulo)
         {
             await Ayudas.ArrancaApp();
             await Ayudas.Entra();
-            await PulsaTexto(plan);
+            await Ayudas.PulsaTexto(plan);
             await Ayudas.EsperaPagina<CapitulosHoy>();
             await Ayudas.ConTexto<Label>(capitulo);
         }
 
-        // Espera a que CapitulosHoy muestre esos pendientes e incidencias del capítulo (" " = cero).
-        static Task Contadores(string capitulo, string items, string incidencias) => Pantalla.Espera(() =>
+        // CapitulosHoy con esos pendientes e incidencias del capítulo (" " = cero).
+        static async Task Contadores(string capitulo, string items, string incidencias)
         {
-            var ls = Bajo(Pantalla.PaginaActual).OfType<Label>().ToList();
-            string fila = ls.FirstOrDefault(l => l.Text == capitulo)?.ClassId.Split(';')[0];
-            string C(int col) => ls.FirstOrDefault(l => l.ClassId == fila + ";" + col)?.Text;
-            return Pantalla.PaginaActual is CapitulosHoy && C(1) == items && C(2) == incidencias;
-        });
-
-        // Toca la celda numérica del ítem, teclea el número y lo acepta en el teclado.
-        static async Task Teclea(string item, string numero)
-        {
-            await Ayudas.Toca(await Celda<StackLayout>(item));
-            var teclado = await Ayudas.Vista<TecladoNumerico>("cTecladoNum");
-            await Pantalla.Espera(() => ((View)teclado.Parent).IsVisible);
-            foreach (char c in numero)
-                await Pantalla.EnUI(() => Bajo(teclado).OfType<Button>().First(b => b.Text == (c == '-' ? "±" : c.ToString())).SendClicked());
-            await Ayudas.Toca(await Pantalla.EnUI(() => Bajo(teclado).OfType<Image>().First(i => i.ClassId == "img_guardar")));
+            await Ayudas.EsperaPagina<CapitulosHoy>();
+            await Ayudas.Contador(capitulo, 1, items);
+            await Ayudas.Contador(capitulo, 2, incidencias);
         }
 
         // Flecha atrás y respuesta a la pregunta de salir sin guardar.
@@ -190,40 +172,8 @@ namespace APP_MivaRia.Tests
         {
             await Ayudas.Toca(await Ayudas.PorClassId<StackLayout>("StackVolver"));
             await Ayudas.ConTexto<Label>(Utils.Mensaje("P_salir_sin_guardar"));
-            await PulsaTexto(respuesta);
+            await Ayudas.PulsaTexto(respuesta);
             await Pantalla.Espera(() => !Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Any());
         }
-
-        // La vista del registro del ítem (o la del siguiente registro, en las parejas del tipo 35).
-        static async Task<T> Celda<T>(string item, int siguiente = 0) where T : View
-        {
-            string id = (int.Parse((await Ayudas.ConTexto<Label>(item)).ClassId) + siguiente).ToString();
-            return await Pantalla.Espera(() => Bajo(Pantalla.PaginaActual.FindByName<Grid>("grdTareas")).OfType<T>().FirstOrDefault(v => v.ClassId == id));
-        }
-
-        static async Task<CustomControlPicker> Lista(string item)
-        {
-            string id = (await Ayudas.ConTexto<Label>(item)).ClassId;
-            return await Pantalla.Espera(() => Bajo(Pantalla.PaginaActual).OfType<CustomControlPicker>().FirstOrDefault(c => c.customClassId == id));
-        }
-
-        static async Task Guarda()
-        {
-            await Ayudas.Toca(await Ayudas.PorClassId<StackLayout>("img_guardar"));
-            await PulsaTexto(Utils.Mensaje("T_Si"));
-        }
-
-        // Abre la lista del control (cuando la página ha terminado de cargar) y elige la opción en ModalSeleccionaPage.
-        static async Task Elige(CustomControlPicker lista, string opcion)
-        {
-            await Pantalla.Espera(() => !Pantalla.PaginaActual.FindByName<View>("modalCargando").IsVisible);
-            await Ayudas.Toca(lista);
-            await Ayudas.EsperaPagina<ModalSeleccionaPage>();
-            await PulsaTexto(opcion);
-            await Pantalla.Espera(() => !(Pantalla.PaginaActual is ModalSeleccionaPage));
-        }
-
-        static IEnumerable<Element> Bajo(Element e) =>
-            new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(Bajo));
     }
 }
