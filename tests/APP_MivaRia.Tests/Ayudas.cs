@@ -140,6 +140,23 @@ namespace APP_MivaRia.Tests
             await Pantalla.Espera(() => !((View)teclado.Parent).IsVisible);
         }
 
+        // Línea 1 del capítulo 301: la fecha y la hora (sin disposición no se abren sus diálogos, se fija
+        // lo que eligen), el cronómetro hasta 0:00:01 y el producto, que rellena su proveedor.
+        public static async Task RellenaFechaHoraCronoYProducto(DateTime caducidad, TimeSpan llegada)
+        {
+            var fecha = await Celda<DatePicker>("Fecha de caducidad");
+            await Pantalla.EnUI(() => fecha.Date = caducidad);
+            var hora = await Celda<TimePicker>("Hora de llegada");
+            await Pantalla.EnUI(() => hora.Time = llegada);
+            await Toca(await Celda<StackLayout>("Tiempo de descarga"));
+            var crono = await Vista<ModalCronometro>("modalcrono");
+            await Toca(Bajo(crono).OfType<Image>().First());
+            await Pantalla.Espera(() => Bajo(crono).OfType<Label>().Any(l => l.Text == "0:00:01"));
+            await Toca(Bajo(crono).OfType<Image>().First(i => i.ClassId == "img_guardar"));
+            await Elige(await Lista("Producto"), "Pollo entero");
+            await Pantalla.Espera(() => Bajo(Pantalla.PaginaActual).OfType<Entry>().Any(e => e.Text == "Avícola del Vallès"));
+        }
+
         public static async Task Guarda()
         {
             await Toca(await PorClassId<StackLayout>("img_guardar"));

@@ -95,17 +95,7 @@ namespace APP_MivaRia.Tests
             await Ayudas.Teclea("Peso lote A (kg)", "120");
             await Ayudas.RegistraIncidencia("Producto no conforme", "Rechazar la mercancía");
             await Ayudas.Teclea("Peso lote B (kg)", "20");
-            var fecha = await Ayudas.Celda<DatePicker>("Fecha de caducidad");
-            await Pantalla.EnUI(() => fecha.Date = DateTime.Today.AddDays(10));
-            var hora = await Ayudas.Celda<TimePicker>("Hora de llegada");
-            await Pantalla.EnUI(() => hora.Time = new TimeSpan(7, 30, 0));
-            await Ayudas.Toca(await Ayudas.Celda<StackLayout>("Tiempo de descarga"));
-            var crono = await Ayudas.Vista<ModalCronometro>("modalcrono");
-            await Ayudas.Toca(Ayudas.Bajo(crono).OfType<Image>().First());
-            await Pantalla.Espera(() => Ayudas.Bajo(crono).OfType<Label>().Any(l => l.Text == "0:00:01"));
-            await Ayudas.Toca(Ayudas.Bajo(crono).OfType<Image>().First(i => i.ClassId == "img_guardar"));
-            await Ayudas.Elige(await Ayudas.Lista("Producto"), "Pollo entero");
-            await Pantalla.Espera(() => Ayudas.Bajo(Pantalla.PaginaActual).OfType<Entry>().Any(e => e.Text == "Avícola del Vallès"));
+            await Ayudas.RellenaFechaHoraCronoYProducto(DateTime.Today.AddDays(10), new TimeSpan(7, 30, 0));
             await Ayudas.Guarda();
             await Ayudas.EsperaPagina<CapitulosEspor>();
 
@@ -183,19 +173,16 @@ namespace APP_MivaRia.Tests
             await Ayudas.EsperaPagina<CapitulosHoy>();
         }
 
-        // Menú de usuario > pasar a sin conexión; vuelve en PlanesHoy ya sin conexión.
-        static async Task PasaSinConexion()
-        {
-            await Ayudas.Toca(await Ayudas.PorClassId<Image>("img_usuari"));
-            await Ayudas.Pulsa(await Ayudas.PorClassId<Button>("btnOffline"));
-            await Pantalla.Espera(() => Variables.Conexion == E_Conexion.OFFLINE && Pantalla.Modales.Count == 0 && Pantalla.PaginaActual is PlanesHoy);
-        }
+        // Menú de usuario > pasar a sin conexión (o en línea); vuelve en PlanesHoy ya en ese modo.
+        static Task PasaSinConexion() => CambiaConexion("btnOffline", E_Conexion.OFFLINE);
 
-        static async Task PasaEnLinea()
+        static Task PasaEnLinea() => CambiaConexion("btnOnline", E_Conexion.ONLINE);
+
+        static async Task CambiaConexion(string boton, E_Conexion modo)
         {
             await Ayudas.Toca(await Ayudas.PorClassId<Image>("img_usuari"));
-            await Ayudas.Pulsa(await Ayudas.PorClassId<Button>("btnOnline"));
-            await Pantalla.Espera(() => Variables.Conexion == E_Conexion.ONLINE && Pantalla.Modales.Count == 0 && Pantalla.PaginaActual is PlanesHoy);
+            await Ayudas.Pulsa(await Ayudas.PorClassId<Button>(boton));
+            await Pantalla.Espera(() => Variables.Conexion == modo && Pantalla.Modales.Count == 0 && Pantalla.PaginaActual is PlanesHoy);
         }
     }
 }

@@ -27,21 +27,10 @@ namespace APP_MivaRia.Tests
             await Ayudas.Teclea("Peso lote A (kg)", "60");
             await Ayudas.Teclea("Peso lote B (kg)", "50");
             await Ayudas.ConTexto<Label>("110");
-            // Sin disposición no se abren los diálogos de fecha y hora: se fija lo que eligen.
             DateTime caducidad = DateTime.Today.AddDays(10);
-            var fecha = await Ayudas.Celda<DatePicker>("Fecha de caducidad");
-            await Pantalla.EnUI(() => fecha.Date = caducidad);
-            var hora = await Ayudas.Celda<TimePicker>("Hora de llegada");
-            await Pantalla.EnUI(() => hora.Time = new TimeSpan(7, 30, 0));
-            await Ayudas.Toca(await Ayudas.Celda<StackLayout>("Tiempo de descarga"));
-            var crono = await Ayudas.Vista<ModalCronometro>("modalcrono");
-            await Ayudas.Toca(Ayudas.Bajo(crono).OfType<Image>().First());
-            await Pantalla.Espera(() => Ayudas.Bajo(crono).OfType<Label>().Any(l => l.Text == "0:00:01"));
-            await Ayudas.Toca(Ayudas.Bajo(crono).OfType<Image>().First(i => i.ClassId == "img_guardar"));
-            await Ayudas.Elige(await Ayudas.Lista("Producto"), "Pollo entero");
+            await Ayudas.RellenaFechaHoraCronoYProducto(caducidad, new TimeSpan(7, 30, 0));
 
-            // El producto rellena su proveedor y el grid se repinta con lo ya puesto.
-            await Pantalla.Espera(() => Ayudas.Bajo(Pantalla.PaginaActual).OfType<Entry>().Any(e => e.Text == "Avícola del Vallès"));
+            // El producto rellenó su proveedor y el grid se repintó con lo ya puesto.
             Assert.Equal(caducidad, (await Ayudas.Celda<DatePicker>("Fecha de caducidad")).Date);
             Assert.Equal(new TimeSpan(7, 30, 0), (await Ayudas.Celda<TimePicker>("Hora de llegada")).Time);
             await Ayudas.ConTexto<Label>("0:00:01");
