@@ -3,7 +3,8 @@
 // Device.BeginInvokeOnMainThread and Device.StartTimer; the page on top gets Appearing and the one
 // it covers Disappearing (LoadApplication, push, pop, pop to root, modal push and pop); alerts and
 // action sheets are recorded and answered; an exception that reaches the UI thread's loop (an
-// async void handler, a timer) is recorded as the crash a device would show. Tests and the host
+// async void handler, a timer) is recorded as the crash a device would show; a URI handed to the
+// system to open (Xamarin.Essentials' Launcher) is recorded in the order opened. Tests and the host
 // example read the screen and act on it through this class, always on the UI thread.
 using System;
 using System.Collections.Concurrent;
@@ -47,6 +48,7 @@ namespace Xamarin.Forms.Platform.Android
         static readonly List<Alerta> alertas = new List<Alerta>();
         static readonly Queue<string> respuestas = new Queue<string>();
         static readonly List<Exception> fallos = new List<Exception>();
+        static readonly List<Uri> abiertos = new List<Uri>();
         static readonly ConditionalWeakTable<Element, object> preparados = new ConditionalWeakTable<Element, object>();
         static int generacion;
         static volatile bool mostrada;
@@ -147,6 +149,10 @@ namespace Xamarin.Forms.Platform.Android
 
         public static IReadOnlyList<Exception> Fallos { get { lock (cerrojo) return fallos.ToArray(); } }
 
+        public static IReadOnlyList<Uri> Abiertos { get { lock (cerrojo) return abiertos.ToArray(); } }
+
+        internal static void Abre(Uri uri) { lock (cerrojo) abiertos.Add(uri); }
+
         public static void EncolaRespuesta(string boton) { lock (cerrojo) respuestas.Enqueue(boton); }
 
         // Waits until the condition (evaluated on the UI thread) gives true or a non-null value. A
@@ -217,6 +223,7 @@ namespace Xamarin.Forms.Platform.Android
                 alertas.Clear();
                 respuestas.Clear();
                 fallos.Clear();
+                abiertos.Clear();
             }
         }
 

@@ -2,7 +2,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using APP_MivaRia.Clases;
 using APP_MivaRia.UserControls;
-using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
@@ -27,6 +26,10 @@ namespace APP_MivaRia.Tests
                 var fila = (StackLayout)(await Ayudas.ConTexto<Button>(texto)).Parent;
                 Assert.Equal(icono, ((FileImageSource)fila.Children.OfType<Image>().Single().Source).File);
             }
+
+            // El enlace llega al sistema con su URL.
+            await Ayudas.PulsaTexto("Plano de cámaras");
+            Assert.Equal("https://docs.app.example/mivaria/plano-camaras.png", (await Pantalla.Espera(() => Pantalla.Abiertos.SingleOrDefault())).AbsoluteUri);
             Assert.Empty(Pantalla.Fallos);
         }
 
@@ -48,10 +51,28 @@ namespace APP_MivaRia.Tests
             await Ayudas.ConTexto<Label>("Plan de control del agua");
             Assert.DoesNotContain("Procedimiento de limpieza", Pantalla.Describe());
 
-            // Fuera de un dispositivo, Launcher.OpenAsync lanza la excepción del propio paquete.
+            // El documento de la segunda fila llega al sistema con la URL de esa fila.
             await Ayudas.PulsaTexto("Plan de control de plagas");
-            for (int i = 0; i < 200 && Pantalla.Fallos.Count == 0; i++) await Task.Delay(50);
-            Assert.IsType<NotImplementedInReferenceAssemblyException>(Assert.Single(Pantalla.Fallos));
+            Assert.Equal("https://docs.app.example/appcc/plagas.pdf", (await Pantalla.Espera(() => Pantalla.Abiertos.SingleOrDefault())).AbsoluteUri);
+            Assert.Empty(Pantalla.Alertas);
+            Assert.Empty(Pantalla.Fallos);
+        }
+
+        [Fact]
+        public async Task SinConexionElDocumentoSeAbreTrasElAviso()
+        {
+            await using var ws = await Servidor.Arranca();
+            await Ayudas.ArrancaApp();
+            await Ayudas.Entra();
+            await OfflineTests.PasaSinConexion();
+
+            await Ayudas.PulsaTexto(Utils.Mensaje("T_Documentacion"));
+            await Ayudas.PulsaTexto("Fichas técnicas");
+            await Ayudas.PulsaTexto("Proveedores");
+            await Ayudas.PulsaTexto("Ficha Químicas del Sol");
+            Assert.Equal("https://docs.app.example/fichas/quimicas.xlsx", (await Pantalla.Espera(() => Pantalla.Abiertos.SingleOrDefault())).AbsoluteUri);
+            Assert.Equal(Utils.Mensaje("I_AvisoDocumentoOFFLINE"), Pantalla.Alertas.Last().Mensaje);
+            Assert.Empty(Pantalla.Fallos);
         }
     }
 }

@@ -174,7 +174,7 @@ namespace APP_MivaRia.Tests
         }
 
         // Menú de usuario > pasar a sin conexión (o en línea); vuelve en PlanesHoy ya en ese modo.
-        static Task PasaSinConexion() => CambiaConexion("btnOffline", E_Conexion.OFFLINE);
+        internal static Task PasaSinConexion() => CambiaConexion("btnOffline", E_Conexion.OFFLINE);
 
         static Task PasaEnLinea() => CambiaConexion("btnOnline", E_Conexion.ONLINE);
 
