@@ -32,11 +32,6 @@ namespace Java.Util
         public string Language { get; }
         public override string ToString() => Language;
         public static Locale Default { get; set; } = new Locale("en");
-        public static void SetDefault(Category category, Locale locale) => Default = locale;
-        public sealed class Category
-        {
-            public static Category Display { get; } = new Category();
-        }
     }
 }
 
@@ -81,7 +76,6 @@ namespace Android.Content
         public Resources Resources { get; } = new Resources();
         public Views.InputMethods.InputMethodManager InputMethodManager { get; } = new Views.InputMethods.InputMethodManager();
         public object GetSystemService(string name) => name == InputMethodService ? InputMethodManager : null;
-        public Context CreateConfigurationContext(Configuration config) => this;
     }
 
     public sealed class DialogKeyEventArgs : EventArgs { }

@@ -65,17 +65,16 @@ namespace APP_MivaRia.Droid.Resources
             {
                 // Android 20 and lower 
 
-                // set the locale for display stuff
-                Java.Util.Locale.SetDefault(Java.Util.Locale.Category.Display, _locale);
+                // set the default locale (Locale.setDefault(Category, ...) only exists from API 24)
+                Java.Util.Locale.Default = _locale;
 
                 // set the configuration locale
                 config.SetLocale(_locale);
 
                 config.SetLayoutDirection(_locale);
 
-                // The returned context is discarded, so this branch does not change the resources
-                // in use.
-                context.CreateConfigurationContext(config);
+                // Updates the current Resources in place, as in the branch above.
+                context.Resources.UpdateConfiguration(config, context.Resources.DisplayMetrics);
 
                 
             }

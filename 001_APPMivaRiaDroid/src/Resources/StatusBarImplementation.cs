@@ -12,7 +12,7 @@ namespace APP_MivaRia.Droid.Resources
     public class StatusBarImplementation : IStatusBar
     {
         /// <summary>
-        /// Holds the flags from the last hide; before any hide it is zero.
+        /// Holds the flags from the last hide, less Fullscreen; before any hide it is zero.
         /// </summary>
         WindowManagerFlags _originalFlags;
 
@@ -25,9 +25,9 @@ namespace APP_MivaRia.Droid.Resources
             var activity = (Android.App.Activity)Forms.Context;
             WindowManagerLayoutParams attrs = activity.Window.Attributes;
 
-            // A second hide without a show overwrites this with flags that already include
-            // Fullscreen, so the status bar stays hidden after show.
-            _originalFlags = attrs.Flags;
+            // Saved without Fullscreen, so that a second hide without a show still lets show
+            // bring the status bar back.
+            _originalFlags = attrs.Flags & ~WindowManagerFlags.Fullscreen;
             attrs.Flags |= WindowManagerFlags.Fullscreen;
 
             activity.Window.Attributes = attrs;
