@@ -189,7 +189,10 @@ namespace APP_MivaRia
                 sImagen = cParametresInc.Registre.sImagen;
             }
             else
+            {
                 ImgIncidencia.IsVisible = false;
+                sImagen = "";
+            }
         }
 
         /// <summary>
@@ -206,6 +209,7 @@ namespace APP_MivaRia
             if (await Utils.CargaDatosIncidencia(cParametresInc.Plan.Codigo, cParametresInc.Capitulo.Codigo, cItemTMP, cParametresInc.TipoCap))
             {
                 lPickerTipoInc = new List<Cls_IntCodigo_Descripcion>();
+                cmbTipoIncidencia.ClearList();
                 foreach (var x in Variables.cDatosInciencia.TipoIncidencia)
                 {
                     lPickerTipoInc.Add(new Cls_IntCodigo_Descripcion()
@@ -216,6 +220,7 @@ namespace APP_MivaRia
                     cmbTipoIncidencia.Add(x.Descripcion, x.Codigo.ToString());
                 }
                 lPickerTipoAcc = new List<Cls_IntCodigo_Descripcion>();
+                cmbAccionCorrectora.ClearList();
                 foreach (var x in Variables.cDatosInciencia.AccionCorrectora)
                 {
                     lPickerTipoAcc.Add(new Cls_IntCodigo_Descripcion()
@@ -276,6 +281,8 @@ namespace APP_MivaRia
                             modalCargando.IsVisible = false;
                             popup_info.IsVisible = true;
                         }
+                        else
+                            modalCargando.IsVisible = false;
                         break;
                     case "ImgGuardar":
                     case "StackGuardar":

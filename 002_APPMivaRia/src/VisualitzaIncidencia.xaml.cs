@@ -230,6 +230,7 @@ namespace APP_MivaRia
                             {
                                 this.modalCargando.IsVisible = true;
                                 //Actualitzem la incidencia
+                                Incidencia.Inc_Obs2 = this.txtObservaciones.Text;
                                 Incidencia.Pla_Cod = oPlan.Codigo; Incidencia.Cap_Cod = oCapitulo.Codigo;
                                 if (await Utils.GuardaIncidencia(Incidencia, "M"))
                                 {

@@ -68,6 +68,44 @@ namespace APP_MivaRia.Tests
         }
 
         [Fact]
+        public async Task LaSegundaIncidenciaEnColaNoHeredaLaFotoNiRepiteLasOpciones()
+        {
+            await using var ws = await Servidor.Arranca();
+            await Ayudas.ArrancaApp();
+            await Ayudas.Entra();
+            Ayudas.Foto();
+            await Ayudas.PulsaTexto(Utils.Mensaje("T_tareas_espo"));
+            await Ayudas.PulsaTexto("Registros esporádicos");
+            await Ayudas.PulsaTexto("Recepción de materias primas");
+            await Ayudas.EsperaPagina<MenuRegistre>();
+
+            // 60 y 100: el total (160) y la diferencia (-40) salen de rango y abren dos incidencias en cola.
+            await Ayudas.Teclea("Peso lote A (kg)", "60");
+            await Ayudas.Teclea("Peso lote B (kg)", "100");
+            await Ayudas.EsperaPagina<Incidencias>();
+            await Ayudas.ConTexto<Label>("Peso total (kg)");
+            await Ayudas.Toca(await Ayudas.PorClassId<StackLayout>("StackFoto"));
+            await Responde("T_Camara");
+            await Ayudas.RegistraIncidencia("Producto no conforme", "Rechazar la mercancía");
+
+            // La segunda, sin foto: cada opción una vez, y guardada no lleva la foto de la primera.
+            await Ayudas.ConTexto<Label>("Diferencia A - B (kg)");
+            await Pantalla.Espera(() => !Pantalla.PaginaActual.FindByName<View>("modalCargando").IsVisible);
+            await Ayudas.Toca(await Ayudas.Vista<CustomControlPicker>("cmbTipoIncidencia"));
+            await Ayudas.EsperaPagina<ModalSeleccionaPage>();
+            await Ayudas.ConTexto<Label>("Otros");
+            Assert.Single(await Pantalla.EnUI(() => Vistas<Label>().Where(l => l.Text == "Otros").ToList()));
+            await Ayudas.PulsaTexto("Otros");
+            await Ayudas.RegistraIncidencia("Otros", "Desechar el producto");
+            await Ayudas.EsperaPagina<MenuRegistre>();
+            await Ayudas.Toca(await Ayudas.Celda<StackLayout>("Diferencia A - B (kg)"));
+            await Ayudas.EsperaPagina<Incidencias>();
+            await Pantalla.Espera(() => !Pantalla.PaginaActual.FindByName<View>("modalCargando").IsVisible);
+            Assert.False(await Pantalla.EnUI(() => Pantalla.PaginaActual.FindByName<Image>("ImgIncidencia").IsVisible));
+            Assert.Empty(Pantalla.Fallos);
+        }
+
+        [Fact]
         public async Task GuardarLaIncidenciaSinAccionCorrectoraAvisaYSeQueda()
         {
             await using var ws = await Inicia();
