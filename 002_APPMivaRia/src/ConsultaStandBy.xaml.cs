@@ -198,8 +198,8 @@ namespace APP_MivaRia
                 iColumna++;
             }
             iNumFila++;
-            // The separator spans every column. Its span is one wider than the number of labels.
-            this.grdStandBy.Children.Add(Utils.CreaFrameSeparador(2, System.Drawing.Color.Black), 0, iColumna + 1, iNumFila, iNumFila + 1);
+            // The separator spans every column, one per label.
+            this.grdStandBy.Children.Add(Utils.CreaFrameSeparador(2, System.Drawing.Color.Black), 0, iColumna, iNumFila, iNumFila + 1);
             iNumFila++;
             iCount++;
         }
@@ -226,7 +226,7 @@ namespace APP_MivaRia
                 iColumna++;
             }
             iNumFila++;
-            this.grdStandBy.Children.Add(Utils.CreaFrameSeparador(1, System.Drawing.Color.LightGray), 0, iColumna + 1, iNumFila, iNumFila + 1);
+            this.grdStandBy.Children.Add(Utils.CreaFrameSeparador(1, System.Drawing.Color.LightGray), 0, iColumna, iNumFila, iNumFila + 1);
             iNumFila++;
             iCount++;
         }

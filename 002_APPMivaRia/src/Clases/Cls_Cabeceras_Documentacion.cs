@@ -13,12 +13,11 @@ namespace APP_MivaRia.Clases
         public string Apartat_Cod { get; set; }
 
         /// <summary>
-        /// Keeps reference-based hashing, so equal headers can hash differently and hash-based
-        /// lookups may miss them.
+        /// Hashes Valor, the same field Equals compares, so equal headers hash alike.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return Valor == null ? 0 : Valor.GetHashCode();
         }
         /// <summary>
         /// Two headers count as equal when their Valor matches, whatever their plan, chapter or
