@@ -131,7 +131,29 @@ namespace APP_MivaRia.Tests
             await Ayudas.EsperaPagina<ConsultaIncidenciasReg>();
             // La del SQLite: la registrada hoy sin conexión.
             await Pantalla.Espera(() => Ayudas.Bajo(Pantalla.PaginaActual).OfType<Label>().Any(l => l.Text?.StartsWith(DateTime.Now.ToString("dd/MM/yyyy ")) == true && l.Text.EndsWith(" Cámaras frigoríficas (Control de temperaturas y limpieza)")));
+            // Un periodo que acaba antes de hoy no la muestra.
+            var ini = await Ayudas.Vista<DatePicker>("datepickerFechaIni");
+            var fin = await Ayudas.Vista<DatePicker>("datepickerFechaFin");
+            await Pantalla.EnUI(() => fin.Date = ini.Date.AddDays(1));
+            await Pantalla.Espera(() => !Ayudas.Bajo(Pantalla.PaginaActual).OfType<Label>().Any(l => l.IsVisible && l.Text?.EndsWith(" Cámaras frigoríficas (Control de temperaturas y limpieza)") == true));
             Assert.Empty(Pantalla.Fallos);
+        }
+
+        [Fact]
+        public async Task SiElServidorRechazaLaSubidaDeUnTipoSeSigueSinConexionConLoRegistrado()
+        {
+            var ws = await Servidor.Arranca();
+            await Registra31SinConexion();
+            // Un servidor nuevo no conoce el token: rechaza la subida del 31; los demás tipos no tienen nada que subir.
+            await ws.DisposeAsync();
+            await using var nuevo = await Servidor.Arranca();
+
+            await Ayudas.Toca(await Ayudas.PorClassId<Image>("img_usuari"));
+            await Ayudas.Pulsa(await Ayudas.PorClassId<Button>("btnOnline"));
+
+            await Ayudas.EsperaAlerta(Utils.Mensaje("E_INFOHeaderCambioCon"));
+            Assert.Equal(E_Conexion.OFFLINE, Variables.Conexion);
+            Assert.NotEmpty(await new ConexionSQLite().DevuelveItemSQL("SELECT * FROM Cls_Item WHERE Cap_Cod = '101' AND ValorContingut <> ''"));
         }
 
         [Fact]

@@ -43,6 +43,17 @@ namespace APP_MivaRia.Tests
         }
 
         [Fact]
+        public async Task UnaClaveConAmpersandYMasEntra()
+        {
+            await using var ws = await Servidor.Arranca();
+            await Ayudas.ArrancaApp();
+            await Ayudas.Entra("usuario2", "clave&2+");
+
+            Assert.Equal("usuario2", Variables.cUsuario.UsuarioCod);
+            Assert.Empty(Pantalla.Alertas);
+        }
+
+        [Fact]
         public async Task ConUnCampoVacioNoSeEnviaNada()
         {
             // Sin servidor: cualquier envío acabaría en la alerta de error de conexión.

@@ -73,6 +73,8 @@ namespace APP_MivaRia.Clases
                     cRet.RESP_Status = -998; // La respuesta del Web Service no es correcta.
                     cRet.RESP_Desc = Mensaje("E_ErrorWebService") + "INFO:" + response.ReasonPhrase;
                 }
+                response.Dispose();
+                client.Dispose();
             }
             catch(Exception e)
             {
@@ -230,13 +232,13 @@ namespace APP_MivaRia.Clases
             Cls_Retorno_CAMPO_STRING cRet = new Cls_Retorno_CAMPO_STRING();
 
             string metodo = "WS_LOGIN"; // La llamada 
-            // The service credentials go first, then the values the user typed. None of the values
-            // are URL-encoded.
+            // The service credentials go first, then the values the user typed, URL-encoded so
+            // that '&', '+', '=' or '%' reach the service as typed.
             string strParam = "UserWS=" + Variables.UserWS;
             strParam = strParam + "&PassWS=" + Variables.PassWS;
-            strParam = strParam + "&UcsTcsAPP=" + UcsTcsAPP;
-            strParam = strParam + "&UserAPP=" + UserAPP;
-            strParam = strParam + "&PassAPP=" + PassAPP;
+            strParam = strParam + "&UcsTcsAPP=" + System.Web.HttpUtility.UrlEncode(UcsTcsAPP);
+            strParam = strParam + "&UserAPP=" + System.Web.HttpUtility.UrlEncode(UserAPP);
+            strParam = strParam + "&PassAPP=" + System.Web.HttpUtility.UrlEncode(PassAPP);
             cRet = await Utils.LlamarWS_Cls_Retorno_CAMPO_STRING(metodo, strParam);
 
             Variables.RESP_Status = cRet.RESP_Status;
@@ -1992,8 +1994,8 @@ namespace APP_MivaRia.Clases
             return bRet;
         }
         /// <summary>
-        /// Downloads the general info table and saves it to SQLite. A failed insert returns false,
-        /// but RESP_* still holds the web service's status.
+        /// Downloads the general info table and saves it to SQLite. A failed insert returns false
+        /// and leaves its error in RESP_*.
         /// </summary>
         public static async Task<bool> DevuelveTablaInfogen()
         {
@@ -2017,6 +2019,11 @@ namespace APP_MivaRia.Clases
                 if (cRetSql.RESP_Status == 0)
                 {
                     bRet = true;
+                }
+                else
+                {
+                    Variables.RESP_Status = cRetSql.RESP_Status;
+                    Variables.RESP_Desc = cRetSql.RESP_Desc;
                 }
             }
 
@@ -2377,10 +2384,13 @@ namespace APP_MivaRia.Clases
                     barraProgreso.CargaSecundariaRealizada();
                     cRet = await SQLITEOFFLINEStandBy(barraProgreso, sPlanescapitulos);
 
-                    // The result of SQLITEOFFLINEStandBy is replaced by Variables.RESP_*. This
-                    // means an SQLite insert error from that step is not passed on.
-                    cRet.RESP_Status = Variables.RESP_Status;
-                    cRet.RESP_Desc = Variables.RESP_Desc;
+                    // Variables.RESP_* only replaces a successful result, so an SQLite insert
+                    // error from that step is passed on.
+                    if (cRet.RESP_Status == 0)
+                    {
+                        cRet.RESP_Status = Variables.RESP_Status;
+                        cRet.RESP_Desc = Variables.RESP_Desc;
+                    }
                 }
             }
             
@@ -2446,8 +2456,8 @@ namespace APP_MivaRia.Clases
             barraProgreso.subtitulo = Mensaje("I_Cargando") + " " + Mensaje("T_incidencias");
             if (await OFFLINECargaDatosIncidencia())
             {
-                // The insert's result is ignored, so only a download failure stops the switch.
-                await UtilsSQLite.InsertaParametrosIncidencia(Variables.cDatosInciencia);
+                // A failed download or insert stops the switch.
+                cRet = await UtilsSQLite.InsertaParametrosIncidencia(Variables.cDatosInciencia);
             }
             else
             {
@@ -2463,8 +2473,8 @@ namespace APP_MivaRia.Clases
             barraProgreso.subtitulo = Mensaje("I_Cargando") + " " + Mensaje("T_Ayudas");
             if (await OFFLINECargaAyudaItem())
             {
-                // The insert's result is ignored, as in SQLITEOFFLINEDatosIncidencia.
-                await UtilsSQLite.InsertaAyudaItems(Variables.lAyudaItems);
+                // As in SQLITEOFFLINEDatosIncidencia, a failed insert stops the switch.
+                cRet = await UtilsSQLite.InsertaAyudaItems(Variables.lAyudaItems);
             }
             else
             {
@@ -2714,16 +2724,20 @@ namespace APP_MivaRia.Clases
         /// the service accepted some items and rejected others. In that case Valor holds one result
         /// per item: accepted items are deleted from SQLite, and rejected ones are gathered to show
         /// to the user. Status -999 means the connection was lost, and the remaining types are
-        /// skipped. Any other status moves on to the next type.
+        /// skipped. Any other status moves on to the next type, but an error among them is still
+        /// returned at the end, so the user stays offline.
         /// </summary>
         public static async Task<ElementosSQLite.Cls_RetornoString_SQLite> SQLITEONLINEGuardaitems(UserControls.CustomProgressBar barraProgreso)
         {
             List<APP_MivaRia.Objetos.Cls_ResultatsOFFON> listaResults = new List<APP_MivaRia.Objetos.Cls_ResultatsOFFON>();
             ElementosSQLite.Cls_RetornoString_SQLite cRet = new ElementosSQLite.Cls_RetornoString_SQLite();
-            // 6 is lower than the 8 upload steps below, which each mark one secondary step.
-            barraProgreso.NumeroCargasSecundarias = 6;
+            // One secondary step for each upload below: types 30 to 37, then stand-by.
+            barraProgreso.NumeroCargasSecundarias = 9;
 
             bool bSigue = true;
+            // Error de un tipo anterior, que no deben tapar los estados de los siguientes
+            int iStatusError = 0;
+            string sDescError = "";
             barraProgreso.subtitulo = Mensaje("T_Guardant") + " " + Mensaje("T_items");
 
             //carga los items de los tipos de capitulo 
@@ -2751,6 +2765,11 @@ namespace APP_MivaRia.Clases
             {
                 bSigue = false;
             }
+            else if (cRet.RESP_Status != 0 && cRet.RESP_Status != 99)
+            {
+                iStatusError = cRet.RESP_Status;
+                sDescError = cRet.RESP_Desc;
+            }
 
             //Masterplan inspeccion sensorial - 31
             if (bSigue)
@@ -2776,6 +2795,11 @@ namespace APP_MivaRia.Clases
                 else if (cRet.RESP_Status == -999)
                 {
                     bSigue = false;
+                }
+                else if (cRet.RESP_Status != 0 && cRet.RESP_Status != 99)
+                {
+                    iStatusError = cRet.RESP_Status;
+                    sDescError = cRet.RESP_Desc;
                 }
             }
 
@@ -2804,6 +2828,11 @@ namespace APP_MivaRia.Clases
                 {
                     bSigue = false;
                 }
+                else if (cRet.RESP_Status != 0 && cRet.RESP_Status != 99)
+                {
+                    iStatusError = cRet.RESP_Status;
+                    sDescError = cRet.RESP_Desc;
+                }
             }
 
             //Masterplan vigilancia general congelado - 33
@@ -2830,6 +2859,11 @@ namespace APP_MivaRia.Clases
                 else if (cRet.RESP_Status == -999)
                 {
                     bSigue = false;
+                }
+                else if (cRet.RESP_Status != 0 && cRet.RESP_Status != 99)
+                {
+                    iStatusError = cRet.RESP_Status;
+                    sDescError = cRet.RESP_Desc;
                 }
             }
 
@@ -2858,6 +2892,11 @@ namespace APP_MivaRia.Clases
                 {
                     bSigue = false;
                 }
+                else if (cRet.RESP_Status != 0 && cRet.RESP_Status != 99)
+                {
+                    iStatusError = cRet.RESP_Status;
+                    sDescError = cRet.RESP_Desc;
+                }
             }
 
             //Tareas periodicos - 35
@@ -2884,6 +2923,11 @@ namespace APP_MivaRia.Clases
                 else if (cRet.RESP_Status == -999)
                 {
                     bSigue = false;
+                }
+                else if (cRet.RESP_Status != 0 && cRet.RESP_Status != 99)
+                {
+                    iStatusError = cRet.RESP_Status;
+                    sDescError = cRet.RESP_Desc;
                 }
             }
 
@@ -2912,6 +2956,11 @@ namespace APP_MivaRia.Clases
                 {
                     bSigue = false;
                 }
+                else if (cRet.RESP_Status != 0 && cRet.RESP_Status != 99)
+                {
+                    iStatusError = cRet.RESP_Status;
+                    sDescError = cRet.RESP_Desc;
+                }
             }
 
             //Tareas esporadicas Plan de Limpieza (Agendamento) - 37
@@ -2938,6 +2987,11 @@ namespace APP_MivaRia.Clases
                 else if (cRet.RESP_Status == -999)
                 {
                     bSigue = false;
+                }
+                else if (cRet.RESP_Status != 0 && cRet.RESP_Status != 99)
+                {
+                    iStatusError = cRet.RESP_Status;
+                    sDescError = cRet.RESP_Desc;
                 }
             }
 
@@ -2967,6 +3021,11 @@ namespace APP_MivaRia.Clases
                 {
                     bSigue = false;
                 }
+                else if (cRet.RESP_Status != 0 && cRet.RESP_Status != 99)
+                {
+                    iStatusError = cRet.RESP_Status;
+                    sDescError = cRet.RESP_Desc;
+                }
             }
 
             //Abrimos popup avisando que items no se han guardado
@@ -2982,6 +3041,11 @@ namespace APP_MivaRia.Clases
                     cRet.RESP_Desc = "Canvi refusat";
                 }
                 else { cRet.RESP_Status = 0; }
+            }
+            if (iStatusError != 0 && (cRet.RESP_Status == 0 || cRet.RESP_Status == 99))
+            {
+                cRet.RESP_Status = iStatusError;
+                cRet.RESP_Desc = sDescError;
             }
 
             return cRet;
@@ -3528,6 +3592,7 @@ namespace APP_MivaRia.Clases
                                             {
                                                 sValor = sValor + "^" + sValores[2];
                                             }
+                                            item.ValorContingut = sValor;
                                         }
                                         else
                                         {
@@ -4368,7 +4433,11 @@ namespace APP_MivaRia.Clases
         {
             // The four spaces between the date and the time are part of the stored value.
             lbl.Text = DateTime.Now.ToString("dd/MM/yyyy    HH:mm:ss");
-            Variables.lRegistrosCapitulo[int.Parse(lbl.ClassId)].ValorContingut = lbl.Text;
+            // Como en OnTimerTick: la lista puede haberse cambiado con el temporizador en marcha
+            if (Variables.lRegistrosCapitulo.Count > int.Parse(lbl.ClassId))
+            {
+                Variables.lRegistrosCapitulo[int.Parse(lbl.ClassId)].ValorContingut = lbl.Text;
+            }
             if (pPaginaRetorno.GetType() == typeof(MenuRegistre))
             {
                 ((MenuRegistre)pPaginaRetorno).OperaLooping();

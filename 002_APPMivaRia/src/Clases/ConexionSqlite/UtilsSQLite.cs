@@ -831,8 +831,17 @@ namespace APP_MivaRia.Clases.ConexionSqlite
 
                 Variables.ConIncRetorno.ListaIncidencias = new List<Cls_ConsultaIncidencia>();
 
+                // Con fechas, solo las incidencias del periodo; sin ellas (vacías), todas
+                DateTime dIni, dFin, dItem;
+                bool bPeriodo = DateTime.TryParseExact(fechaIni, Variables.formatofechahora, null, System.Globalization.DateTimeStyles.None, out dIni) &
+                    DateTime.TryParseExact(fechaFin, Variables.formatofechahora, null, System.Globalization.DateTimeStyles.None, out dFin);
+
                 foreach (Cls_Item item in lItems)
                 {
+                    if (bPeriodo && DateTime.TryParseExact(item.FechaAlta, Variables.formatofechahora, null, System.Globalization.DateTimeStyles.None, out dItem) && (dItem < dIni || dItem > dFin))
+                    {
+                        continue;
+                    }
                     inciTmp = new Cls_ConsultaIncidencia
                     {
                         Pla_Cod = item.Pla_Cod,
@@ -863,7 +872,7 @@ namespace APP_MivaRia.Clases.ConexionSqlite
                     if (lTipos.Count > 0) { inciTmp.TipoInc_Desc = lTipos[0].Descripcion; }
                     IList<Cls_AccionCorrectora> lAccCorr = await conexionBBDD.DevuelveTipoAccionCorrectora("SELECT * FROM Cls_AccionCorrectora WHERE Codigo =  " + item.Incidencia_Accion.ToString());
                     if (lAccCorr.Count > 0) { inciTmp.Ac_Desc = lAccCorr[0].Descripcion; }
-                    IList<Cls_TareasCapitulos> lCaps = await conexionBBDD.DevuelveCapitulosConsulta("SELECT * FROM Cls_TareasCapitulos WHERE Cap_Cod =  '" + EscapaSQL(item.Cap_Cod, "'") + "'");
+                    IList<Cls_TareasCapitulos> lCaps = await conexionBBDD.DevuelveCapitulosConsulta("SELECT * FROM Cls_TareasCapitulos WHERE Cap_Cod =  '" + EscapaSQL(item.Cap_Cod, "'") + "' AND Pla_Cod = '" + EscapaSQL(item.Pla_Cod, "'") + "'");
                     if (lCaps.Count > 0) { inciTmp.Cap_Desc = lCaps[0].Cap_Desc; }
                     IList<Cls_TareasPlanes> lPlanes = await conexionBBDD.DevuelvePlanesConsulta("SELECT * FROM Cls_TareasPlanes WHERE Pla_Cod =  '" + EscapaSQL(item.Pla_Cod, "'") + "'");
                     if (lPlanes.Count > 0) { inciTmp.Pla_Desc = lPlanes[0].Pla_Desc; }
@@ -1142,6 +1151,9 @@ namespace APP_MivaRia.Clases.ConexionSqlite
                 // not listed, leaves 0.
                 switch (iTipoCap)
                 {
+                    case 30:
+                        sTipoTarea = "HOY";
+                        break;
                     case 31:
                     case 32:
                         numItemsModificats = numliniesmodificades;
