@@ -47,9 +47,9 @@ namespace APP_MivaRia.Tests
         {
             await using var ws = await Servidor.Arranca();
             await Ayudas.ArrancaApp();
-            await Ayudas.Entra("usuario2", "clave&2+");
+            await Ayudas.Entra("usuario3", "clave&3+");
 
-            Assert.Equal("usuario2", Variables.cUsuario.UsuarioCod);
+            Assert.Equal("usuario3", Variables.cUsuario.UsuarioCod);
             Assert.Empty(Pantalla.Alertas);
         }
 
