@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -1302,7 +1303,7 @@ namespace APP_MivaRia
             {
                 // The single & evaluates both sides, so ans must not be null here; any record of
                 // type "D" named in the formula switches the whole formula into date mode.
-                if (item.Tipo.Equals("D") & ans.Contains("#" + item.Item_Cod.ToString()))
+                if (item.Tipo.Equals("D") & Regex.IsMatch(ans, "#" + item.Item_Cod.ToString() + @"(?!\d)"))
                 {
                     bExisteix = true;
                     break;
@@ -1314,7 +1315,7 @@ namespace APP_MivaRia
                 //Comprobar si es una operacion de porcentaje
                 foreach (Cls_Item item in Variables.lRegistrosCapitulo)
                 {
-                    if (item.Tipo.Equals("Z") & ans.Contains("#" + item.Item_Cod.ToString()))
+                    if (item.Tipo.Equals("Z") & Regex.IsMatch(ans, "#" + item.Item_Cod.ToString() + @"(?!\d)"))
                     {
                         bExisteix2 = true;
                         break;
@@ -1376,7 +1377,7 @@ namespace APP_MivaRia
                                             }
                                             else
                                             {
-                                                sResult = tsDif.TotalHours.ToString("00") + ":" + tsDif.Minutes.ToString("00") + ":" + tsDif.Seconds.ToString("00");
+                                                sResult = Math.Truncate(tsDif.TotalHours).ToString("00") + ":" + tsDif.Minutes.ToString("00") + ":" + tsDif.Seconds.ToString("00");
                                             }
                                             break;
                                     }
@@ -1409,7 +1410,7 @@ namespace APP_MivaRia
                                             }
                                             else
                                             {
-                                                sResult = tsDif.TotalHours.ToString("00") + ":" + tsDif.Minutes.ToString("00") + ":" + tsDif.Seconds.ToString("00");
+                                                sResult = Math.Truncate(tsDif.TotalHours).ToString("00") + ":" + tsDif.Minutes.ToString("00") + ":" + tsDif.Seconds.ToString("00");
                                             }
                                             break;
                                     }
@@ -1477,29 +1478,36 @@ namespace APP_MivaRia
             {
                 //Operaciones Numericas
                 result = ans.Split(' ');
-                // Each "#code" is replaced by that record's value. The loop stops at the first
-                // empty value, so any reference left unreplaced keeps its "#" and produces an
-                // empty result.
+                // Each "#code" (not followed by another digit, so #1 leaves #12 alone) is replaced
+                // by that record's value. Empty values are skipped, so any reference left
+                // unreplaced keeps its "#" and produces an empty result.
                 foreach (Cls_Item item in Variables.lRegistrosCapitulo)
                 {
-                    if (item.ValorContingut == "") { break; }
-                    ans = ans.Replace("#" + item.Item_Cod.ToString(), item.ValorContingut);
+                    if (item.ValorContingut == "") { continue; }
+                    ans = Regex.Replace(ans, "#" + item.Item_Cod.ToString() + @"(?!\d)", m => item.ValorContingut);
                 }
                 // A formula is evaluated only once every reference has been substituted.
                 if (!ans.Contains("#"))
                 {
-                    // Commas become dots so DataTable.Compute can read decimal values; the
-                    // expression syntax is DataColumn's.
-                    double dblResult = Evaluar(ans.Replace(",", "."));
-                    // Non-integral results are rounded to two decimals, e.g. 7.456 becomes "7.46";
-                    // whole numbers are printed without decimals.
-                    if (dblResult != Math.Floor(dblResult))
+                    try
                     {
-                        sResult = Math.Round(Convert.ToDecimal(dblResult), 2).ToString();
+                        // Commas become dots so DataTable.Compute can read decimal values; the
+                        // expression syntax is DataColumn's.
+                        double dblResult = Evaluar(ans.Replace(",", "."));
+                        // Non-integral results are rounded to two decimals, e.g. 7.456 becomes "7.46";
+                        // whole numbers are printed without decimals.
+                        if (dblResult != Math.Floor(dblResult))
+                        {
+                            sResult = Math.Round(Convert.ToDecimal(dblResult), 2).ToString();
+                        }
+                        else
+                        {
+                            sResult = dblResult.ToString();
+                        }
                     }
-                    else
+                    catch (Exception ex)
                     {
-                        sResult = dblResult.ToString();
+                        sResult = "";
                     }
                 }
                 else

@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -120,7 +121,7 @@ namespace APP_MivaRia
                 
                 // A step number of -1 marks a calculated operation row. Lower step numbers are
                 // earlier steps shown read-only, and an equal one is the current editable step.
-                // Later steps are not drawn.
+                // Later steps are not drawn, but keep their index (iCount).
                 if (item.iNumPaso == -1)
                 {
                     if (bOperaciones == false)
@@ -141,6 +142,10 @@ namespace APP_MivaRia
                 else if (item.iNumPaso == Variables.iFaseActual)
                 {
                     InsertaFila(item.Valor, item.ValorContingut, item.Tipo, 1);
+                }
+                else
+                {
+                    iCount++;
                 }
             }
             if (bOperaciones)
@@ -580,7 +585,7 @@ namespace APP_MivaRia
                 // A date-type item referenced in the operation selects the date/time subtraction
                 // path. It wins over the percentage path, which is only looked for when no date is
                 // referenced.
-                if(item.Tipo.Equals("D") & sOperacion.Contains("#"+item.Item_Cod.ToString()))
+                if(item.Tipo.Equals("D") & Regex.IsMatch(sOperacion, "#"+item.Item_Cod.ToString()+@"(?!\d)"))
                 {
                     bHayRestaFecha = true;
                     break;
@@ -590,7 +595,7 @@ namespace APP_MivaRia
             {
                 foreach (Cls_Item item in Variables.lRegistrosCapitulo)
                 {
-                    if (item.Tipo.Equals("Z") & sOperacion.Contains("#" + item.Item_Cod.ToString()))
+                    if (item.Tipo.Equals("Z") & Regex.IsMatch(sOperacion, "#" + item.Item_Cod.ToString() + @"(?!\d)"))
                     {
                         bHayPorcentaje = true;
                         break;
@@ -728,32 +733,39 @@ namespace APP_MivaRia
 
             
                 numeros = sOperacion.Split(' ');//separa los numeros de los signos
-                //primero arreglamos la operación, sustituimos los números por resultados
+                //primero arreglamos la operación, sustituimos los números por resultados (#1 no toca #12)
                 foreach (Cls_Item item in Variables.lRegistrosCapitulo)
                 {
                     if (item.ValorContingut != "")
                     {
-                        sOpArreglada = sOpArreglada.Replace("#"+item.Item_Cod.ToString(),item.ValorContingut);
+                        sOpArreglada = Regex.Replace(sOpArreglada, "#"+item.Item_Cod.ToString()+@"(?!\d)", m => item.ValorContingut);
                     }
-                    else//si alguno no tiene valor. partimos del supuesto que todas se habran rellenado. si falta uno, no puede calcular...
+                    else//si alguno no tiene valor, su referencia queda con # y no se calcula
                     {
-                        break;
+                        continue;
                     }
                 }
                 //ahora comprobamos que haya opercionado todos los numeros.
                 if (!sOpArreglada.Contains("#"))
                 {
-                    //evaluamos, en este caso, para q la coma se convierta en punto
-                    numConvertido = Evaluar(sOpArreglada.Replace(",","."));
-                    // Whole numbers are printed as they are. Fractions are rounded to two
-                    // decimals, so 7.456 gives 7.46.
-                    if (numConvertido != Math.Floor(numConvertido))
+                    try
                     {
-                        sResult = Decimal.Round(Convert.ToDecimal(numConvertido), 2).ToString();
+                        //evaluamos, en este caso, para q la coma se convierta en punto
+                        numConvertido = Evaluar(sOpArreglada.Replace(",","."));
+                        // Whole numbers are printed as they are. Fractions are rounded to two
+                        // decimals, so 7.456 gives 7.46.
+                        if (numConvertido != Math.Floor(numConvertido))
+                        {
+                            sResult = Decimal.Round(Convert.ToDecimal(numConvertido), 2).ToString();
+                        }
+                        else
+                        {
+                            sResult = numConvertido.ToString();
+                        }
                     }
-                    else
+                    catch (Exception)
                     {
-                        sResult = numConvertido.ToString();
+                        sResult = "";
                     }
                     
                 }
@@ -1596,8 +1608,8 @@ namespace APP_MivaRia
                 }
             }
 
-            // When no photo is obtained, an empty document object is returned, not null.
-            return cDocAdj;
+            // When no photo is obtained, null is returned, so the caller leaves the stored value.
+            return file == null ? null : cDocAdj;
         }
 
         /// <summary>

@@ -160,7 +160,122 @@ namespace APP_MivaRia.Tests
             finally { Environment.SetEnvironmentVariable("MIVARIA_FOTO", null); }
         }
 
+        [Fact]
+        public async Task Tipo33CalculaElTiempoYLaMermaConCodigosDeDosCifrasYCamposVaciosEnMedio()
+        {
+            await using var ws = await Servidor.Arranca();
+            await AbreEspor("Registros esporádicos", "Control de cocción");
+            await Ayudas.PulsaTexto("Control de cocción");
+            await Ayudas.EsperaPagina<MenuRegistre>();
+
+            // Mismo día (del 1 al 12, que se lee igual en cualquier cultura) de 7:00 a 15:45.
+            foreach (string fecha in new[] { "Fecha de inicio", "Fecha de fin" })
+            {
+                var f = await Ayudas.Celda<DatePicker>(fecha);
+                await Pantalla.EnUI(() => f.Date = new DateTime(2025, 3, 5));
+            }
+            var inicio = await Ayudas.Celda<TimePicker>("Hora de inicio");
+            await Pantalla.EnUI(() => inicio.Time = new TimeSpan(7, 0, 0));
+            var fin = await Ayudas.Celda<TimePicker>("Hora de fin");
+            await Pantalla.EnUI(() => fin.Time = new TimeSpan(15, 45, 0));
+            // Merma = #1 - #10, con la temperatura y las observaciones aún vacías.
+            await Ayudas.Teclea("Peso en crudo (kg)", "12");
+            await Ayudas.Teclea("Peso cocido (kg)", "9");
+
+            await Pantalla.Espera(() => Valor("Merma (kg)") == "3");
+            Assert.Equal("08:45:00", await Pantalla.EnUI(() => Valor("Tiempo de cocción")));
+            Assert.Empty(Pantalla.Alertas);
+            Assert.Empty(Pantalla.Fallos);
+        }
+
+        [Fact]
+        public async Task Tipo33UnaRestaDeHorasSinFechaQuedaEnBlancoSinCerrarLaApp()
+        {
+            await using var ws = await Servidor.Arranca();
+            await AbreEspor("Registros esporádicos", "Control de cocción");
+            await Ayudas.PulsaTexto("Control de cocción");
+            await Ayudas.EsperaPagina<MenuRegistre>();
+            await Ayudas.Elige(await Ayudas.Lista("Horno 1"), "Abatidor 1");
+
+            var entrada = await Ayudas.Celda<TimePicker>("Hora de entrada");
+            await Pantalla.EnUI(() => entrada.Time = new TimeSpan(10, 0, 0));
+            var salida = await Ayudas.Celda<TimePicker>("Hora de salida");
+            await Pantalla.EnUI(() => salida.Time = new TimeSpan(11, 30, 0));
+            await Ayudas.Teclea("Temperatura final (ºC)", "3");
+
+            await Pantalla.Espera(() => Valor("Temperatura final (ºC)") == "3");
+            Assert.Equal("", await Pantalla.EnUI(() => Valor("Tiempo de enfriamiento")));
+            Assert.Empty(Pantalla.Fallos);
+        }
+
+        [Fact]
+        public async Task Tipo37EnLaFase2LasOperacionesUsanSusItemsAunqueHayaUnoDeLaFase3EnMedio()
+        {
+            await using var ws = await Servidor.Arranca();
+            await AbreEspor("Plan de limpieza a fondo", "Descongelación en tres fases");
+            await Ayudas.PulsaTexto("Descongelación en tres fases");
+            await Ayudas.EsperaPagina<MenuRegistre>();
+            await Ayudas.Teclea("Peso inicial (kg)", "20");
+            await Ayudas.Guarda();
+            await Ayudas.EsperaPagina<CapitulosEspor>();
+            await Ayudas.Toca(await Ayudas.Contador("Descongelación en tres fases", 2, "1"));
+            await Ayudas.PulsaTexto("Cámara de descongelación");
+            await Ayudas.EsperaPagina<MenuRegistreStandBy>();
+
+            // Salida (fecha y hora automáticas) menos la hora de entrada no es un número: queda en blanco.
+            await Pantalla.Espera(() => !string.IsNullOrEmpty(Valor("Salida de la cámara")));
+            Assert.Equal("", await Pantalla.EnUI(() => Valor("Tiempo de descongelación")));
+            // Pérdida = #1 - #10.
+            await Ayudas.Teclea("Peso descongelado (kg)", "18");
+
+            await Pantalla.Espera(() => Valor("Pérdida de peso (kg)") == "2");
+            Assert.Equal("18", Variables.lRegistrosCapitulo.Single(i => i.Item_Cod == 10).ValorContingut);
+            Assert.Empty(Pantalla.Alertas);
+            Assert.Empty(Pantalla.Fallos);
+        }
+
+        [Fact]
+        public async Task ElCronometroSigueDesdeLoQueMuestraYUnPlayTrasPausaNoCuentaDoble()
+        {
+            await using var ws = await Servidor.Arranca();
+            await AbreEspor("Registros esporádicos", "Recepción de materias primas");
+            await Ayudas.PulsaTexto("Recepción de materias primas");
+            await Ayudas.EsperaPagina<MenuRegistre>();
+            // Imágenes del cronómetro: 0 play, 1 pausa, 2 stop, 3 volver, 4 guardar.
+            var crono = await Ayudas.Vista<ModalCronometro>("modalcrono");
+            var botones = await Pantalla.EnUI(() => Ayudas.Bajo(crono).OfType<Image>().ToList());
+
+            // Una primera vuelta hasta 0:00:01 que se deja sin guardar.
+            await Ayudas.Toca(await Ayudas.Celda<StackLayout>("Tiempo de descarga"));
+            await Ayudas.Toca(botones[0]);
+            await Pantalla.Espera(() => Ayudas.Bajo(crono).OfType<Label>().Any(l => l.Text == "0:00:01"));
+            await Ayudas.Toca(botones[1]);
+            await Ayudas.Toca(botones[3]);
+
+            // Otra vez desde 0:00:00, con play, pausa y play seguidos.
+            await Ayudas.Toca(await Ayudas.Celda<StackLayout>("Tiempo de descarga"));
+            await Pantalla.Espera(() => Ayudas.Bajo(crono).OfType<Label>().Any(l => l.Text == "0:00:00"));
+            var inicio = DateTime.UtcNow;
+            await Ayudas.Toca(botones[0]);
+            await Ayudas.Toca(botones[1]);
+            await Ayudas.Toca(botones[0]);
+
+            string primero = await Pantalla.Espera(() => Ayudas.Bajo(crono).OfType<Label>().Select(l => l.Text).FirstOrDefault(t => t != null && t.StartsWith("0:00:0") && t != "0:00:00"));
+            Assert.Equal("0:00:01", primero);
+            await Pantalla.Espera(() => Ayudas.Bajo(crono).OfType<Label>().Any(l => l.Text == "0:00:02"));
+            Assert.True(DateTime.UtcNow - inicio >= TimeSpan.FromSeconds(1.5));
+            Assert.Empty(Pantalla.Fallos);
+        }
+
         // ---------- ayudas ----------
+        // El otro texto de la fila del ítem: el resultado de una operación, la fecha y hora automáticas...
+        static string Valor(string item)
+        {
+            var ls = Ayudas.Bajo(Pantalla.PaginaActual).OfType<Label>().ToList();
+            string id = ls.First(l => l.Text == item && int.TryParse(l.ClassId, out _)).ClassId;
+            return ls.First(l => l.ClassId == id && l.Text != item).Text;
+        }
+
         static async Task AbreEspor(string plan, string capitulo)
         {
             await Ayudas.ArrancaApp();

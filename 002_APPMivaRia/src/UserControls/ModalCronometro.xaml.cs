@@ -17,6 +17,7 @@ namespace APP_MivaRia.UserControls
         private Label lblDestino;
         private View vVistaEsconder;
         bool stop = true;
+        int iCrono = 0;
 
         public ModalCronometro()
         {
@@ -38,6 +39,11 @@ namespace APP_MivaRia.UserControls
             {
                 this.lblTiempo.Text = "0:00:00";
             }
+            // The counters go on from the time shown (h:mm:ss); any other text starts them at zero.
+            string[] aTemps = (this.lblTiempo.Text + "::").Split(':');
+            int.TryParse(aTemps[0], out hores);
+            int.TryParse(aTemps[1], out minuts);
+            int.TryParse(aTemps[2], out segons);
             this.lblTitulo.Text = titol;
             this.lblTitulo.FontSize = Variables.FontSizeGrid;
             this.lblTiempo.FontSize = Variables.FontSizeGrid + 10;
@@ -114,10 +120,11 @@ namespace APP_MivaRia.UserControls
             if (stop)
             {
                 stop = false;
-                // StartTimer keeps calling OnTimerTick every second while it returns true. The
-                // stop check above keeps a second timer from starting while one is already
-                // running.
-                Device.StartTimer(TimeSpan.FromSeconds(1), () => { return OnTimerTick(); });
+                // StartTimer keeps calling OnTimerTick every second while it returns true. Each
+                // play starts a new timer and ends the one before, which after a pause may not
+                // have ticked yet.
+                int iEste = ++iCrono;
+                Device.StartTimer(TimeSpan.FromSeconds(1), () => { return iEste == iCrono && OnTimerTick(); });
             }
         }
 
