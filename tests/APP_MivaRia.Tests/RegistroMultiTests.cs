@@ -13,7 +13,8 @@ using Xunit;
 namespace APP_MivaRia.Tests
 {
     // Registro de líneas (tipos 33, 36), tareas en dos fases (37) con su lista de pendientes y el
-    // colaborador, y la foto de la cámara en un adjunto, en línea contra el web service sustituto.
+    // colaborador, la foto de la cámara en un adjunto y la lista múltiple, en línea contra el web
+    // service sustituto.
     public class RegistroMultiTests
     {
         [Fact]
@@ -160,7 +161,75 @@ namespace APP_MivaRia.Tests
             finally { Environment.SetEnvironmentVariable("MIVARIA_FOTO", null); }
         }
 
+        [Fact]
+        public async Task ReguardarElAdjuntoSinOtraFotoNoCambiaSuNombre()
+        {
+            try
+            {
+                await using var ws = await Servidor.Arranca();
+                await AbreEspor("Registros esporádicos", "Control de envasado");
+                await Ayudas.PulsaTexto("Control de envasado");
+                await Ayudas.EsperaPagina<MenuRegistre>();
+                int i = int.Parse((await Ayudas.Celda<StackLayout>("Certificado del lote")).ClassId);
+                Task<string> Nombre() => Pantalla.EnUI(() => Variables.lRegistrosCapitulo[i].ValorContingut.Split('^')[0]);
+
+                Ayudas.Foto("certificado");
+                await AdjuntaYGuarda("Certificado del lote", Utils.Mensaje("T_Camara"));
+                Assert.Equal("certificado.png", await Nombre());
+                // Reabierto y guardado sin otra foto, el nombre guardado no cambia.
+                await AdjuntaYGuarda("Certificado del lote");
+                Assert.Equal("certificado.png", await Nombre());
+                Assert.Empty(Pantalla.Fallos);
+            }
+            finally { Environment.SetEnvironmentVariable("MIVARIA_FOTO", null); }
+        }
+
+        [Fact]
+        public async Task DesmarcarTodaLaListaMultipleVuelveAlIcono()
+        {
+            await using var ws = await Servidor.Arranca();
+            await AbreEspor("Registros esporádicos", "Control de envasado");
+            await Ayudas.PulsaTexto("Control de envasado");
+            await Ayudas.EsperaPagina<MenuRegistre>();
+            CustomControlPicker lista = await Ayudas.Lista("Defectos del envase");
+
+            await Marca(lista, "Sucio");
+            await Pantalla.Espera(() => Ayudas.Bajo(lista).OfType<Label>().Any(l => l.IsVisible && l.Text == "Sucio"));
+            // Desmarcada la única opción, la celda vuelve a su icono, sin la opción quitada.
+            await Marca(lista, "Sucio");
+            await Pantalla.Espera(() => lista.FindByName<Image>("imgStack").IsVisible);
+            Assert.False(await Pantalla.EnUI(() => Ayudas.Bajo(lista).OfType<Label>().Any(l => l.IsVisible && l.Text == "Sucio")));
+            Assert.Empty(Pantalla.Fallos);
+        }
+
         // ---------- ayudas ----------
+        // Abre el adjunto del ítem cuando tiene sus ámbitos, pone la foto de ese origen (null: ninguna)
+        // y lo guarda.
+        static async Task AdjuntaYGuarda(string item, string origen = null)
+        {
+            await Ayudas.Toca(await Ayudas.Celda<StackLayout>(item));
+            await Ayudas.ConTexto<Label>("Calidad");
+            if (origen != null)
+            {
+                await Ayudas.Pulsa(await Pantalla.EnUI(() => Ayudas.Bajo(PopupNavigation.Instance.PopupStack.Last()).OfType<Button>().Single()));
+                await Ayudas.PulsaTexto(origen);
+                await Ayudas.PorClassId<Image>("ImgAdjunta");
+            }
+            await Ayudas.Toca(await Ayudas.PorClassId<StackLayout>("img_guardar"));
+            await Pantalla.Espera(() => !Variables.bModalAdjuntoAbierto);
+        }
+
+        // Abre la lista múltiple, marca o desmarca la opción y guarda la selección.
+        static async Task Marca(CustomControlPicker lista, string opcion)
+        {
+            await Pantalla.Espera(() => Pantalla.PaginaActual.FindByName<View>("modalCargando")?.IsVisible == false);
+            await Ayudas.Toca(lista);
+            await Ayudas.EsperaPagina<ModalSeleccionaPage>();
+            await Ayudas.PulsaTexto(opcion);
+            await Ayudas.Toca(await Ayudas.Vista<StackLayout>("StackImgGuardar"));
+            await Pantalla.Espera(() => !(Pantalla.PaginaActual is ModalSeleccionaPage));
+        }
+
         static async Task AbreEspor(string plan, string capitulo)
         {
             await Ayudas.ArrancaApp();

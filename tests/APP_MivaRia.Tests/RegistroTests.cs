@@ -102,6 +102,24 @@ namespace APP_MivaRia.Tests
         }
 
         [Fact]
+        public async Task LaListaLargaFiltradaPasaALasCoincidenciasSiguientes()
+        {
+            await using var ws = await Servidor.Arranca();
+            await AbreCapitulo("Recepción y producción", "Recepción de mercancía");
+            await Ayudas.PulsaTexto("Recepción de mercancía");
+            await Pantalla.Espera(() => Pantalla.PaginaActual.FindByName<View>("modalCargando")?.IsVisible == false);
+            await Ayudas.Toca(await Ayudas.Lista("Producto congelado"));
+            await Ayudas.EsperaPagina<ModalSeleccionaPage>();
+
+            // 21 de las 23 opciones coinciden: la segunda página trae sólo la que no cabe en la primera.
+            await Ayudas.Escribe(await Ayudas.Vista<Entry>("txtFiltro"), "congelad");
+            await Ayudas.Toca(await Ayudas.Vista<StackLayout>("stackDerecha"));
+            var filas = await Pantalla.EnUI(() => Ayudas.Bajo(Pantalla.PaginaActual.FindByName<StackLayout>("stackGeneral")).OfType<Label>().Select(l => l.Text).ToArray());
+            Assert.Equal(new[] { "Frambuesas congeladas" }, filas);
+            Assert.Empty(Pantalla.Fallos);
+        }
+
+        [Fact]
         public async Task TocarUnItemMuestraSuAyuda()
         {
             await using var ws = await Servidor.Arranca();

@@ -228,8 +228,9 @@ namespace APP_MivaRia.UserControls
 
         /// <summary>
         /// A single index takes precedence over MultiSelectedString. When neither is set, the
-        /// labels are left as they are. Outside FRAME the list icon is hidden, and the label is
-        /// shown only for CORTO.
+        /// labels go back to the title and the list icon, as painted at first, once the list is
+        /// loaded; before that they are left as they are. Outside FRAME the list icon is hidden,
+        /// and the label is shown only for CORTO.
         /// </summary>
         public void SeleccionaItem()
         {
@@ -267,6 +268,14 @@ namespace APP_MivaRia.UserControls
                     }
 
                 }
+            }
+            else if (ListaItems != null)
+            {
+                lblFrame.Text = tituloModal;
+                lblFrame.TextColor = Color.Gray;
+                lblstack.Text = tituloModal;
+                lblstack.IsVisible = false;
+                imgStack.IsVisible = true;
             }
         }
         /// <summary>

@@ -16,11 +16,13 @@ namespace APP_MivaRia.UserControls
         /// </summary>
         public static readonly BindableProperty tituloProperty = BindableProperty.Create(propertyName: "titulo",
          returnType: typeof(string),
-         declaringType: typeof(CustomProgressBar));
+         declaringType: typeof(CustomProgressBar),
+         propertyChanged: (b, o, n) => ((CustomProgressBar)b).lblTitulo.Text = (string)n);
 
         public static readonly BindableProperty subtituloProperty = BindableProperty.Create(propertyName: "subtitulo",
                   returnType: typeof(string),
-                  declaringType: typeof(CustomProgressBar));
+                  declaringType: typeof(CustomProgressBar),
+                  propertyChanged: (b, o, n) => ((CustomProgressBar)b).lblSubTitulo.Text = (string)n);
 
         public static readonly BindableProperty ProgresoPrincipalProperty = BindableProperty.Create(propertyName: "ProgresoPrincipal",
                   returnType: typeof(float),
@@ -137,8 +139,7 @@ namespace APP_MivaRia.UserControls
 
 
         /// <summary>
-        /// The label is written only through this setter; a value that reaches the property by
-        /// binding without passing through here does not update lblTitulo.
+        /// The label follows the property however it is set, by this setter, markup or binding.
         /// </summary>
         public string titulo
         {
@@ -174,7 +175,7 @@ namespace APP_MivaRia.UserControls
         }
 
         /// <summary>
-        /// Like titulo, the bar and label follow this only when the setter runs.
+        /// Unlike titulo, the bar and label follow this only when the setter runs.
         /// </summary>
         public float ProgresoPrincipal
         {

@@ -184,12 +184,13 @@ namespace APP_MivaRia.UserControls
                                     returnType: typeof(string),
                                     declaringType: typeof(MenuPestanas),
                                     defaultValue: default(string),
-                                    defaultBindingMode: BindingMode.TwoWay);
+                                    defaultBindingMode: BindingMode.TwoWay,
+                                    propertyChanged: (b, o, n) => ((MenuPestanas)b).SeleccionaMenu());
         public string OpcionMenu
         {
             get { return (string)GetValue(OpcionMenuProperty); }
-            // Every set rebuilds the tabs, so the highlight always follows the value, including
-            // values set through the TwoWay binding.
+            // Every set rebuilds the tabs, and so does every change that comes through markup or
+            // the TwoWay binding, so the highlight always follows the value.
             set
             {
                 SetValue(OpcionMenuProperty, value);

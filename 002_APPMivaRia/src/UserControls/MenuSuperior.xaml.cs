@@ -86,7 +86,7 @@ namespace APP_MivaRia.UserControls
                 }
             }
         }
-        private void PonImagenPropia()
+        private async void PonImagenPropia()
         {
             HttpWebResponse response = null;
 
@@ -99,8 +99,9 @@ namespace APP_MivaRia.UserControls
                     // This needs cUsuario set. If it is null, the exception is swallowed.
                     string url = Variables.URL_LOGO + Variables.cUsuario.UCS + ".png";
 
-                    // GetResponse blocks the caller and throws on non-success status codes.
-                    response = (HttpWebResponse)((HttpWebRequest)System.Net.WebRequest.Create(url)).GetResponse();
+                    // Awaited, so a slow or unreachable host does not block the UI thread; it
+                    // throws on non-success status codes.
+                    response = (HttpWebResponse)await ((HttpWebRequest)System.Net.WebRequest.Create(url)).GetResponseAsync();
 
                     if (response != null && response.StatusCode == HttpStatusCode.OK)
                     {

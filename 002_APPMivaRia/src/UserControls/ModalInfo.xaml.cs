@@ -66,19 +66,19 @@ namespace APP_MivaRia.UserControls
                     {
                         string url = tar.Descripcion;
 
-                        // IndexOf returns -1 when "src=" is missing, and Substring(-1) then throws
-                        // outside the try block, so one such entry stops the whole load.
-                        url = url.Substring(url.IndexOf("src="));
-                        url = url.Split('\"')[1];
-
-                        // Backslashes become forward slashes, and the doubled slash after ".com"
-                        // is collapsed, e.g. "x.com\\a.png" turns into "x.com//a.png" and then
-                        // "x.com/a.png".
-                        url = url.Replace("\\", "/");
-                        url = url.Replace(".com//", ".com/");
-
                         try
                         {
+                            // IndexOf returns -1 when "src=" is missing, and Substring(-1) then throws
+                            // inside the try block, so such an entry keeps just its bold code.
+                            url = url.Substring(url.IndexOf("src="));
+                            url = url.Split('\"')[1];
+
+                            // Backslashes become forward slashes, and the doubled slash after ".com"
+                            // is collapsed, e.g. "x.com\\a.png" turns into "x.com//a.png" and then
+                            // "x.com/a.png".
+                            url = url.Replace("\\", "/");
+                            url = url.Replace(".com//", ".com/");
+
                             // The address is requested on the calling thread before the image is
                             // added, so each HTML entry blocks until the server answers or the
                             // request fails.

@@ -52,10 +52,11 @@ namespace APP_MivaRia.UserControls
             {
                 SetValue(tituloProperty, value);
                 this.lblTitulo.Text = titulo;
-                // Setting the title resets paging to the first window and clears the filter, so
-                // each new use of the panel starts at the top.
+                // Setting the title resets paging to the first window, hides the left arrow and
+                // clears the filter, so each new use of the panel starts at the top.
                 iMin = 0;
                 iMax = iNumReg;
+                this.stackIzquierda.IsVisible = false;
                 // Clearing the text raises TextChanged, which reloads the rows with an empty
                 // filter.
                 this.txtFiltro.Text = "";
@@ -122,14 +123,6 @@ namespace APP_MivaRia.UserControls
 
             this.stackGeneral.Children.Clear();
 
-                // The right arrow depends only on the total count, not on filtered matches, so it
-                // can stay visible when no more matches remain.
-                if (ListaItems.Count > iMax) {
-                    this.stackDerecha.IsVisible = true;
-                } else {
-                    this.stackDerecha.IsVisible = false;
-                }
-
 
                 TapGestureRecognizer Gesto;
                 Gesto = new TapGestureRecognizer();
@@ -138,15 +131,15 @@ namespace APP_MivaRia.UserControls
                 Gesto.Tapped += OnSave;
 
                 int iPos = 0;
-                // Pages run over the full list: iMin is the start index, iMax caps how many
-                // matching rows are shown (iPos counts matches only). Without a filter, iNumReg 10
-                // and iMin 20 show items 20 to 29.
-                for (int i = iMin; i < ListaItems.Count && iPos < iMax; i++) {
+                // Pages run over the matches: iPos counts them through the whole list, and this
+                // page shows matches iMin to iMax - 1. Without a filter, iNumReg 10 and iMin 20
+                // show items 20 to 29.
+                for (int i = 0; i < ListaItems.Count; i++) {
 
                     string sTexto = "(" + ListaItems[i].Codigo + ")" + ListaItems[i].Descripcion;
                     // The match is case-insensitive against the full "(code)description" text, so
                     // typing a code also finds its row. An empty filter matches every row.
-                    if (sTexto.ToUpper().Contains(sTextoFiltro.ToUpper())) {
+                    if (sTexto.ToUpper().Contains(sTextoFiltro.ToUpper()) && iPos++ >= iMin && iPos <= iMax) {
                         StackLayout stackOpcionSel = new StackLayout()
                         {
                             Orientation = StackOrientation.Vertical,
@@ -174,9 +167,11 @@ namespace APP_MivaRia.UserControls
 
 
                         this.stackGeneral.Children.Add(stackOpcionSel);
-                        iPos++;
                     }
                 }
+
+                // The right arrow shows while matches remain after this page.
+                this.stackDerecha.IsVisible = iPos > iMax;
 
                 // stackGeneral.Height is the size from the last layout pass, not the size of the
                 // rows just added.

@@ -104,33 +104,30 @@ namespace APP_MivaRia.UserControls
 
                 stackGeneral.Children.Clear();
 
-                // The pager and filter only appear when the list is longer than one page. The test
-                // uses the unfiltered count.
-                if (ListaItems.Count > iMax)
+                // The filter only appears when the list is longer than one page (iMax - iMin, the
+                // whole list in COMBO), on every page. The right arrow is set after the rows.
+                if (ListaItems.Count > iMax - iMin)
                 {
-                    stackDerecha.IsVisible = true;
                     stackFiltro.IsVisible = true;
                 }
                 else
                 {
                     stackFiltro.IsVisible = false;
-                    stackDerecha.IsVisible = false;
                 }
 
                 // One recognizer is shared by every row; OnSelect tells rows apart by sender.
                 var tGR = new TapGestureRecognizer();
                 tGR.Tapped += OnSelect;
 
-                int j = iMin;
-                // i walks ListaItems from iMin, and j counts rows shown, so a page holds at most
-                // iMax - iMin matches. With a filter, rows are taken from iMin onward, not from
-                // the iMin-th match.
-                for (int i = iMin; i < ListaItems.Count && j < iMax; i++)
+                int j = 0;
+                // i walks the whole of ListaItems and j counts matches, so a page shows matches
+                // iMin to iMax - 1, also with a filter, and j ends as the number of matches.
+                for (int i = 0; i < ListaItems.Count; i++)
                 {
                     string descripcion = ListaItems[i].Descripcion;
 
                     // Case-insensitive substring match. An empty filter matches every item.
-                    if (descripcion.ToUpper().Contains(sTextoFiltro.ToUpper()))
+                    if (descripcion.ToUpper().Contains(sTextoFiltro.ToUpper()) && j++ >= iMin && j <= iMax)
                     {
                         StackLayout stackOpcion = new StackLayout
                         {
@@ -166,9 +163,11 @@ namespace APP_MivaRia.UserControls
 
                         stackOpcion.Children.Add(labelOpcion);
                         stackGeneral.Children.Add(stackOpcion);
-                        j++;
                     }
                 }
+
+                // The right arrow shows while matches remain after this page.
+                stackDerecha.IsVisible = j > iMax;
 
                 // The stack's height is read before the new children have been laid out, so this
                 // may be the previous layout's height.
@@ -219,7 +218,7 @@ namespace APP_MivaRia.UserControls
 
         private void Evento_Derecha(object sender, EventArgs e)
         {
-            // Moves the window one page forward. The right arrow stays hidden once the list fits
+            // Moves the window one page forward. The right arrow stays hidden once the matches fit
             // within iMax.
             iMax += iNumReg;
             iMin += iNumReg;

@@ -46,7 +46,11 @@ namespace APP_MivaRia.UserControls.PopUpDialog
             }
             if (cDocAdjunto.NomDoc != null && cDocAdjunto.NomDoc != "")
             {
-                this.cDocAdj.NomDoc = cDocAdjunto.NomDoc;
+                // The stored name carries its extension: it is split as a picked photo's is, so
+                // saving adds the extension back once.
+                this.sNombreRealArchivo = Path.ChangeExtension(cDocAdjunto.NomDoc, null);
+                this.sExtension = Path.GetExtension(cDocAdjunto.NomDoc).TrimStart('.');
+                this.cDocAdj.NomDoc = this.sNombreRealArchivo;
             }
             if (cDocAdjunto.Ambito != null && cDocAdjunto.Ambito != "")
             {
@@ -163,9 +167,8 @@ namespace APP_MivaRia.UserControls.PopUpDialog
                 }
 
                 // Appends the extension on every save, so a second save on the same instance gives
-                // "name.jpg.jpg". sExtension is only set after picking a photo here; a document
-                // passed in with Base64Doc but never re-picked gets "name." since sExtension is
-                // null.
+                // "name.jpg.jpg". sExtension comes from the photo picked here, else from the name
+                // passed in.
                 this.cDocAdj.NomDoc = this.cDocAdj.NomDoc + "." + sExtension;
 
                 BTN_GuardarEventHandler?.Invoke(this, e);
@@ -230,12 +233,10 @@ namespace APP_MivaRia.UserControls.PopUpDialog
 
                             String[] d = file.Path.Split('/');
 
-                            // Takes the last path segment split on '.': "IMG_1.jpg" gives name
-                            // "IMG_1" and extension "jpg". For "a.b.jpg" the extension becomes
-                            // "b"; a name without a dot throws, and the empty catch drops the
-                            // photo silently.
-                            this.sNombreRealArchivo = d[d.Length - 1].Split('.')[0];
-                            this.sExtension = d[d.Length - 1].Split('.')[1];
+                            // Takes the last path segment split at its last '.': "IMG_1.jpg" gives
+                            // name "IMG_1" and extension "jpg", and "a.b.jpg" gives "a.b" and "jpg".
+                            this.sNombreRealArchivo = Path.GetFileNameWithoutExtension(d[d.Length - 1]);
+                            this.sExtension = Path.GetExtension(d[d.Length - 1]).TrimStart('.');
                             // A name already given (typed or passed in) wins over the file name.
                             if (this.cDocAdj.NomDoc != "" && this.cDocAdj.NomDoc != null)
                             {
@@ -272,8 +273,8 @@ namespace APP_MivaRia.UserControls.PopUpDialog
                             this.ImgAdjunta.IsVisible = true;
 
                             String[] d = file.Path.Split('/');
-                            this.sNombreRealArchivo = d[d.Length - 1].Split('.')[0];
-                            this.sExtension = d[d.Length - 1].Split('.')[1];
+                            this.sNombreRealArchivo = Path.GetFileNameWithoutExtension(d[d.Length - 1]);
+                            this.sExtension = Path.GetExtension(d[d.Length - 1]).TrimStart('.');
                             if (this.cDocAdj.NomDoc != "" && this.cDocAdj.NomDoc != null)
                             {
                                 this.BTN_SeleccionaArchivo.Text = this.cDocAdj.NomDoc;
