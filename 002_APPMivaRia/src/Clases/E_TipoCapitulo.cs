@@ -1,7 +1,7 @@
 namespace APP_MivaRia.Clases
 {
     /*tipus de capitol (Stc_Cod), de 30 a 37*/
-    public enum TO
+    public enum E_TipoCapitulo
     {
         MASTERPLANNING = 30,
         MASTERPLANNING_INSPECCIONSENSORIAL = 31,

@@ -655,7 +655,7 @@ namespace APP_MivaRia.Clases
                 bRet = (cRetSQLite.RESP_Status == 0);
                 if (bRet)
                 {
-                    cRetSQLite = await UtilsSQLite.DevuelveItems_MultiValor(sPlan, sCapitulo, iLinea, (int)TO.PERIODICOS_MULTIVALOR, false);
+                    cRetSQLite = await UtilsSQLite.DevuelveItems_MultiValor(sPlan, sCapitulo, iLinea, (int)E_TipoCapitulo.PERIODICOS_MULTIVALOR, false);
                     bRet = (cRetSQLite.RESP_Status == 0);
                 }
 
@@ -1227,7 +1227,7 @@ namespace APP_MivaRia.Clases
                 // way.
                 if (cRet.RESP_Status == 0)
                 {
-                    cRet = await UtilsSQLite.UpdateItems(ListaItems, (int)TO.PAUS_INCICENTS, Colab, NumPaso, DescLin, false);
+                    cRet = await UtilsSQLite.UpdateItems(ListaItems, (int)E_TipoCapitulo.PAUS_INCICENTS, Colab, NumPaso, DescLin, false);
                 }
 
                 await UtilsSQLite.CierraConexion();
@@ -2742,7 +2742,7 @@ namespace APP_MivaRia.Clases
 
             //carga los items de los tipos de capitulo 
             //MasterPlan - 30
-            cRet = await GuardaItemsCapitulo((int)TO.MASTERPLANNING);
+            cRet = await GuardaItemsCapitulo((int)E_TipoCapitulo.MASTERPLANNING);
             barraProgreso.CargaSecundariaRealizada();
             if (cRet.RESP_Status == -9999)
             {
@@ -2754,7 +2754,7 @@ namespace APP_MivaRia.Clases
                     // to avoid uploading it again.
                     if (item.CodError == 0)
                     {   //Buen codigo, Eliminando item
-                        await UtilsSQLite.EliminaItem(item, (int)TO.MASTERPLANNING);
+                        await UtilsSQLite.EliminaItem(item, (int)E_TipoCapitulo.MASTERPLANNING);
                     }
                     else
                     {
@@ -2774,7 +2774,7 @@ namespace APP_MivaRia.Clases
             //Masterplan inspeccion sensorial - 31
             if (bSigue)
             {
-                cRet = await GuardaItemsCapitulo((int)TO.MASTERPLANNING_INSPECCIONSENSORIAL);
+                cRet = await GuardaItemsCapitulo((int)E_TipoCapitulo.MASTERPLANNING_INSPECCIONSENSORIAL);
                 barraProgreso.CargaSecundariaRealizada();
                 if (cRet.RESP_Status == -9999)
                 {
@@ -2784,7 +2784,7 @@ namespace APP_MivaRia.Clases
                     {
                         if (item.CodError == 0)
                         {   //Buen codigo, Eliminando item
-                            await UtilsSQLite.EliminaItem(item, (int)TO.MASTERPLANNING_INSPECCIONSENSORIAL);
+                            await UtilsSQLite.EliminaItem(item, (int)E_TipoCapitulo.MASTERPLANNING_INSPECCIONSENSORIAL);
                         }
                         else
                         {
@@ -2806,7 +2806,7 @@ namespace APP_MivaRia.Clases
             //Masterplan vigilancia general refrigerado - 32
             if (bSigue)
             {
-                cRet = await GuardaItemsCapitulo((int)TO.MASTERPLANNING_VIGILANCIAGENERALREFRIGERADOS);
+                cRet = await GuardaItemsCapitulo((int)E_TipoCapitulo.MASTERPLANNING_VIGILANCIAGENERALREFRIGERADOS);
                 barraProgreso.CargaSecundariaRealizada();
                 if (cRet.RESP_Status == -9999)
                 {
@@ -2816,7 +2816,7 @@ namespace APP_MivaRia.Clases
                     {
                         if (item.CodError == 0)
                         {   //Buen codigo, Eliminando item
-                            await UtilsSQLite.EliminaItem(item, (int)TO.MASTERPLANNING_VIGILANCIAGENERALREFRIGERADOS);
+                            await UtilsSQLite.EliminaItem(item, (int)E_TipoCapitulo.MASTERPLANNING_VIGILANCIAGENERALREFRIGERADOS);
                         }
                         else
                         {
@@ -2838,7 +2838,7 @@ namespace APP_MivaRia.Clases
             //Masterplan vigilancia general congelado - 33
             if (bSigue)
             {
-                cRet = await GuardaItemsCapitulo((int)TO.MASTERPLANNING_VIGILANCIAGENERALCONGELADOS);
+                cRet = await GuardaItemsCapitulo((int)E_TipoCapitulo.MASTERPLANNING_VIGILANCIAGENERALCONGELADOS);
                 barraProgreso.CargaSecundariaRealizada();
                 if (cRet.RESP_Status == -9999)
                 {
@@ -2848,7 +2848,7 @@ namespace APP_MivaRia.Clases
                     {
                         if (item.CodError == 0)
                         {   //Buen codigo, Eliminando item
-                            await UtilsSQLite.EliminaItem(item, (int)TO.MASTERPLANNING_VIGILANCIAGENERALCONGELADOS);
+                            await UtilsSQLite.EliminaItem(item, (int)E_TipoCapitulo.MASTERPLANNING_VIGILANCIAGENERALCONGELADOS);
                         }
                         else
                         {
@@ -2870,7 +2870,7 @@ namespace APP_MivaRia.Clases
             //Masterplan control temperaturas horarias (2 horas) - 34
             if (bSigue)
             {
-                cRet = await GuardaItemsCapitulo((int)TO.MASTERPLANNING_CONTROLTEMPERATURAS2HORAS);
+                cRet = await GuardaItemsCapitulo((int)E_TipoCapitulo.MASTERPLANNING_CONTROLTEMPERATURAS2HORAS);
                 barraProgreso.CargaSecundariaRealizada();
                 if (cRet.RESP_Status == -9999)
                 {
@@ -2880,7 +2880,7 @@ namespace APP_MivaRia.Clases
                     {
                         if (item.CodError == 0)
                         {   //Buen codigo, Eliminando item
-                            await UtilsSQLite.EliminaItem(item, (int)TO.MASTERPLANNING_CONTROLTEMPERATURAS2HORAS);
+                            await UtilsSQLite.EliminaItem(item, (int)E_TipoCapitulo.MASTERPLANNING_CONTROLTEMPERATURAS2HORAS);
                         }
                         else
                         {
@@ -2902,7 +2902,7 @@ namespace APP_MivaRia.Clases
             //Tareas periodicos - 35
             if (bSigue)
             {
-                cRet = await GuardaItemsCapitulo((int)TO.PERIODICOS);
+                cRet = await GuardaItemsCapitulo((int)E_TipoCapitulo.PERIODICOS);
                 barraProgreso.CargaSecundariaRealizada();
                 if (cRet.RESP_Status == -9999)
                 {
@@ -2912,7 +2912,7 @@ namespace APP_MivaRia.Clases
                     {
                         if (item.CodError == 0)
                         {   //Buen codigo, Eliminando item
-                            await UtilsSQLite.EliminaItem(item, (int)TO.PERIODICOS);
+                            await UtilsSQLite.EliminaItem(item, (int)E_TipoCapitulo.PERIODICOS);
                         }
                         else
                         {
@@ -2934,7 +2934,7 @@ namespace APP_MivaRia.Clases
             //Tareas periodicos multivalor - 36
             if (bSigue)
             {
-                cRet = await GuardaItemsCapitulo((int)TO.PERIODICOS_MULTIVALOR);
+                cRet = await GuardaItemsCapitulo((int)E_TipoCapitulo.PERIODICOS_MULTIVALOR);
                 barraProgreso.CargaSecundariaRealizada();
                 if (cRet.RESP_Status == -9999)
                 {
@@ -2944,7 +2944,7 @@ namespace APP_MivaRia.Clases
                     {
                         if (item.CodError == 0)
                         {   //Buen codigo, Eliminando item
-                            await UtilsSQLite.EliminaItem(item, (int)TO.PERIODICOS_MULTIVALOR);
+                            await UtilsSQLite.EliminaItem(item, (int)E_TipoCapitulo.PERIODICOS_MULTIVALOR);
                         }
                         else
                         {
@@ -2966,7 +2966,7 @@ namespace APP_MivaRia.Clases
             //Tareas esporadicas Plan de Limpieza (Agendamento) - 37
             if (bSigue)
             {
-                cRet = await GuardaItemsCapitulo((int)TO.PAUS_INCICENTS);
+                cRet = await GuardaItemsCapitulo((int)E_TipoCapitulo.PAUS_INCICENTS);
                 barraProgreso.CargaSecundariaRealizada();
                 if (cRet.RESP_Status == -9999)
                 {
@@ -2976,7 +2976,7 @@ namespace APP_MivaRia.Clases
                     {
                         if (item.CodError == 0)
                         {   //Buen codigo, Eliminando item
-                            await UtilsSQLite.EliminaItem(item, (int)TO.PAUS_INCICENTS);
+                            await UtilsSQLite.EliminaItem(item, (int)E_TipoCapitulo.PAUS_INCICENTS);
                         }
                         else
                         {
@@ -3009,7 +3009,7 @@ namespace APP_MivaRia.Clases
                         if (item.CodError == 0)
                         {   //Buen codigo, Eliminando item
                             // Accepted stand-by items are deleted as type 37 items.
-                            await UtilsSQLite.EliminaItem(item, (int)TO.PAUS_INCICENTS);
+                            await UtilsSQLite.EliminaItem(item, (int)E_TipoCapitulo.PAUS_INCICENTS);
                         }
                         else
                         {
@@ -3547,7 +3547,7 @@ namespace APP_MivaRia.Clases
                         resultado = false;
                         bContinuar = false;
 
-                        if (TipoCap == (int)TO.PAUS_INCICENTS)
+                        if (TipoCap == (int)E_TipoCapitulo.PAUS_INCICENTS)
                         {//Si son esporadicas, solo los items de la fase actual
                             // An iNumPaso of -1 means the item belongs to every step. Items of
                             // other steps are skipped and count as valid.
