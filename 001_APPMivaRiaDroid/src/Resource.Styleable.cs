@@ -1,4 +1,4 @@
-// The declarations of the Styleable arrays that Resource.2.Designer.cs fills in its static
+// The declarations of the Styleable arrays that Resource.StyleableXml.Designer.cs fills in its static
 // constructor (the aapt-generated part that declared them is not in the repository).
 namespace APP_MivaRia.Droid {
 	public partial class Resource {

@@ -43,9 +43,6 @@ namespace APP_MivaRia.Droid.Resources
 
             if (imm != null && ctx is Activity)
             {
-                var activity = ctx as Activity;
-                var token = activity.CurrentFocus?.WindowToken;
-
                 // Toggle, so calling it while the keyboard is visible can close it instead.
                 imm.ToggleSoftInput(ShowFlags.Forced, HideSoftInputFlags.ImplicitOnly);
             }

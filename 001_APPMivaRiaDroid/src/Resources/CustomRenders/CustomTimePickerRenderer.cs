@@ -23,7 +23,7 @@ namespace APP_MivaRia.Droid.Resources.CustomRenders
     /// </summary>
     class CustomTimePickerRenderer : TimePickerRenderer, Android.App.TimePickerDialog.IOnTimeSetListener
     {
-        Android.App.TimePickerDialog tmp;
+        Android.App.TimePickerDialog dialogo;
         /// <summary>
         /// Title is captured only at attach; later changes to Titulo are not picked up.
         /// </summary>
@@ -82,28 +82,25 @@ namespace APP_MivaRia.Droid.Resources.CustomRenders
         /// </summary>
         protected override Android.App.TimePickerDialog CreateTimePickerDialog(int hours, int minutes)
         {
-            Android.App.TimePickerDialog.IOnTimeSetListener listener = this;
-
-
             // The final true forces a 24-hour clock regardless of device setting.
-            tmp = new Android.App.TimePickerDialog(Context, listener, hours, minutes, true);
+            dialogo = new Android.App.TimePickerDialog(Context, this, hours, minutes, true);
 
 
-            tmp.SetTitle(titulo);
-            return tmp;
+            dialogo.SetTitle(titulo);
+            return dialogo;
         }
 
         /// <summary>
-        /// tmp is null until the first dialog is created, so these handlers throw if run earlier.
+        /// dialogo is null until the first dialog is created, so these handlers throw if run earlier.
         /// </summary>
-        void Tmp_ShowEvent(object sender, EventArgs e)
+        void Dialogo_ShowEvent(object sender, EventArgs e)
         {
-            tmp.SetTitle(titulo);
+            dialogo.SetTitle(titulo);
         }
 
         public void CanviaTitulo(object sender, DialogKeyEventArgs e)
         {
-            tmp.SetTitle(titulo);
+            dialogo.SetTitle(titulo);
         }
     }
 }
