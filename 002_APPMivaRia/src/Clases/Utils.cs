@@ -3503,8 +3503,8 @@ namespace APP_MivaRia.Clases
             {
                 // Types 31 and 32 save only the items that have a value or an incident (the hidden
                 // I/Y items carry only their incident). A single filled item is enough for success.
-                case 31:
-                case 32:
+                case (int)E_TipoCapitulo.MASTERPLANNING_INSPECCIONSENSORIAL:
+                case (int)E_TipoCapitulo.MASTERPLANNING_VIGILANCIAGENERALREFRIGERADOS:
                     resultado = false;
                     foreach (Cls_Item item in ListaItemsClon)
                     {
@@ -3518,7 +3518,7 @@ namespace APP_MivaRia.Clases
                     }
                     break;
 
-                case 35:
+                case (int)E_TipoCapitulo.PERIODICOS:
                     // Type 35 items come in pairs of value and incident. A pair is saved only if
                     // both halves are filled, so the list must hold an even number of items.
                     for (int i = 0; i <= ListaItemsClon.Count - 1; i = i + 2)   //Son parejas de registros( valor / incidencia)
@@ -3536,10 +3536,10 @@ namespace APP_MivaRia.Clases
                     }
                     break;
 
-                case 33:
-                case 34:
-                case 36:    //Tareas periodicos MultiValor
-                case 37:    //Tareas esporadicas Plan de Limpieza (Agendamento)
+                case (int)E_TipoCapitulo.MASTERPLANNING_VIGILANCIAGENERALCONGELADOS:
+                case (int)E_TipoCapitulo.MASTERPLANNING_CONTROLTEMPERATURAS2HORAS:
+                case (int)E_TipoCapitulo.PERIODICOS_MULTIVALOR:    //Tareas periodicos MultiValor
+                case (int)E_TipoCapitulo.PAUS_INCICENTS:    //Tareas esporadicas Plan de Limpieza (Agendamento)
                     // resultado is reset for each item. The loop stops at the first item of the
                     // current step that has no value, and returns false.
                     foreach (Cls_Item item in ListaItemsClon)
