@@ -2517,7 +2517,7 @@ namespace APP_MivaRia.Clases
         {
             barraProgreso.subtitulo = Mensaje("I_Cargando") + " " + Mensaje("T_usu");
             Variables.cUsuario.Idioma = Variables.cUsuario.Idioma;
-            Variables.cUsuario.EstadoConexion = 1;
+            Variables.cUsuario.EstadoConexion = (int)E_Conexion.OFFLINE;
             return await UtilsSQLite.InsertaUsuario(Variables.cUsuario);
         }
         public static async Task<ElementosSQLite.Cls_RetornoString_SQLite> SQLITEGuardaTablaInfoGen(UserControls.CustomProgressBar barraProgreso)
@@ -2716,7 +2716,7 @@ namespace APP_MivaRia.Clases
         public static async Task<ElementosSQLite.Cls_RetornoString_SQLite> SQLITEONLINEUpdateUsuario(UserControls.CustomProgressBar barraProgreso)
         {
             barraProgreso.subtitulo = Mensaje("T_Guardant") + " " + Mensaje("T_usu");
-            Variables.cUsuario.EstadoConexion = 0;
+            Variables.cUsuario.EstadoConexion = (int)E_Conexion.ONLINE;
             return await UtilsSQLite.UpdateUsuario(Variables.cUsuario);
         }
         /// <summary>
