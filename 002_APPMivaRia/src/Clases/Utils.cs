@@ -4110,7 +4110,7 @@ namespace APP_MivaRia.Clases
                 HorizontalTextAlignment = TextAlignment.End,
                 Tipo = "registromulti",
                 IsVisible = false,
-                FontSize = (double)Variables.FontSizeGrid
+                FontSize = Variables.FontSizeGrid
             };
             entry.Focused += Focus_Entry;
             entry.Unfocused += UnFocus_Entry;
@@ -4191,7 +4191,7 @@ namespace APP_MivaRia.Clases
                 ClassId = sCodi,
                 HorizontalOptions = Horizontal,
                 VerticalOptions = LayoutOptions.Center,
-                FontSize = (double)Variables.FontSizeGrid,
+                FontSize = Variables.FontSizeGrid,
                 Format = "dd/MM/yyyy"
             };
 
@@ -4319,7 +4319,7 @@ namespace APP_MivaRia.Clases
                 VerticalOptions = LayoutOptions.Center,
                 HorizontalOptions = LayoutOptions.EndAndExpand,
                 Time = DateTime.Now.TimeOfDay,
-                FontSize = (double)Variables.FontSizeGrid
+                FontSize = Variables.FontSizeGrid
             };
 
             // The handler compares the exact type, so a subclass of CustomTimePicker would not
@@ -4367,7 +4367,7 @@ namespace APP_MivaRia.Clases
                 VerticalOptions = LayoutOptions.Fill,
                 VerticalTextAlignment = TextAlignment.Center,
                 Padding = new Thickness(0, 0, 0, 0),
-                FontSize = (double)Variables.FontSizeGrid,
+                FontSize = Variables.FontSizeGrid,
                 HorizontalTextAlignment = centradoTexto,
                 TextColor = colorTexto,
                 LineBreakMode = LineBreakMode.TailTruncation,
@@ -4417,7 +4417,7 @@ namespace APP_MivaRia.Clases
                 VerticalOptions = LayoutOptions.Fill,
                 VerticalTextAlignment = TextAlignment.Center,
                 Padding = new Thickness(0, 0, 0, 0),
-                FontSize = (double)Variables.FontSizeGrid,
+                FontSize = Variables.FontSizeGrid,
                 HorizontalTextAlignment = centradoTexto,
                 TextColor = colorTexto,
                 LineBreakMode = LineBreakMode.TailTruncation,
