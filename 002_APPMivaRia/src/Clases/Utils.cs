@@ -48,24 +48,24 @@ namespace APP_MivaRia.Clases
                 
                 if (response.IsSuccessStatusCode)
                 {
-                    string jsonResponseString = await response.Content.ReadAsStringAsync(); // Recogemos la respuesta del servidor como un string.
+                    string xmlResponseString = await response.Content.ReadAsStringAsync(); // Recogemos la respuesta del servidor como un string.
 
                     // Miramos el codigo 
-                    cRet.RESP_Status = Convert.ToInt32(DevuelveValorXML(jsonResponseString, "RESP_Status"));
+                    cRet.RESP_Status = Convert.ToInt32(DevuelveValorXML(xmlResponseString, "RESP_Status"));
 
                     // Miramos la descripcion
-                    cRet.RESP_Desc = DevuelveValorXML(jsonResponseString, "RESP_Desc"); 
+                    cRet.RESP_Desc = DevuelveValorXML(xmlResponseString, "RESP_Desc"); 
 
                     // A self-closing Valor tag has no closing tag to search for. Without this
                     // check, Valor would hold an exception message instead of an empty string.
-                    if (jsonResponseString.Contains("<Valor />"))
+                    if (xmlResponseString.Contains("<Valor />"))
                     {
                         cRet.Valor = "";
                     }
                     else
                     {
                         // Miramos el retorno del Metodo
-                        cRet.Valor = DevuelveValorXML(jsonResponseString, "Valor");
+                        cRet.Valor = DevuelveValorXML(xmlResponseString, "Valor");
                     }
                 }
                 else
@@ -803,7 +803,7 @@ namespace APP_MivaRia.Clases
         /// The chapter parameter is an int here, unlike the other loaders. The offline call takes
         /// its arguments in a different order than the online request.
         /// </summary>
-        public static async Task<bool> CargaAyudaItem(string sPlan, int sCapitulo, int SppiLin, int ItemCod, int Tipo)
+        public static async Task<bool> CargaAyudaItem(string sPlan, int iCapitulo, int SppiLin, int ItemCod, int Tipo)
         {
             bool bRet = false;
 
@@ -815,7 +815,7 @@ namespace APP_MivaRia.Clases
 
                 string strParam = "Token=" + Variables.cUsuario.Token;
                 strParam = strParam + "&Plan=" + sPlan;
-                strParam = strParam + "&Capitulo=" + sCapitulo.ToString();
+                strParam = strParam + "&Capitulo=" + iCapitulo.ToString();
                 strParam = strParam + "&sppi_linEnt=" + SppiLin.ToString();
                 strParam = strParam + "&Item_CodEnt=" + ItemCod.ToString();
                 strParam = strParam + "&tipo=" + Tipo.ToString();
@@ -837,7 +837,7 @@ namespace APP_MivaRia.Clases
                 bRet = (cRetSQLite.RESP_Status == 0);
                 if (bRet)
                 {
-                    cRetSQLite = await UtilsSQLite.DevuelveAyudaItem(sPlan, sCapitulo, Tipo, SppiLin, ItemCod);
+                    cRetSQLite = await UtilsSQLite.DevuelveAyudaItem(sPlan, iCapitulo, Tipo, SppiLin, ItemCod);
                     bRet = (cRetSQLite.RESP_Status == 0);
                 }
 
@@ -3057,7 +3057,7 @@ namespace APP_MivaRia.Clases
         public static async Task<ElementosSQLite.Cls_RetornoString_SQLite> GuardaItemsCapitulo(int iTipoCap)
         {
             ElementosSQLite.Cls_RetornoString_SQLite cRet = new ElementosSQLite.Cls_RetornoString_SQLite();
-            Cls_Retorno_CAMPO_STRING cRetSql = new Cls_Retorno_CAMPO_STRING();
+            Cls_Retorno_CAMPO_STRING cRetWS = new Cls_Retorno_CAMPO_STRING();
 
 
 
@@ -3065,13 +3065,13 @@ namespace APP_MivaRia.Clases
             cRet = await UtilsSQLite.DevuelveItemsAGuardar(iTipoCap);
             if (cRet.RESP_Status == 0 && Variables.lItemsAGuardar.Count > 0)
             {
-                cRetSql = await GuardarValoresItemsOFFON(Variables.lItemsAGuardar, iTipoCap);
+                cRetWS = await GuardarValoresItemsOFFON(Variables.lItemsAGuardar, iTipoCap);
 
-                cRet.RESP_Status = cRetSql.RESP_Status;
-                cRet.RESP_Desc = cRetSql.RESP_Desc;
+                cRet.RESP_Status = cRetWS.RESP_Status;
+                cRet.RESP_Desc = cRetWS.RESP_Desc;
                 // Valor is copied so that the caller can read the per-item results when the status
                 // is -9999.
-                cRet.Valor = cRetSql.Valor;
+                cRet.Valor = cRetWS.Valor;
             }
             return cRet;
         }
