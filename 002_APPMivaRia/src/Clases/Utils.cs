@@ -3564,9 +3564,7 @@ namespace APP_MivaRia.Clases
 
                         if (bContinuar)
                         {
-                            var tipo = item.Tipo;
-
-                            switch (tipo)
+                            switch (item.Tipo)
                             {
 
                                 case "A":   //Imagen
