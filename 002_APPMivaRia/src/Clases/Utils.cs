@@ -48,24 +48,24 @@ namespace APP_MivaRia.Clases
                 
                 if (response.IsSuccessStatusCode)
                 {
-                    string jsonResponseString = await response.Content.ReadAsStringAsync(); // Recogemos la respuesta del servidor como un string.
+                    string xmlResponseString = await response.Content.ReadAsStringAsync(); // Recogemos la respuesta del servidor como un string.
 
                     // Miramos el codigo 
-                    cRet.RESP_Status = Convert.ToInt32(DevuelveValorXML(jsonResponseString, "RESP_Status"));
+                    cRet.RESP_Status = Convert.ToInt32(DevuelveValorXML(xmlResponseString, "RESP_Status"));
 
                     // Miramos la descripcion
-                    cRet.RESP_Desc = DevuelveValorXML(jsonResponseString, "RESP_Desc"); 
+                    cRet.RESP_Desc = DevuelveValorXML(xmlResponseString, "RESP_Desc"); 
 
                     // A self-closing Valor tag has no closing tag to search for. Without this
                     // check, Valor would hold an exception message instead of an empty string.
-                    if (jsonResponseString.Contains("<Valor />"))
+                    if (xmlResponseString.Contains("<Valor />"))
                     {
                         cRet.Valor = "";
                     }
                     else
                     {
                         // Miramos el retorno del Metodo
-                        cRet.Valor = DevuelveValorXML(jsonResponseString, "Valor");
+                        cRet.Valor = DevuelveValorXML(xmlResponseString, "Valor");
                     }
                 }
                 else
@@ -803,7 +803,7 @@ namespace APP_MivaRia.Clases
         /// The chapter parameter is an int here, unlike the other loaders. The offline call takes
         /// its arguments in a different order than the online request.
         /// </summary>
-        public static async Task<bool> CargaAyudaItem(string sPlan, int sCapitulo, int SppiLin, int ItemCod, int Tipo)
+        public static async Task<bool> CargaAyudaItem(string sPlan, int iCapitulo, int SppiLin, int ItemCod, int Tipo)
         {
             bool bRet = false;
 
@@ -815,7 +815,7 @@ namespace APP_MivaRia.Clases
 
                 string strParam = "Token=" + Variables.cUsuario.Token;
                 strParam = strParam + "&Plan=" + sPlan;
-                strParam = strParam + "&Capitulo=" + sCapitulo.ToString();
+                strParam = strParam + "&Capitulo=" + iCapitulo.ToString();
                 strParam = strParam + "&sppi_linEnt=" + SppiLin.ToString();
                 strParam = strParam + "&Item_CodEnt=" + ItemCod.ToString();
                 strParam = strParam + "&tipo=" + Tipo.ToString();
@@ -837,7 +837,7 @@ namespace APP_MivaRia.Clases
                 bRet = (cRetSQLite.RESP_Status == 0);
                 if (bRet)
                 {
-                    cRetSQLite = await UtilsSQLite.DevuelveAyudaItem(sPlan, sCapitulo, Tipo, SppiLin, ItemCod);
+                    cRetSQLite = await UtilsSQLite.DevuelveAyudaItem(sPlan, iCapitulo, Tipo, SppiLin, ItemCod);
                     bRet = (cRetSQLite.RESP_Status == 0);
                 }
 
@@ -2517,7 +2517,7 @@ namespace APP_MivaRia.Clases
         {
             barraProgreso.subtitulo = Mensaje("I_Cargando") + " " + Mensaje("T_usu");
             Variables.cUsuario.Idioma = Variables.cUsuario.Idioma;
-            Variables.cUsuario.EstadoConexion = 1;
+            Variables.cUsuario.EstadoConexion = (int)E_Conexion.OFFLINE;
             return await UtilsSQLite.InsertaUsuario(Variables.cUsuario);
         }
         public static async Task<ElementosSQLite.Cls_RetornoString_SQLite> SQLITEGuardaTablaInfoGen(UserControls.CustomProgressBar barraProgreso)
@@ -2716,7 +2716,7 @@ namespace APP_MivaRia.Clases
         public static async Task<ElementosSQLite.Cls_RetornoString_SQLite> SQLITEONLINEUpdateUsuario(UserControls.CustomProgressBar barraProgreso)
         {
             barraProgreso.subtitulo = Mensaje("T_Guardant") + " " + Mensaje("T_usu");
-            Variables.cUsuario.EstadoConexion = 0;
+            Variables.cUsuario.EstadoConexion = (int)E_Conexion.ONLINE;
             return await UtilsSQLite.UpdateUsuario(Variables.cUsuario);
         }
         /// <summary>
@@ -3057,7 +3057,7 @@ namespace APP_MivaRia.Clases
         public static async Task<ElementosSQLite.Cls_RetornoString_SQLite> GuardaItemsCapitulo(int iTipoCap)
         {
             ElementosSQLite.Cls_RetornoString_SQLite cRet = new ElementosSQLite.Cls_RetornoString_SQLite();
-            Cls_Retorno_CAMPO_STRING cRetSql = new Cls_Retorno_CAMPO_STRING();
+            Cls_Retorno_CAMPO_STRING cRetWS = new Cls_Retorno_CAMPO_STRING();
 
 
 
@@ -3065,13 +3065,13 @@ namespace APP_MivaRia.Clases
             cRet = await UtilsSQLite.DevuelveItemsAGuardar(iTipoCap);
             if (cRet.RESP_Status == 0 && Variables.lItemsAGuardar.Count > 0)
             {
-                cRetSql = await GuardarValoresItemsOFFON(Variables.lItemsAGuardar, iTipoCap);
+                cRetWS = await GuardarValoresItemsOFFON(Variables.lItemsAGuardar, iTipoCap);
 
-                cRet.RESP_Status = cRetSql.RESP_Status;
-                cRet.RESP_Desc = cRetSql.RESP_Desc;
+                cRet.RESP_Status = cRetWS.RESP_Status;
+                cRet.RESP_Desc = cRetWS.RESP_Desc;
                 // Valor is copied so that the caller can read the per-item results when the status
                 // is -9999.
-                cRet.Valor = cRetSql.Valor;
+                cRet.Valor = cRetWS.Valor;
             }
             return cRet;
         }
@@ -3503,8 +3503,8 @@ namespace APP_MivaRia.Clases
             {
                 // Types 31 and 32 save only the items that have a value or an incident (the hidden
                 // I/Y items carry only their incident). A single filled item is enough for success.
-                case 31:
-                case 32:
+                case (int)E_TipoCapitulo.MASTERPLANNING_INSPECCIONSENSORIAL:
+                case (int)E_TipoCapitulo.MASTERPLANNING_VIGILANCIAGENERALREFRIGERADOS:
                     resultado = false;
                     foreach (Cls_Item item in ListaItemsClon)
                     {
@@ -3518,7 +3518,7 @@ namespace APP_MivaRia.Clases
                     }
                     break;
 
-                case 35:
+                case (int)E_TipoCapitulo.PERIODICOS:
                     // Type 35 items come in pairs of value and incident. A pair is saved only if
                     // both halves are filled, so the list must hold an even number of items.
                     for (int i = 0; i <= ListaItemsClon.Count - 1; i = i + 2)   //Son parejas de registros( valor / incidencia)
@@ -3536,10 +3536,10 @@ namespace APP_MivaRia.Clases
                     }
                     break;
 
-                case 33:
-                case 34:
-                case 36:    //Tareas periodicos MultiValor
-                case 37:    //Tareas esporadicas Plan de Limpieza (Agendamento)
+                case (int)E_TipoCapitulo.MASTERPLANNING_VIGILANCIAGENERALCONGELADOS:
+                case (int)E_TipoCapitulo.MASTERPLANNING_CONTROLTEMPERATURAS2HORAS:
+                case (int)E_TipoCapitulo.PERIODICOS_MULTIVALOR:    //Tareas periodicos MultiValor
+                case (int)E_TipoCapitulo.PAUS_INCICENTS:    //Tareas esporadicas Plan de Limpieza (Agendamento)
                     // resultado is reset for each item. The loop stops at the first item of the
                     // current step that has no value, and returns false.
                     foreach (Cls_Item item in ListaItemsClon)
@@ -3564,9 +3564,7 @@ namespace APP_MivaRia.Clases
 
                         if (bContinuar)
                         {
-                            var tipo = item.Tipo;
-
-                            switch (tipo)
+                            switch (item.Tipo)
                             {
 
                                 case "A":   //Imagen
@@ -4110,7 +4108,7 @@ namespace APP_MivaRia.Clases
                 HorizontalTextAlignment = TextAlignment.End,
                 Tipo = "registromulti",
                 IsVisible = false,
-                FontSize = (double)Variables.FontSizeGrid
+                FontSize = Variables.FontSizeGrid
             };
             entry.Focused += Focus_Entry;
             entry.Unfocused += UnFocus_Entry;
@@ -4191,7 +4189,7 @@ namespace APP_MivaRia.Clases
                 ClassId = sCodi,
                 HorizontalOptions = Horizontal,
                 VerticalOptions = LayoutOptions.Center,
-                FontSize = (double)Variables.FontSizeGrid,
+                FontSize = Variables.FontSizeGrid,
                 Format = "dd/MM/yyyy"
             };
 
@@ -4319,7 +4317,7 @@ namespace APP_MivaRia.Clases
                 VerticalOptions = LayoutOptions.Center,
                 HorizontalOptions = LayoutOptions.EndAndExpand,
                 Time = DateTime.Now.TimeOfDay,
-                FontSize = (double)Variables.FontSizeGrid
+                FontSize = Variables.FontSizeGrid
             };
 
             // The handler compares the exact type, so a subclass of CustomTimePicker would not
@@ -4367,7 +4365,7 @@ namespace APP_MivaRia.Clases
                 VerticalOptions = LayoutOptions.Fill,
                 VerticalTextAlignment = TextAlignment.Center,
                 Padding = new Thickness(0, 0, 0, 0),
-                FontSize = (double)Variables.FontSizeGrid,
+                FontSize = Variables.FontSizeGrid,
                 HorizontalTextAlignment = centradoTexto,
                 TextColor = colorTexto,
                 LineBreakMode = LineBreakMode.TailTruncation,
@@ -4417,7 +4415,7 @@ namespace APP_MivaRia.Clases
                 VerticalOptions = LayoutOptions.Fill,
                 VerticalTextAlignment = TextAlignment.Center,
                 Padding = new Thickness(0, 0, 0, 0),
-                FontSize = (double)Variables.FontSizeGrid,
+                FontSize = Variables.FontSizeGrid,
                 HorizontalTextAlignment = centradoTexto,
                 TextColor = colorTexto,
                 LineBreakMode = LineBreakMode.TailTruncation,
