@@ -205,7 +205,7 @@ namespace APP_MivaRia.UserControls
                 // with the caller page on top.
                 await Navigation.PopModalAsync();
 
-                picker.SelectedIndex = ((int)iClassId);
+                picker.SelectedIndex = iClassId;
                 picker.ItemSeleccionado();
 
                 picker.ModalAbierto = false;
