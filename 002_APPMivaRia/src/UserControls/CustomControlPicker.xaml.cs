@@ -197,7 +197,7 @@ namespace APP_MivaRia.UserControls
                 // The popup stays open until the Guardar or Cancelar handler completes
                 // PageClosedTask. Only then is it popped.
                 await PopupNavigation.PushAsync(popup);
-                var result = await popup.PageClosedTask;
+                await popup.PageClosedTask;
                 await PopupNavigation.PopAsync(true);
             }
             else
@@ -323,9 +323,9 @@ namespace APP_MivaRia.UserControls
                 // Each comma-separated description is kept only if it matches an entry in
                 // ListaItems, in input order. For example, "A,X,B" against entries A and B gives
                 // "A,B". Two entries with the same description add that description twice.
-                string[] test = sDescMulti.Split(',');
+                string[] aDescripciones = sDescMulti.Split(',');
                 MultiSelectedString = "";
-                foreach (string strDesc in test)
+                foreach (string strDesc in aDescripciones)
                 {
                     for (int i = 0; i < ListaItems.Count(); i++)
                     {
