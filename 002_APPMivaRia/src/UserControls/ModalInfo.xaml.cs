@@ -144,8 +144,6 @@ namespace APP_MivaRia.UserControls
                         }
                     }
 
-                    Label lblLinea = new Label { BackgroundColor = Color.Black, HeightRequest = 1 };
-
                     stackInfo.Children.Add(st);
                 }
         
