@@ -180,19 +180,19 @@ namespace APP_MivaRia.UserControls.PopUpDialog
         private void Evento_Pulsar(Object sender, EventArgs e)
         {
             String s = "";
-            Image sVisor = null;
+            Image imgVisor = null;
 
             // Exact type match, so a subclass of Image is ignored.
             if (sender.GetType() == typeof(Image))
             {
-                sVisor = (Image)sender;
-                s = sVisor.ClassId;
+                imgVisor = (Image)sender;
+                s = imgVisor.ClassId;
             }
 
 
             if (s == "ImgAdjunta")
             {
-                Utils.AbreImagen(sVisor);
+                Utils.AbreImagen(imgVisor);
             }
 
         }
