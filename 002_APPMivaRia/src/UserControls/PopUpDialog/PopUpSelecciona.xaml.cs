@@ -41,8 +41,8 @@ namespace APP_MivaRia.UserControls.PopUpDialog
         {
             for (int iFila = 0; iFila < picker.ListaItems.Count; iFila++)
             {
-                var sesPertanzaSel = picker.ListaItems[iFila].Descripcion;
-                InsertaOpcio(sesPertanzaSel, iFila);
+                var sDescripcion = picker.ListaItems[iFila].Descripcion;
+                InsertaOpcio(sDescripcion, iFila);
             }
         }
         private void InsertaOpcio(string stexto, int i)
