@@ -89,7 +89,7 @@ namespace APP_MivaRia
                 case 2: //click del numero de registros
 
                     // Chapters with Stc_Cod 37 open the standby list instead of the record list.
-                    if (Variables.lTareasCapitulos[iCount].Stc_Cod == 37)
+                    if (Variables.lTareasCapitulos[iCount].Stc_Cod == (int)E_TipoCapitulo.PAUS_INCICENTS)
                     {
                         Cls_StrCodigo_Descripcion tmpCap1 = new Cls_StrCodigo_Descripcion()
                         {

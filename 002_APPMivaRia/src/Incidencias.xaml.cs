@@ -118,13 +118,13 @@ namespace APP_MivaRia
             // other type or Tipo keeps the Temperatura default.
             switch (cParametresInc.TipoCap)//Switch del Tipo de Capitulo
             {
-                case 32:
+                case (int)E_TipoCapitulo.MASTERPLANNING_VIGILANCIAGENERALREFRIGERADOS:
                     _TipoReg = TipoReg.Checks;
                     break;
-                case 31:
+                case (int)E_TipoCapitulo.MASTERPLANNING_INSPECCIONSENSORIAL:
                     _TipoReg = TipoReg.Temperatura;
                     break;
-                case 33: case 34: case 36: case 37:
+                case (int)E_TipoCapitulo.MASTERPLANNING_VIGILANCIAGENERALCONGELADOS: case (int)E_TipoCapitulo.MASTERPLANNING_CONTROLTEMPERATURAS2HORAS: case (int)E_TipoCapitulo.PERIODICOS_MULTIVALOR: case (int)E_TipoCapitulo.PAUS_INCICENTS:
                     if (cParametresInc.Registre.Tipo == "Y" || cParametresInc.Registre.Tipo == "I")
                         _TipoReg = TipoReg.Checks;
                     else
@@ -443,8 +443,8 @@ namespace APP_MivaRia
                     // reading into ValorContingut. Other types keep their stored value.
                     switch (cParametresInc.TipoCap)//Switch del Tipo de Capitulo
                     {
-                        case 31: bHaymateria = true; break;
-                        case 33: case 34: case 35: case 36: case 37:// 32(No lo dejo aquí) tenía la posibilidad de guardarse temp pq cogía el valor de la temp
+                        case (int)E_TipoCapitulo.MASTERPLANNING_INSPECCIONSENSORIAL: bHaymateria = true; break;
+                        case (int)E_TipoCapitulo.MASTERPLANNING_VIGILANCIAGENERALCONGELADOS: case (int)E_TipoCapitulo.MASTERPLANNING_CONTROLTEMPERATURAS2HORAS: case (int)E_TipoCapitulo.PERIODICOS: case (int)E_TipoCapitulo.PERIODICOS_MULTIVALOR: case (int)E_TipoCapitulo.PAUS_INCICENTS:// 32(No lo dejo aquí) tenía la posibilidad de guardarse temp pq cogía el valor de la temp
                             if (itx.Tipo == "N" || itx.Tipo == "E") bHaymateria = true;
                             break;
                     }

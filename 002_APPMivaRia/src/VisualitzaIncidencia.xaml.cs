@@ -69,7 +69,7 @@ namespace APP_MivaRia
             switch (this.Incidencia.stc_cod)
             {
                 // Code 31 shows the value as stored, without checking it.
-                case 31:
+                case (int)E_TipoCapitulo.MASTERPLANNING_INSPECCIONSENSORIAL:
                     //Tipo de incidencia por temperaturas
                     this.stackTemperaturas.IsVisible = true;
                     this.lblTempRegistro.Text = Variables.oIncidencia.valor;
@@ -84,11 +84,11 @@ namespace APP_MivaRia
                 // Codes 33 to 37 show the value only when it parses as an integer. For example "5"
                 // is shown, but "5.2" or an empty value throws, and the catch hides the whole
                 // block.
-                case 33:
-                case 34:
-                case 35:
-                case 36:
-                case 37:
+                case (int)E_TipoCapitulo.MASTERPLANNING_VIGILANCIAGENERALCONGELADOS:
+                case (int)E_TipoCapitulo.MASTERPLANNING_CONTROLTEMPERATURAS2HORAS:
+                case (int)E_TipoCapitulo.PERIODICOS:
+                case (int)E_TipoCapitulo.PERIODICOS_MULTIVALOR:
+                case (int)E_TipoCapitulo.PAUS_INCICENTS:
                     try
                     {
                         int valor = Int32.Parse(Variables.oIncidencia.valor);
