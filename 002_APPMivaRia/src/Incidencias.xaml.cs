@@ -202,11 +202,10 @@ namespace APP_MivaRia
         private async Task<bool> CargaPickers()
         {
             bool bCont = true;
-            Cls_Item cItemTMP = cParametresInc.Registre;
             // The lists are filled from Variables.cDatosInciencia after the web-service load
             // succeeds. lPickerTipoInc and lPickerTipoAcc are built in the same order as the combo
             // items, so GuardaIncidencia can map a SelectedIndex straight back to a code.
-            if (await Utils.CargaDatosIncidencia(cParametresInc.Plan.Codigo, cParametresInc.Capitulo.Codigo, cItemTMP, cParametresInc.TipoCap))
+            if (await Utils.CargaDatosIncidencia(cParametresInc.Plan.Codigo, cParametresInc.Capitulo.Codigo, cParametresInc.Registre, cParametresInc.TipoCap))
             {
                 lPickerTipoInc = new List<Cls_IntCodigo_Descripcion>();
                 cmbTipoIncidencia.ClearList();
@@ -247,7 +246,6 @@ namespace APP_MivaRia
         /// </summary>
         private async void Evento_Pulsar(object sender, EventArgs e)
         {
-            Cls_Item cItemTMP = new Cls_Item();
             int posItemList = 0;
             string s = "";
             if (sender.GetType() == typeof(StackLayout))
@@ -329,28 +327,28 @@ namespace APP_MivaRia
                                         // requested. CustomPhotoSize 20 sets the size as a
                                         // percentage of the original. Failures from the media
                                         // plugin are ignored, leaving the current image unchanged.
-                                        MediaFile mediaFile2 = await CrossMedia.Current.TakePhotoAsync(new StoreCameraMediaOptions() { SaveMetaData = false, PhotoSize = PhotoSize.Custom, CustomPhotoSize = 20 });
-                                        if (mediaFile2 != null)
+                                        MediaFile mediaFile = await CrossMedia.Current.TakePhotoAsync(new StoreCameraMediaOptions() { SaveMetaData = false, PhotoSize = PhotoSize.Custom, CustomPhotoSize = 20 });
+                                        if (mediaFile != null)
                                         {
                                             BtnImgFoto.Source = "icono_imagentachado.png";
 
-                                            byte[] imageAsBytes = File.ReadAllBytes(mediaFile2.Path);
+                                            byte[] imageAsBytes = File.ReadAllBytes(mediaFile.Path);
                                             sImagen = System.Convert.ToBase64String(imageAsBytes);
-                                            ImgIncidencia.Source = ImageSource.FromStream(() => { return mediaFile2.GetStream(); }); // convert image to stream
+                                            ImgIncidencia.Source = ImageSource.FromStream(() => { return mediaFile.GetStream(); }); // convert image to stream
                                             ImgIncidencia.IsVisible = true;
                                         }
                                     } catch (Exception) { }
                                 else
                                     try
                                     {
-                                        MediaFile mediaFile2 = await CrossMedia.Current.PickPhotoAsync(new PickMediaOptions() { SaveMetaData = false, PhotoSize = PhotoSize.Custom, CustomPhotoSize = 20 });
-                                        if (mediaFile2 != null)
+                                        MediaFile mediaFile = await CrossMedia.Current.PickPhotoAsync(new PickMediaOptions() { SaveMetaData = false, PhotoSize = PhotoSize.Custom, CustomPhotoSize = 20 });
+                                        if (mediaFile != null)
                                         {
                                             BtnImgFoto.Source = "icono_imagentachado.png";
 
-                                            byte[] imageAsBytes = File.ReadAllBytes(mediaFile2.Path);
+                                            byte[] imageAsBytes = File.ReadAllBytes(mediaFile.Path);
                                             sImagen = System.Convert.ToBase64String(imageAsBytes);
-                                            ImgIncidencia.Source = ImageSource.FromStream(() => { return mediaFile2.GetStream(); }); // convert image to stream
+                                            ImgIncidencia.Source = ImageSource.FromStream(() => { return mediaFile.GetStream(); }); // convert image to stream
                                             ImgIncidencia.IsVisible = true;
                                         }
                                     } catch (Exception) { }
@@ -411,24 +409,24 @@ namespace APP_MivaRia
             Cls_Item itx = new Cls_Item();
             int posItemList = 0;
             bool bHaymateria = false;
-            bool bTmp = true;
-            string strMissYou = "";
+            bool bRet = true;
+            string strFaltan = "";
             if (cmbAccionCorrectora.SelectedIndex == -1)
             {
-                bTmp = false;
-                strMissYou += Utils.Mensaje("E_FaltaAccioCor") + "\n";
+                bRet = false;
+                strFaltan += Utils.Mensaje("E_FaltaAccioCor") + "\n";
             }
             if (cmbTipoIncidencia.SelectedIndex == -1)
             {
-                bTmp = false;
-                strMissYou += Utils.Mensaje("E_FaltaTipusInci") + "\n";
+                bRet = false;
+                strFaltan += Utils.Mensaje("E_FaltaTipusInci") + "\n";
             }
-            if (bTmp)
+            if (bRet)
             {
                 if (Variables.lRegistrosCapitulo == null)
                 {
-                    bTmp = false;
-                    strMissYou += Utils.Mensaje("E_NoHayRegistros");
+                    bRet = false;
+                    strFaltan += Utils.Mensaje("E_NoHayRegistros");
                 }
                 else
                 {
@@ -455,8 +453,8 @@ namespace APP_MivaRia
                 }
             }
 
-            if(!bTmp) await DisplayAlert(Utils.Mensaje("E_RealizarInci"), strMissYou, Utils.Mensaje("T_OK"));
-            return bTmp;
+            if(!bRet) await DisplayAlert(Utils.Mensaje("E_RealizarInci"), strFaltan, Utils.Mensaje("T_OK"));
+            return bRet;
         }
         /// <summary>
         /// Tecla física para volver hacia atras. Cierra el popup abierto o pregunta si salir sin guardar.
