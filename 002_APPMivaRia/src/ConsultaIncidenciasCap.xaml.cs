@@ -49,8 +49,7 @@ namespace APP_MivaRia
             string sTexto = "";
             if (sender.GetType() == typeof(StackLayout))
             {
-                StackLayout tmp = (StackLayout)sender;
-                sTexto = tmp.ClassId;
+                sTexto = ((StackLayout)sender).ClassId;
             }
 
             // Only the title strip, whose ClassId is "stackTituloPlan", goes back to the previous
@@ -67,8 +66,7 @@ namespace APP_MivaRia
             string sTexto = "";
             if (sender.GetType() == typeof(Label))
             {
-                Label tmp = (Label)sender;
-                sTexto = tmp.ClassId;
+                sTexto = ((Label)sender).ClassId;
             }
 
             // ClassId is "row;column" as built by InsertaFila, where row is the index into
@@ -116,15 +114,15 @@ namespace APP_MivaRia
             {
                 // All row definitions are added before any child, two per record: 50 units for the
                 // label and 1 for the separator line.
-                foreach (Clases.Cls_ConsultaIncidencias tmp in Clases.Variables.lConsultaIncidencias)
+                foreach (Clases.Cls_ConsultaIncidencias cat in Clases.Variables.lConsultaIncidencias)
                 {
                     grdTareas.RowDefinitions.Add(new RowDefinition { Height = new GridLength(50) });
                     grdTareas.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1) });
                 }
 
-                foreach (Clases.Cls_ConsultaIncidencias tmp in Clases.Variables.lConsultaIncidencias)
+                foreach (Clases.Cls_ConsultaIncidencias cat in Clases.Variables.lConsultaIncidencias)
                 {
-                    InsertaFila(tmp.PlaCap_Cod, tmp.PlaCap_Desc, tmp.NumIncidencias);
+                    InsertaFila(cat.PlaCap_Cod, cat.PlaCap_Desc, cat.NumIncidencias);
                 }
 
                 // Height is read right after the children are added, so it may still be the value
@@ -160,7 +158,7 @@ namespace APP_MivaRia
             //Tell the gesture to call a method when it's tapped
             tap_Gesture.Tapped += Evento_Pulsar_Grid;
 
-            Label tmp = new Label
+            Label lbl = new Label
             {
                 Text = textoDesc,
                 ClassId = codigo,
@@ -174,11 +172,11 @@ namespace APP_MivaRia
                 FontAttributes = tipoFuente
             };
 
-            tmp.GestureRecognizers.Add(tap_Gesture);
-            tmp.LineBreakMode = LineBreakMode.TailTruncation;
-            tmp.MaxLines = 2;
+            lbl.GestureRecognizers.Add(tap_Gesture);
+            lbl.LineBreakMode = LineBreakMode.TailTruncation;
+            lbl.MaxLines = 2;
 
-            return tmp;
+            return lbl;
         }
 
         protected override void OnAppearing()
