@@ -47,13 +47,13 @@ namespace APP_MivaRia
             // ClassId is "index;0", written by InsertaFila; the first part is the position of the
             // category in Variables.lConsultaIncidencias, the second is ignored. A sender other
             // than a Label leaves codigo empty and the parse throws.
-            string codRecurso2 = codigo.Split(';')[0];
+            string sPos = codigo.Split(';')[0];
             int iNumFilaIncidencia = int.Parse(codigo.Split(';')[1]);
 
-            int iCodRec = int.Parse(codRecurso2);
+            int iPos = int.Parse(sPos);
 
             modalCargando.IsVisible = true;
-            Clases.Cls_StrCodigo_Descripcion cap = new Cls_StrCodigo_Descripcion() { Codigo = Variables.lConsultaIncidencias[iCodRec].PlaCap_Cod, Descripcion = Variables.lConsultaIncidencias[iCodRec].PlaCap_Desc };
+            Clases.Cls_StrCodigo_Descripcion cap = new Cls_StrCodigo_Descripcion() { Codigo = Variables.lConsultaIncidencias[iPos].PlaCap_Cod, Descripcion = Variables.lConsultaIncidencias[iPos].PlaCap_Desc };
 
             await Navigation.PushAsync(new ConsultaIncidenciasCap(cap));
             modalCargando.IsVisible = false;
@@ -101,7 +101,7 @@ namespace APP_MivaRia
         {
             // iNumFila advances by two per category (text row plus separator row), so iNumFila / 2
             // is the list index: the third category sits at grid row 4 and gets ClassId "2;0".
-            grdTareas.Children.Add(CreaLabel(((int)iNumFila / 2).ToString() + ";0", sDesc, Color.Black, TextAlignment.Start, FontAttributes.None), 0, iNumFila);
+            grdTareas.Children.Add(CreaLabel((iNumFila / 2).ToString() + ";0", sDesc, Color.Black, TextAlignment.Start, FontAttributes.None), 0, iNumFila);
             iNumFila++;
 
             // The separator spans columns 0 to 2 and occupies the 1-unit row that follows the text
@@ -114,7 +114,7 @@ namespace APP_MivaRia
         {
             var tapGestureRecognizer = new TapGestureRecognizer();
             tapGestureRecognizer.Tapped += Evento_Pulsar_Grid;
-            Label oLabel = new Label { Text = textoDesc, ClassId = codigo.ToString(), HorizontalOptions = LayoutOptions.FillAndExpand, VerticalOptions = LayoutOptions.FillAndExpand };
+            Label oLabel = new Label { Text = textoDesc, ClassId = codigo, HorizontalOptions = LayoutOptions.FillAndExpand, VerticalOptions = LayoutOptions.FillAndExpand };
 
             oLabel.VerticalTextAlignment = TextAlignment.Center;
             oLabel.Padding = new Thickness(00, 0, 00, 00);
