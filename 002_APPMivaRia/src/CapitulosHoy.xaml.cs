@@ -116,7 +116,7 @@ namespace APP_MivaRia
 
                     // All row definitions are added before any child, two per chapter, to match
                     // the two rows InsertaFila fills for each one.
-                    foreach (var a in Variables.lTareasCapitulos)
+                    foreach (var item in Variables.lTareasCapitulos)
                     {
                         grdTareas.RowDefinitions.Add(new RowDefinition
                         {
@@ -128,9 +128,9 @@ namespace APP_MivaRia
                         });
                     }
 
-                    foreach (var a in Variables.lTareasCapitulos)
+                    foreach (var item in Variables.lTareasCapitulos)
                     {
-                        InsertaFila(a.Cap_Cod, a.Cap_Desc, a.NumItems, a.NumIncidencias);
+                        InsertaFila(item.Cap_Cod, item.Cap_Desc, item.NumItems, item.NumIncidencias);
                     }
 
                     // Fixes the scroll height to the grid height measured at this moment.
