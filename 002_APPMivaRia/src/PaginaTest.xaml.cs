@@ -23,16 +23,14 @@ namespace APP_MivaRia
         /// query. Each run leaves the same two seeded rows.
         /// </summary>
         public async void AsyncTest(){
-            Clases.ConexionSqlite.ElementosSQLite.Cls_RetornoString_SQLite test = new Clases.ConexionSqlite.ElementosSQLite.Cls_RetornoString_SQLite();
-
             await Clases.ConexionSqlite.UtilsSQLite.AbreConexion();
 
             // Deletes every row first, so repeated taps never add rows on top of earlier seeds.
-            int i = await Clases.ConexionSqlite.UtilsSQLite.conexionBBDD.ExecutaQuerrySinRetorno("DELETE FROM Cls_ConsultaIncidencia WHERE 1=1");
+            await Clases.ConexionSqlite.UtilsSQLite.conexionBBDD.ExecutaQuerrySinRetorno("DELETE FROM Cls_ConsultaIncidencia WHERE 1=1");
             // Both seeded rows share plan '1', so the first branch of the summary reports one plan
             // with a count of 2.
-            i = await Clases.ConexionSqlite.UtilsSQLite.conexionBBDD.ExecutaQuerrySinRetorno("INSERT INTO Cls_ConsultaIncidencia (Pla_Cod,Cap_Cod,Item_Cod,Inc_Fecha) VALUES ('1','1',1,'10/10/10')");
-            int j = await Clases.ConexionSqlite.UtilsSQLite.conexionBBDD.ExecutaQuerrySinRetorno("INSERT INTO Cls_ConsultaIncidencia (Pla_Cod,Cap_Cod,Item_Cod,Inc_Fecha) VALUES ('1','2',1,'20/10/10')");
+            await Clases.ConexionSqlite.UtilsSQLite.conexionBBDD.ExecutaQuerrySinRetorno("INSERT INTO Cls_ConsultaIncidencia (Pla_Cod,Cap_Cod,Item_Cod,Inc_Fecha) VALUES ('1','1',1,'10/10/10')");
+            await Clases.ConexionSqlite.UtilsSQLite.conexionBBDD.ExecutaQuerrySinRetorno("INSERT INTO Cls_ConsultaIncidencia (Pla_Cod,Cap_Cod,Item_Cod,Inc_Fecha) VALUES ('1','2',1,'20/10/10')");
 
             try
             {
@@ -50,13 +48,9 @@ namespace APP_MivaRia
 
                 await Clases.ConexionSqlite.UtilsSQLite.conexionBBDD.DevuelveIncidenciasPlaCap(sSql);
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string sMsg = e.Message;
-                string sStack = e.StackTrace;
             }
-
-            i += j;
         }
 
         private void Controlcustompicker_OnIndexChanged(object sender, EventArgs e)
