@@ -123,7 +123,7 @@ namespace APP_MivaRia
             lblUsuari.Text = Utils.Mensaje("T_USUARIO");
             lblContrasenya.Text = Utils.Mensaje("T_CONTRASENA");
             btnLogin.Text = Utils.Mensaje("T_LOGIN");
-            lblEmpresaVersion.Text = Utils.Mensaje("T_EMPRESA") + "\n" + Utils.Mensaje("T_VERSION") + Variables.dNumeroVersion.ToString();
+            lblEmpresaVersion.Text = Utils.Mensaje("T_EMPRESA") + "\n" + Utils.Mensaje("T_VERSION") + Variables.dNumeroVersion;
         }
 
         /// <summary>

@@ -106,7 +106,7 @@ namespace APP_MivaRia
 
         private void InsertaFila(string sCodi, string sDesc, string sNumReg, string sNumInc)
         {
-            this.grdTareas.Children.Add(CreaLabel(iCount.ToString() + ";0", sDesc, Color.Black, global::Xamarin.Forms.TextAlignment.Start, FontAttributes.None), 0, 1, iNumFila, iNumFila + 1);
+            this.grdTareas.Children.Add(CreaLabel(iCount.ToString() + ";0", sDesc, Color.Black, TextAlignment.Start, FontAttributes.None), 0, 1, iNumFila, iNumFila + 1);
 
             // The counts element spans columns 1 and 2, the two fixed 50-wide columns.
             this.grdTareas.Children.Add(CreaStackDesc(iCount.ToString() + ";2", sNumReg, sNumInc), 1, 3, iNumFila, iNumFila + 1);
