@@ -169,14 +169,14 @@ namespace APP_MivaRia
                                 
                 switch (iTipoCap)
                 {
-                    case 35:
+                    case (int)E_TipoCapitulo.PERIODICOS:
                         Cod_Centro = Variables.lRegistrosCapitulo[intCodiRegistre].Lin_Consulta;
                         Cod_Articulo = Variables.lRegistrosCapitulo[intCodiRegistre].Item_Cod;
                         break;
-                    case 33:
-                    case 34:
-                    case 36:
-                    case 37:
+                    case (int)E_TipoCapitulo.MASTERPLANNING_VIGILANCIAGENERALCONGELADOS:
+                    case (int)E_TipoCapitulo.MASTERPLANNING_CONTROLTEMPERATURAS2HORAS:
+                    case (int)E_TipoCapitulo.PERIODICOS_MULTIVALOR:
+                    case (int)E_TipoCapitulo.PAUS_INCICENTS:
                         Cod_Articulo = Variables.lRegistrosCapitulo[intCodiRegistre].Linea;
                         Cod_Centro = Variables.lRegistrosCapitulo[intCodiRegistre].Item_Cod;
                         break;
@@ -434,7 +434,7 @@ namespace APP_MivaRia
                     {
                         cTecladoNum.sinSigno = false;
                     }
-                    if (iTipoCap == 35)
+                    if (iTipoCap == (int)E_TipoCapitulo.PERIODICOS)
                     {
                         // Chapter 35 numeric fields are always the second of a pair, so
                         // intCodigo-1 is the principal record.
@@ -475,7 +475,7 @@ namespace APP_MivaRia
                 {
                     cTecladoNum.sinSigno = false;
                 }
-                if (iTipoCap == 35)
+                if (iTipoCap == (int)E_TipoCapitulo.PERIODICOS)
                 {
                     cTecladoNum.SubTitulo = Variables.lRegistrosCapitulo[intCodigo - 1].ValorContingut;
                 }
@@ -588,12 +588,12 @@ namespace APP_MivaRia
             iLinSelector = -1;
             switch (iTipoCap)
             {
-                case 31: //Entrada Valores
-                case 32: //Entrada Valores Check
+                case (int)E_TipoCapitulo.MASTERPLANNING_INSPECCIONSENSORIAL: //Entrada Valores
+                case (int)E_TipoCapitulo.MASTERPLANNING_VIGILANCIAGENERALREFRIGERADOS: //Entrada Valores Check
                     bCont = await Utils.CargaItemsEntradaValores(oPlan.Codigo, oCapitulo.Codigo);
                     break;
-                case 33: //Esporadicas
-                case 34: //Esporadicas check (No Implementado)
+                case (int)E_TipoCapitulo.MASTERPLANNING_VIGILANCIAGENERALCONGELADOS: //Esporadicas
+                case (int)E_TipoCapitulo.MASTERPLANNING_CONTROLTEMPERATURAS2HORAS: //Esporadicas check (No Implementado)
                     bCont = await Utils.CargaItemsEsporadicas(oPlan.Codigo, oCapitulo.Codigo, iTipoCap, false);
                     if (bCont)
                     {
@@ -608,11 +608,11 @@ namespace APP_MivaRia
                         bCont = await Utils.CargaItemsValorEsporadicas(oPlan.Codigo, oCapitulo.Codigo, Variables.lSelectorMultiPeriodico[0].Linea, iTipoCap);
                     }
                     break;
-                case 35: //Entrada Valores Doble
+                case (int)E_TipoCapitulo.PERIODICOS: //Entrada Valores Doble
                     bCont = await Utils.CargaItems35(oPlan.Codigo, oCapitulo.Codigo);
                     break;
-                case 36: //Periodicos multi valor
-                case 37: //Periodicos 2 fases
+                case (int)E_TipoCapitulo.PERIODICOS_MULTIVALOR: //Periodicos multi valor
+                case (int)E_TipoCapitulo.PAUS_INCICENTS: //Periodicos 2 fases
                     bCont = await Utils.CargaItemsPeriodicosMultiValor(oPlan.Codigo, oCapitulo.Codigo, iTipoCap);
                     if (bCont)
                     {
@@ -626,10 +626,10 @@ namespace APP_MivaRia
                         }
                         switch (iTipoCap)
                         {
-                            case 36:
+                            case (int)E_TipoCapitulo.PERIODICOS_MULTIVALOR:
                                 bCont = await Utils.CargaItemsValorPeriodicosMultiValor(oPlan.Codigo, oCapitulo.Codigo, Variables.lSelectorMultiPeriodico[0].Linea);
                                 break;
-                            case 37:
+                            case (int)E_TipoCapitulo.PAUS_INCICENTS:
                                 bCont = await Utils.CargaItemsValorStandBy(oPlan.Codigo, oCapitulo.Codigo, -1, Variables.lSelectorMultiPeriodico[0].Linea, Variables.iFaseActual);
                                 break;
                         }
@@ -676,18 +676,18 @@ namespace APP_MivaRia
 
             switch (iTipoCap)
             {
-                case 31: //Entrada Valores
-                case 32: //Entrada Valores Check
+                case (int)E_TipoCapitulo.MASTERPLANNING_INSPECCIONSENSORIAL: //Entrada Valores
+                case (int)E_TipoCapitulo.MASTERPLANNING_VIGILANCIAGENERALREFRIGERADOS: //Entrada Valores Check
                     iEspacioColumnas = 1;
                     break;
-                case 33: //Esporadicas
-                case 34: //Esporadicas check (No Implementado)
-                case 36: //Periodicos multi valor
-                case 37: //Periodicos 2 fases
+                case (int)E_TipoCapitulo.MASTERPLANNING_VIGILANCIAGENERALCONGELADOS: //Esporadicas
+                case (int)E_TipoCapitulo.MASTERPLANNING_CONTROLTEMPERATURAS2HORAS: //Esporadicas check (No Implementado)
+                case (int)E_TipoCapitulo.PERIODICOS_MULTIVALOR: //Periodicos multi valor
+                case (int)E_TipoCapitulo.PAUS_INCICENTS: //Periodicos 2 fases
                     iEspacioColumnas = 1;
                     bIsMulti = true;                  
                     break;
-                case 35: //Entrada Valores Doble
+                case (int)E_TipoCapitulo.PERIODICOS: //Entrada Valores Doble
                     iEspacioColumnas = 2;
                     break;
             }
@@ -706,13 +706,13 @@ namespace APP_MivaRia
 
             switch (iTipoCap)
             {
-                case 31: //Entrada Valores
+                case (int)E_TipoCapitulo.MASTERPLANNING_INSPECCIONSENSORIAL: //Entrada Valores
                     foreach (Cls_Item item in Variables.lRegistrosCapitulo)
                     {
                         InsertaFila(item.Valor, item.ValorContingut, "N");
                     }
                     break;
-                case 32: //Entrada Valores Check
+                case (int)E_TipoCapitulo.MASTERPLANNING_VIGILANCIAGENERALREFRIGERADOS: //Entrada Valores Check
                     foreach (Cls_Item item in Variables.lRegistrosCapitulo)
                     {
                         // A tick record that already has an incidence is always shown as the red
@@ -724,17 +724,17 @@ namespace APP_MivaRia
                         InsertaFila(item.Valor, item.ValorContingut, "B");
                     }
                     break;
-                case 35: //Entrada Valores Doble
+                case (int)E_TipoCapitulo.PERIODICOS: //Entrada Valores Doble
                     for (int i = 0; i < Variables.lRegistrosCapitulo.Count; i += 2)
                     {
                         InsertaFila_Doble(Variables.lRegistrosCapitulo[i].Valor, Variables.lRegistrosCapitulo[i].ValorContingut, Variables.lRegistrosCapitulo[i + 1].ValorContingut, Variables.lRegistrosCapitulo[i + 1].Tipo);
                     }
                     break;
 
-                case 33: //Esporadicas
-                case 34: //Esporadicas check (No Implementado)
-                case 36: //Periodicos multi valor
-                case 37: //Periodicos 2 fases
+                case (int)E_TipoCapitulo.MASTERPLANNING_VIGILANCIAGENERALCONGELADOS: //Esporadicas
+                case (int)E_TipoCapitulo.MASTERPLANNING_CONTROLTEMPERATURAS2HORAS: //Esporadicas check (No Implementado)
+                case (int)E_TipoCapitulo.PERIODICOS_MULTIVALOR: //Periodicos multi valor
+                case (int)E_TipoCapitulo.PAUS_INCICENTS: //Periodicos 2 fases
                     grdTareas.RowDefinitions.Add(new RowDefinition { Height = new GridLength(65) });
                     grdTareas.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1) });
 
@@ -837,21 +837,21 @@ namespace APP_MivaRia
                 {
                     switch (iTipoCap)
                     {
-                        case 31: //Entrada Valores
-                        case 32: //Entrada Valores Check
+                        case (int)E_TipoCapitulo.MASTERPLANNING_INSPECCIONSENSORIAL: //Entrada Valores
+                        case (int)E_TipoCapitulo.MASTERPLANNING_VIGILANCIAGENERALREFRIGERADOS: //Entrada Valores Check
                             if (!await Utils.GuardarValoresItems(Variables.lItemsAGuardar, oPlan.Codigo, oCapitulo.Codigo, iTipoCap, colaborador))
                             {
                                 Resultado = E_EstadoGuardarRegistros.NOTOK;
                             }
                             break;
-                        case 35: //Entrada Valores Doble
+                        case (int)E_TipoCapitulo.PERIODICOS: //Entrada Valores Doble
                             if (!await Utils.GuardarValoresItems35(Variables.lItemsAGuardar, oPlan.Codigo, oCapitulo.Codigo, colaborador))
                             {
                                 Resultado = E_EstadoGuardarRegistros.NOTOK;
                             }
                             break;
-                        case 33: //Esporadicas
-                        case 34: //Esporadicas check (No Implementado)
+                        case (int)E_TipoCapitulo.MASTERPLANNING_VIGILANCIAGENERALCONGELADOS: //Esporadicas
+                        case (int)E_TipoCapitulo.MASTERPLANNING_CONTROLTEMPERATURAS2HORAS: //Esporadicas check (No Implementado)
                             // The sporadic and two-phase saves need the selector description of
                             // the line being saved; this is taken from the first item to save.
                             foreach (Cls_Item item in Variables.lSelectorMultiPeriodico)
@@ -867,14 +867,14 @@ namespace APP_MivaRia
                                 Resultado = E_EstadoGuardarRegistros.NOTOK;
                             }
                             break;
-                        case 36: //Periodicos Multi valor
+                        case (int)E_TipoCapitulo.PERIODICOS_MULTIVALOR: //Periodicos Multi valor
                             if (!await Utils.GuardaValoresItemsPeriodicoMultiValor(Variables.lItemsAGuardar,
                                 oPlan.Codigo, oCapitulo.Codigo, colaborador))
                             {
                                 Resultado = E_EstadoGuardarRegistros.NOTOK;
                             }
                             break;
-                        case 37: //Periodicos 2 Pasos
+                        case (int)E_TipoCapitulo.PAUS_INCICENTS: //Periodicos 2 Pasos
                             foreach (Cls_Item item in Variables.lSelectorMultiPeriodico)
                             {
                                 if (item.Linea == Variables.lItemsAGuardar[0].Linea)
@@ -900,7 +900,7 @@ namespace APP_MivaRia
 
                     if (cRetorno.RESP_Status == 0)
                     {
-                        if(iTipoCap == 37)
+                        if(iTipoCap == (int)E_TipoCapitulo.PAUS_INCICENTS)
                         {
                             foreach (Cls_Item item in Variables.lSelectorMultiPeriodico)
                             {
@@ -1711,14 +1711,14 @@ namespace APP_MivaRia
                     iLinSelector = int.Parse(Codi);
                     switch (iTipoCap)
                     {
-                        case 33:
-                        case 34:
+                        case (int)E_TipoCapitulo.MASTERPLANNING_VIGILANCIAGENERALCONGELADOS:
+                        case (int)E_TipoCapitulo.MASTERPLANNING_CONTROLTEMPERATURAS2HORAS:
                             bCont = await Utils.CargaItemsValorEsporadicas(oPlan.Codigo, oCapitulo.Codigo, int.Parse(Codi), iTipoCap);
                             break;
-                        case 36:
+                        case (int)E_TipoCapitulo.PERIODICOS_MULTIVALOR:
                             bCont = await Utils.CargaItemsValorPeriodicosMultiValor(oPlan.Codigo, oCapitulo.Codigo, int.Parse(Codi));
                             break;
-                        case 37:
+                        case (int)E_TipoCapitulo.PAUS_INCICENTS:
                             bCont = await Utils.CargaItemsValorStandBy(oPlan.Codigo, oCapitulo.Codigo, -1, int.Parse(Codi), 1);
                             break;
                     }
@@ -1830,7 +1830,7 @@ namespace APP_MivaRia
                     Registre = Variables.lRegistrosCapitulo[intCodi],
                     Valor = numero
                 };
-                if (iTipoCap == 35)
+                if (iTipoCap == (int)E_TipoCapitulo.PERIODICOS)
                 {
                     // In chapter 35 the secondary value sits right after its principal, so index-1
                     // gives the principal's text as subtitle.
