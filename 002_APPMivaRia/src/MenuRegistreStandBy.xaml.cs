@@ -45,11 +45,11 @@ namespace APP_MivaRia
             // Fixed positions in ParametrosStandBy: [0] title, [1] line description, [3] multi id,
             // [4] last completed step, [5] line. The step being filled is the stored step plus
             // one.
-            iLinea = int.Parse(ParametrosStandBy[5]);
-            Variables.iFaseActual = int.Parse(ParametrosStandBy[4]) + 1;
-            iMultiId = int.Parse(ParametrosStandBy[3]);
-            sDescLin = ParametrosStandBy[1];
-            sTituloStandBy = ParametrosStandBy[0] + " " + sDescLin;
+            iLinea = int.Parse(ParametrosStandBy[(int)E_ColConsultaStandBy.SPPILIN]);
+            Variables.iFaseActual = int.Parse(ParametrosStandBy[(int)E_ColConsultaStandBy.NUMPASO]) + 1;
+            iMultiId = int.Parse(ParametrosStandBy[(int)E_ColConsultaStandBy.MULTIID]);
+            sDescLin = ParametrosStandBy[(int)E_ColConsultaStandBy.LINDESC];
+            sTituloStandBy = ParametrosStandBy[(int)E_ColConsultaStandBy.FECHA] + " " + sDescLin;
             sTituloStandBy = sTituloStandBy + " " + Utils.Mensaje("T_fase") + " " + Variables.iFaseActual;
             InitializeComponent();
             Inicialitza();
@@ -538,7 +538,7 @@ namespace APP_MivaRia
                                 }
                                 if (!bCalculado)
                                 {
-                                    Cls_Param_Incidencia paramInci = new Cls_Param_Incidencia() { Plan = oPlan, Capitulo=oCapitulo, TipoCap= 37, Valor = lOperador.Text, Registre = Variables.lRegistrosCapitulo[codigo],lblResultat=lOperador};
+                                    Cls_Param_Incidencia paramInci = new Cls_Param_Incidencia() { Plan = oPlan, Capitulo=oCapitulo, TipoCap= (int)E_TipoCapitulo.PAUS_INCICENTS, Valor = lOperador.Text, Registre = Variables.lRegistrosCapitulo[codigo],lblResultat=lOperador};
                                     lParamInci.Add(paramInci);
                                 }
                                 // The out-of-range value is blanked here. The queued incident
@@ -1065,7 +1065,7 @@ namespace APP_MivaRia
             if (double.Parse(numero) < MinValue || double.Parse(numero) > MaxValue)
             {
                 modalCargando.IsVisible = true;
-                Cls_Param_Incidencia paramInci = new Cls_Param_Incidencia() { Plan = oPlan, Capitulo=oCapitulo, TipoCap=37, Registre = Variables.lRegistrosCapitulo[iCodi], Valor=numero };
+                Cls_Param_Incidencia paramInci = new Cls_Param_Incidencia() { Plan = oPlan, Capitulo=oCapitulo, TipoCap=(int)E_TipoCapitulo.PAUS_INCICENTS, Registre = Variables.lRegistrosCapitulo[iCodi], Valor=numero };
                 bIncidenciaAbierta = true;
                 await Navigation.PushAsync(new Incidencias(paramInci));
             }
@@ -1225,7 +1225,7 @@ namespace APP_MivaRia
                 int iLinea = Variables.lRegistrosCapitulo[iCodi].Linea;
                 int iRegCodi = Variables.lRegistrosCapitulo[iCodi].Item_Cod;
                 // Help is loaded by line and item code with chapter type 37.
-                if (await Utils.CargaAyudaItem(oPlan.Codigo, Int32.Parse(oCapitulo.Codigo), iLinea, iRegCodi, 37))
+                if (await Utils.CargaAyudaItem(oPlan.Codigo, Int32.Parse(oCapitulo.Codigo), iLinea, iRegCodi, (int)E_TipoCapitulo.PAUS_INCICENTS))
                 {
                     modalInfo.CargaStacks();
                     popup_info.IsVisible = true;
@@ -1300,7 +1300,7 @@ namespace APP_MivaRia
                     case "N":
                         modalCargando.Text = Utils.Mensaje("T_AbrirIncidencia");
                         modalCargando.IsVisible = true;
-                        Cls_Param_Incidencia paramInci = new Cls_Param_Incidencia() { Plan = oPlan, Capitulo=oCapitulo, TipoCap=37, Valor = Variables.lRegistrosCapitulo[Int32.Parse(tmpImatge.ClassId)].ValorContingut, Registre = Variables.lRegistrosCapitulo[Int32.Parse(tmpImatge.ClassId)] };
+                        Cls_Param_Incidencia paramInci = new Cls_Param_Incidencia() { Plan = oPlan, Capitulo=oCapitulo, TipoCap=(int)E_TipoCapitulo.PAUS_INCICENTS, Valor = Variables.lRegistrosCapitulo[Int32.Parse(tmpImatge.ClassId)].ValorContingut, Registre = Variables.lRegistrosCapitulo[Int32.Parse(tmpImatge.ClassId)] };
                         bIncidenciaAbierta = true;
                         await Navigation.PushAsync(new Incidencias(paramInci));
                         break;
@@ -1348,7 +1348,7 @@ namespace APP_MivaRia
                             modalCargando.IsVisible = true;
                             // The item index comes from sCodiRegistre, stored when the popup
                             // opened.
-                            Cls_Param_Incidencia paramInci = new Cls_Param_Incidencia() { Plan = oPlan, Capitulo = oCapitulo, TipoCap = 37, Registre = Variables.lRegistrosCapitulo[Int32.Parse(sCodiRegistre)] };
+                            Cls_Param_Incidencia paramInci = new Cls_Param_Incidencia() { Plan = oPlan, Capitulo = oCapitulo, TipoCap = (int)E_TipoCapitulo.PAUS_INCICENTS, Registre = Variables.lRegistrosCapitulo[Int32.Parse(sCodiRegistre)] };
                             bIncidenciaAbierta = true;
                             await Navigation.PushAsync(new Incidencias(paramInci));
                             break;
@@ -1470,7 +1470,7 @@ namespace APP_MivaRia
                 else
                 {
                     modalCargando.IsVisible = true;
-                    Cls_Param_Incidencia paramInci = new Cls_Param_Incidencia() { Plan = oPlan, Capitulo = oCapitulo, TipoCap = 37, Registre = Variables.lRegistrosCapitulo[iCodi], Valor = Variables.lRegistrosCapitulo[iCodi].ValorContingut };
+                    Cls_Param_Incidencia paramInci = new Cls_Param_Incidencia() { Plan = oPlan, Capitulo = oCapitulo, TipoCap = (int)E_TipoCapitulo.PAUS_INCICENTS, Registre = Variables.lRegistrosCapitulo[iCodi], Valor = Variables.lRegistrosCapitulo[iCodi].ValorContingut };
                     bIncidenciaAbierta = true;
                     await Navigation.PushAsync(new Incidencias(paramInci));
                 }
@@ -1620,7 +1620,7 @@ namespace APP_MivaRia
         private async Task<E_EstadoGuardarRegistros> GuardaRegistros(string colaborador)
         {
             // Items must pass the type-37 check before anything is sent.
-            bool bItemsCorrectos = Utils.CompruebaItems(Variables.lRegistrosCapitulo, 37);
+            bool bItemsCorrectos = Utils.CompruebaItems(Variables.lRegistrosCapitulo, (int)E_TipoCapitulo.PAUS_INCICENTS);
             E_EstadoGuardarRegistros eRet = E_EstadoGuardarRegistros.NOTOK;
             if (bItemsCorrectos)
             {
@@ -1641,7 +1641,7 @@ namespace APP_MivaRia
                 }
                 if (itemIncidencia != null)
                 {
-                    Cls_Param_Incidencia paramInci = new Cls_Param_Incidencia() { Plan = oPlan, Capitulo = oCapitulo, TipoCap = 37, Registre = itemIncidencia };
+                    Cls_Param_Incidencia paramInci = new Cls_Param_Incidencia() { Plan = oPlan, Capitulo = oCapitulo, TipoCap = (int)E_TipoCapitulo.PAUS_INCICENTS, Registre = itemIncidencia };
                     modalCargando.Text = Utils.Mensaje("T_AbrirIncidencia");
                     modalCargando.IsVisible = true;
                     bIncidenciaAbierta = true;
