@@ -202,9 +202,9 @@ namespace APP_MivaRia
                 StackLayout tmpStack = (StackLayout)sender;
                 Image tmpImage = (Image)tmpStack.Children[0];
                 Label tmpLabel = (Label)tmpStack.Children[1];
-                string tmpClassId = Variables.lRegistrosCapitulo[int.Parse(tmpStack.ClassId)].Valor;
+                string sTitulo = Variables.lRegistrosCapitulo[int.Parse(tmpStack.ClassId)].Valor;
 
-                modalcrono.Inicialitza("MenuRegistre", tmpLabel, tmpImage, tmpClassId);
+                modalcrono.Inicialitza("MenuRegistre", tmpLabel, tmpImage, sTitulo);
                 
                 popup_cronometre.IsVisible = true;
                 DependencyService.Get<IScreenOrientation>().BlockRotation();
@@ -1286,50 +1286,50 @@ namespace APP_MivaRia
         /// </summary>
         public static string Opera(int iNumListaReg)
         {
-            string ans = Variables.lRegistrosCapitulo[iNumListaReg].sOperacion;
+            string sOperacion = Variables.lRegistrosCapitulo[iNumListaReg].sOperacion;
             string[] result;
             int iCampIniOp;
-            int ipasos = 1;
-            int ipasos2 = 2;
+            int iPrimerSigno = 1;
+            int iPasoSigno = 2;
             string sTipCamp="";
             string sSigno;
             string sResult = "";
             int iPosReg;
-            bool bExisteix = false;
-            bool bExisteix2 = false;
+            bool bHayRestaFecha = false;
+            bool bHayPorcentaje = false;
 
             //Comprobar si es una operacion de fecha o una operacion normal
             foreach (Cls_Item item in Variables.lRegistrosCapitulo)
             {
-                // The single & evaluates both sides, so ans must not be null here; any record of
+                // The single & evaluates both sides, so sOperacion must not be null here; any record of
                 // type "D" named in the formula switches the whole formula into date mode.
-                if (item.Tipo.Equals("D") & Regex.IsMatch(ans, "#" + item.Item_Cod.ToString() + @"(?!\d)"))
+                if (item.Tipo.Equals("D") & Regex.IsMatch(sOperacion, "#" + item.Item_Cod.ToString() + @"(?!\d)"))
                 {
-                    bExisteix = true;
+                    bHayRestaFecha = true;
                     break;
                 }
             }
 
-            if(!bExisteix)
+            if(!bHayRestaFecha)
             {
                 //Comprobar si es una operacion de porcentaje
                 foreach (Cls_Item item in Variables.lRegistrosCapitulo)
                 {
-                    if (item.Tipo.Equals("Z") & Regex.IsMatch(ans, "#" + item.Item_Cod.ToString() + @"(?!\d)"))
+                    if (item.Tipo.Equals("Z") & Regex.IsMatch(sOperacion, "#" + item.Item_Cod.ToString() + @"(?!\d)"))
                     {
-                        bExisteix2 = true;
+                        bHayPorcentaje = true;
                         break;
                     }
                 }
             }
 
-            if (bExisteix)
+            if (bHayRestaFecha)
             {
-                if (ans != "")
+                if (sOperacion != "")
                 {
                     //Separa los campos de la operacion
                     string[] stringSep = new string[] { " " };
-                    result = ans.Split(stringSep, StringSplitOptions.None);
+                    result = sOperacion.Split(stringSep, StringSplitOptions.None);
 
                     //Buscar campo actual
                     iCampIniOp = int.Parse(result[0].Replace("#", "")) - 1;
@@ -1343,11 +1343,11 @@ namespace APP_MivaRia
                         // by 4 instead of starting at 1 and stepping by 2.
                         if (sTipCamp == "D")
                         {
-                            ipasos2 = 4;
-                            ipasos = 2;
+                            iPasoSigno = 4;
+                            iPrimerSigno = 2;
                         }
 
-                        for (int i = ipasos; i < result.Length; i += ipasos2)
+                        for (int i = iPrimerSigno; i < result.Length; i += iPasoSigno)
                         {
                             sSigno = result[i];
                             iPosReg = int.Parse(result[i + 1].Replace("#", "")) - 1;
@@ -1423,14 +1423,14 @@ namespace APP_MivaRia
                         sResult = "";
                     }
                 }
-            }else if(bExisteix2){
+            }else if(bHayPorcentaje){
                 //Si la operación es de porcentajes
-                if (ans != "")
+                if (sOperacion != "")
                 {
                     //Se separa la operación en el tipo de campo a cambiar(Valor principal ó Fijo), 
                     //El valor a calcular del porcentaje(Secundario) y su operador (%,+,-,*,/)
                     string[] stringSep = new string[] { " " };
-                    result = ans.Split(stringSep, StringSplitOptions.None);
+                    result = sOperacion.Split(stringSep, StringSplitOptions.None);
 
                     //Buscar campo actual
                     iCampIniOp = int.Parse(result[0].Replace("#", "")) - 1;
@@ -1442,11 +1442,11 @@ namespace APP_MivaRia
                     {
                         if (sTipCamp == "D")
                         {
-                            ipasos2 = 4;
-                            ipasos = 2;
+                            iPasoSigno = 4;
+                            iPrimerSigno = 2;
                         }
 
-                        for (int i = ipasos; i < result.Length; i += ipasos2)
+                        for (int i = iPrimerSigno; i < result.Length; i += iPasoSigno)
                         {
                             sSigno = result[i];
                             iPosReg = int.Parse(result[i + 1].Replace("#", "")) - 1;
@@ -1477,23 +1477,23 @@ namespace APP_MivaRia
             else
             {
                 //Operaciones Numericas
-                result = ans.Split(' ');
+                result = sOperacion.Split(' ');
                 // Each "#code" (not followed by another digit, so #1 leaves #12 alone) is replaced
                 // by that record's value. Empty values are skipped, so any reference left
                 // unreplaced keeps its "#" and produces an empty result.
                 foreach (Cls_Item item in Variables.lRegistrosCapitulo)
                 {
                     if (item.ValorContingut == "") { continue; }
-                    ans = Regex.Replace(ans, "#" + item.Item_Cod.ToString() + @"(?!\d)", m => item.ValorContingut);
+                    sOperacion = Regex.Replace(sOperacion, "#" + item.Item_Cod.ToString() + @"(?!\d)", m => item.ValorContingut);
                 }
                 // A formula is evaluated only once every reference has been substituted.
-                if (!ans.Contains("#"))
+                if (!sOperacion.Contains("#"))
                 {
                     try
                     {
                         // Commas become dots so DataTable.Compute can read decimal values; the
                         // expression syntax is DataColumn's.
-                        double dblResult = Evaluar(ans.Replace(",", "."));
+                        double dblResult = Evaluar(sOperacion.Replace(",", "."));
                         // Non-integral results are rounded to two decimals, e.g. 7.456 becomes "7.46";
                         // whole numbers are printed without decimals.
                         if (dblResult != Math.Floor(dblResult))
