@@ -385,7 +385,7 @@ namespace APP_MivaRia
         public static Label CreaLabel(string codigo, string textoDesc, Color colorTexto, LayoutOptions Horizontal, TextAlignment centradoTexto, EventHandler EventoPulsar, int tipoCampo)
         {   // crea un label con texto
             TapGestureRecognizer tapHistRegistre = new TapGestureRecognizer();
-            Label Label = new Label()
+            Label label = new Label()
             {
                 Text = textoDesc,
                 ClassId = codigo,
@@ -402,8 +402,8 @@ namespace APP_MivaRia
             // Operation rows (type 2) are bold and slightly larger.
             if (tipoCampo == 2)
             {
-                Label.FontAttributes = FontAttributes.Bold;
-                Label.FontSize = Variables.FontSizeGrid + 1;
+                label.FontAttributes = FontAttributes.Bold;
+                label.FontSize = Variables.FontSizeGrid + 1;
             }
 
             // A tap handler is attached only for current-step rows (type 1), so earlier steps and
@@ -411,9 +411,9 @@ namespace APP_MivaRia
             if (EventoPulsar != null && tipoCampo==1)
             {
                 tapHistRegistre.Tapped += EventoPulsar;
-                Label.GestureRecognizers.Add(tapHistRegistre);
+                label.GestureRecognizers.Add(tapHistRegistre);
             }
-            return Label;
+            return label;
         }
         /// <summary>
         /// Crea un label con los parametros enviados.
@@ -429,7 +429,7 @@ namespace APP_MivaRia
         public static Label CreaLabelDesc(string codigo, string textoDesc, Color colorTexto, LayoutOptions Horizontal, TextAlignment centradoTexto, EventHandler EventoPulsar, int tipoCampo)
         {   // crea un label con texto
             TapGestureRecognizer tapHistRegistre = new TapGestureRecognizer();
-            Label Label = new Label()
+            Label label = new Label()
             {
                 Text = textoDesc,
                 ClassId = codigo,
@@ -445,16 +445,16 @@ namespace APP_MivaRia
             };
             if (tipoCampo == 2)
             {
-                Label.FontAttributes = FontAttributes.Bold;
-                Label.FontSize = Variables.FontSizeGrid;
+                label.FontAttributes = FontAttributes.Bold;
+                label.FontSize = Variables.FontSizeGrid;
             }
 
             if (EventoPulsar != null && tipoCampo==1)
             {
                 tapHistRegistre.Tapped += EventoPulsar;
-                Label.GestureRecognizers.Add(tapHistRegistre);
+                label.GestureRecognizers.Add(tapHistRegistre);
             }
-            return Label;
+            return label;
         }
         /// <summary>
         /// Busca el valor segun un codi de paramtro.
@@ -573,8 +573,8 @@ namespace APP_MivaRia
             string sResult = "";
             Int32 limInf,limSup, referencia;
             string operador;
-            Int32 listaReferencias = 1;
-            Int32 numReferencias = 2;
+            Int32 iPrimerOperador = 1;
+            Int32 iPasoOperador = 2;
             bool bHayRestaFecha = false;
             bool bHayPorcentaje = false;
             string sOpArreglada = sOperacion;
@@ -620,13 +620,13 @@ namespace APP_MivaRia
                         // date at i+1 and the two times at i-1 and i+2.
                         if (tipoDato == "D")//si es fecha, la operacion es de horas y no funciona igual. Por cada 4, solo cogemos 2. A prueba de bomba, el cliente tiene sus primeros en poner en la operacion x-x-x-x-x, pero mejor asegurarnos.
                         {
-                            numReferencias = 4;
-                            listaReferencias = 2;
+                            iPasoOperador = 4;
+                            iPrimerOperador = 2;
                         }
                         // For time-only operands the layout is "#A - #B ...". The loop starts at
                         // token 1 and steps by 2, taking the operator at i and the reference at
                         // i+1.
-                        for (int i = listaReferencias; i < numeros.Length; i+=numReferencias)
+                        for (int i = iPrimerOperador; i < numeros.Length; i+=iPasoOperador)
                         {
                             operador = numeros[i];
                             referencia = Int32.Parse(numeros[i + 1].Replace("#", "")) - 1;
@@ -697,10 +697,10 @@ namespace APP_MivaRia
                     {
                         if (tipoDato == "D")//si es fecha, la operacion es de horas y no funciona igual. Por cada 4, solo cogemos 2. A prueba de bomba, el cliente tiene sus primeros en poner en la operacion x-x-x-x-x, pero mejor asegurarnos.
                         {
-                            numReferencias = 4;
-                            listaReferencias = 2;
+                            iPasoOperador = 4;
+                            iPrimerOperador = 2;
                         }
-                        for (int i = listaReferencias; i < numeros.Length; i += numReferencias)
+                        for (int i = iPrimerOperador; i < numeros.Length; i += iPasoOperador)
                         {
                             operador = numeros[i];
                             referencia = Int32.Parse(numeros[i + 1].Replace("#", "")) - 1;
@@ -950,7 +950,7 @@ namespace APP_MivaRia
         public static Label CreaLabel(string codigo, string textoDesc, Color colorTexto, TextAlignment centradoTexto, EventHandler EventoPulsar)
         {   // crea un label con texto
             TapGestureRecognizer tapHistRegistre = new TapGestureRecognizer();
-            Label Label = new Label()
+            Label label = new Label()
             {
                 Text = textoDesc,
                 ClassId = codigo,
@@ -967,9 +967,9 @@ namespace APP_MivaRia
             if (EventoPulsar != null)
             {
                 tapHistRegistre.Tapped += EventoPulsar;
-                Label.GestureRecognizers.Add(tapHistRegistre);
+                label.GestureRecognizers.Add(tapHistRegistre);
             }
-            return Label;
+            return label;
         }
 
         /// <summary>
@@ -1043,9 +1043,9 @@ namespace APP_MivaRia
         {
             // The numeric stack holds the "+" image at child 0 and the value label at child 1. The
             // label's ClassId is the item index.
-            Label Label = (Label)tmpStack.Children[1];
-            Label.Text = numero;
-            Int32 iCodi = Int32.Parse(Label.ClassId);
+            Label label = (Label)tmpStack.Children[1];
+            label.Text = numero;
+            Int32 iCodi = Int32.Parse(label.ClassId);
             // An empty value or a lone "-" clears the field and shows the "+" image again.
             if (numero.Equals("") || numero.Equals("-"))//si no b hay nr (le hemos dado al -) dejamos valor       en blanco y mostramos el "+"
             {
@@ -1072,7 +1072,7 @@ namespace APP_MivaRia
             else
             {
                 CanviaValor(iCodi, numero);
-                Label.TextColor = Color.Green;
+                label.TextColor = Color.Green;
             }
         }
 
@@ -1141,8 +1141,8 @@ namespace APP_MivaRia
                         }
                         break;
                     case "img_guardar":
-                        string sRes2 = await Utils.ModalPregunta(this, "GUARDARREGISTRES");
-                        if (sRes2 != null && sRes2.Equals(Utils.Mensaje("T_Si")))//pregunta si se desea guardar registres
+                        string sResPregGuardar = await Utils.ModalPregunta(this, "GUARDARREGISTRES");
+                        if (sResPregGuardar != null && sResPregGuardar.Equals(Utils.Mensaje("T_Si")))//pregunta si se desea guardar registres
                         {
                             string sMirarSiPedimosColab = await Utils.ValorInfoGenUCS("SW03GEN");
                             // "U" in SW03GEN means save with the current collaborator. Any other
@@ -1247,8 +1247,8 @@ namespace APP_MivaRia
                 StackLayout stack = (StackLayout)sender;
                 Image image = (Image)stack.Children[0];
                 Label label = (Label)stack.Children[1];
-                string sTiempo = Variables.lRegistrosCapitulo[Int32.Parse(stack.ClassId)].Valor;
-                modalcrono.Inicialitza("MenuRegistre", label, image, sTiempo);
+                string sTitulo = Variables.lRegistrosCapitulo[Int32.Parse(stack.ClassId)].Valor;
+                modalcrono.Inicialitza("MenuRegistre", label, image, sTitulo);
                 popup_cronometre.IsVisible = true;
                 DependencyService.Get<Interficies.IScreenOrientation>(DependencyFetchTarget.GlobalInstance).BlockRotation();
             }
@@ -1392,25 +1392,25 @@ namespace APP_MivaRia
             {
                 Image img = (Image)sender;
                 StackLayout stack = (StackLayout)img.Parent;
-                Entry Entry = (Entry)stack.Children[1];
-                Entry.IsVisible = true;
+                Entry entry = (Entry)stack.Children[1];
+                entry.IsVisible = true;
                 img.IsVisible = false;
                 // The short delay lets the entry become visible before it takes focus.
                 await Task.Delay(100);
-                Entry.Focus();
+                entry.Focus();
                 // Each tap adds the handler again, so repeated taps attach it more than once.
-                Entry.TextChanged += Actualitza_Text;
+                entry.TextChanged += Actualitza_Text;
             }
             else if (sender.GetType() == typeof(StackLayout))
             {
                 StackLayout stack = (StackLayout)sender;
                 Image img = (Image)stack.Children[0];
-                Entry Entry = (Entry)stack.Children[1];
-                Entry.IsVisible = true;
+                Entry entry = (Entry)stack.Children[1];
+                entry.IsVisible = true;
                 img.IsVisible = false;
                 await Task.Delay(100);
-                Entry.Focus();
-                Entry.TextChanged += Actualitza_Text;
+                entry.Focus();
+                entry.TextChanged += Actualitza_Text;
             }
         }
 
@@ -1423,10 +1423,10 @@ namespace APP_MivaRia
         {
             if (sender.GetType() == typeof(Frame))
             {
-                Frame stack = (Frame)sender;
-                StackLayout stack2 = (StackLayout)stack.Content;
-                Label Label = (Label)stack2.Children[0];
-                Image Image = (Image)stack2.Children[1];
+                Frame frame = (Frame)sender;
+                StackLayout stack = (StackLayout)frame.Content;
+                Label Label = (Label)stack.Children[0];
+                Image Image = (Image)stack.Children[1];
                 modalSelec.titulo = Utils.Mensaje("T_SelProducto");
                 modalSelec.CreaListaEjemplo(22);
                 modalSelec.CargaStacks();
@@ -1506,8 +1506,8 @@ namespace APP_MivaRia
             Cls_Documento_Adjunto cDocAdj = new Cls_Documento_Adjunto();
             if (sender.GetType() == typeof(StackLayout))
             {
-                StackLayout tmpStack_2 = (StackLayout)sender;
-                int iIndex = Int32.Parse(tmpStack_2.ClassId);
+                StackLayout stack = (StackLayout)sender;
+                int iIndex = Int32.Parse(stack.ClassId);
                 //comprobamos si la camara está activa o no
                 string valor = await Utils.DevuelveValorCapituloParametroTCS(oPlan.Codigo, oCapitulo.Codigo, "20");
                 // When chapter parameter "20" is empty, the photo comes straight from the camera
@@ -1523,8 +1523,8 @@ namespace APP_MivaRia
                 }
 
                 //aquí actualizamos los cambios en el grid.
-                Image img = (Image)tmpStack_2.Children[0];
-                Label label = (Label)tmpStack_2.Children[1];
+                Image img = (Image)stack.Children[0];
+                Label label = (Label)stack.Children[1];
 
                 if (cDocAdj != null)
                 {
