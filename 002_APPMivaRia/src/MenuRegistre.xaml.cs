@@ -144,10 +144,7 @@ namespace APP_MivaRia
         }
         private void Evento_Pulsar_Grid_Lista(object sender, EventArgs e)
         {
-            StackLayout tmpStack = (StackLayout)sender;
             modalSelec.titulo = Utils.Mensaje("T_SelProducto");
-
-            Label lblValor = (Label)tmpStack.Children[1];
 
             modalSelec.CargaStacks();
 
@@ -395,10 +392,6 @@ namespace APP_MivaRia
         {
             if (sender.GetType() == typeof(Frame))
             {
-                Frame tmpFrame = (Frame)sender;
-                StackLayout stTMP = (StackLayout)tmpFrame.Content;
-                Label lblTMP = (Label)stTMP.Children[0];
-                Image imgTMP = (Image)stTMP.Children[1];
                 modalSelec.titulo = Utils.Mensaje("T_SelProducto");
 
                 modalSelec.CreaListaEjemplo(22);
@@ -1459,10 +1452,10 @@ namespace APP_MivaRia
                                 switch (sSigno)
                                 {
                                     case "%":
-                                        double dPorcentaje = (double)double.Parse(sResult);
+                                        double dPorcentaje = double.Parse(sResult);
                                         double dCampoSec = double.Parse(Variables.lRegistrosCapitulo[iPosReg].ValorContingut);
                                         double resultado = ((dCampoSec - dPorcentaje) / dCampoSec) * 100;
-                                        sResult = string.Format("{0:0.##}", resultado).ToString() + "%";
+                                        sResult = string.Format("{0:0.##}", resultado) + "%";
                                         break;
                                 }
                             }
@@ -1477,7 +1470,6 @@ namespace APP_MivaRia
             else
             {
                 //Operaciones Numericas
-                result = sOperacion.Split(' ');
                 // Each "#code" (not followed by another digit, so #1 leaves #12 alone) is replaced
                 // by that record's value. Empty values are skipped, so any reference left
                 // unreplaced keeps its "#" and produces an empty result.
@@ -1604,7 +1596,7 @@ namespace APP_MivaRia
 
             if (EventoPulsar != null)
             {
-                gestureReconizerPulsado.Tapped += new EventHandler(EventoPulsar);
+                gestureReconizerPulsado.Tapped += EventoPulsar;
                 tmpLabelDesc.GestureRecognizers.Add(gestureReconizerPulsado);
             }
 
@@ -1618,13 +1610,12 @@ namespace APP_MivaRia
             TapGestureRecognizer gestureReconizerPulsado = new TapGestureRecognizer();
             gestureReconizerPulsado.Tapped += new EventHandler(EventoPulsar);
 
-            Label lblResult = lbl;
-            lblResult.HorizontalOptions = LayoutOptions.End;
-            lblResult.VerticalOptions = LayoutOptions.CenterAndExpand;
-            lblResult.BackgroundColor = Color.White;
-            lblResult.WidthRequest = 50; 
+            lbl.HorizontalOptions = LayoutOptions.End;
+            lbl.VerticalOptions = LayoutOptions.CenterAndExpand;
+            lbl.BackgroundColor = Color.White;
+            lbl.WidthRequest = 50; 
             
-            PintaLabelOperacion(lblResult, Variables.lRegistrosCapitulo[int.Parse(sCodi)]);
+            PintaLabelOperacion(lbl, Variables.lRegistrosCapitulo[int.Parse(sCodi)]);
 
             StackLayout stack = new StackLayout
             {
@@ -1636,7 +1627,7 @@ namespace APP_MivaRia
             };
 
             stack.GestureRecognizers.Add(gestureReconizerPulsado);
-            stack.Children.Add(lblResult);
+            stack.Children.Add(lbl);
 
             return stack;
         }
@@ -1659,7 +1650,7 @@ namespace APP_MivaRia
             if (sender.GetType() == typeof(CustomControlPicker))
             {
                 CustomControlPicker ccpTMP = (CustomControlPicker)sender;
-                string Codi = ((CustomControlPicker)sender).customClassId;
+                string Codi = ccpTMP.customClassId;
                 if (ccpTMP.tipoModal == E_TipoModal.LISTAMULTI)
                 {
                     Variables.lRegistrosCapitulo[int.Parse(Codi)].ValorContingut =
@@ -1682,7 +1673,7 @@ namespace APP_MivaRia
             if (sender.GetType() == typeof(CustomControlPicker))
             {
                 CustomControlPicker ccpTMP = (CustomControlPicker)sender;
-                string Codi = ((CustomControlPicker)sender).customClassId;
+                string Codi = ccpTMP.customClassId;
                 Variables.lRegistrosCapitulo[int.Parse(Codi)].ValorContingut =
                     ccpTMP.getDescSeleccionado();
             }
@@ -1697,7 +1688,7 @@ namespace APP_MivaRia
             if (sender.GetType() == typeof(CustomControlPicker))
             {
                 CustomControlPicker ccpTMP = (CustomControlPicker)sender;
-                string Codi = ((CustomControlPicker)sender).getCodigoSeleccionado();
+                string Codi = ccpTMP.getCodigoSeleccionado();
 
                 if (Codi != "")
                 {
@@ -1740,7 +1731,7 @@ namespace APP_MivaRia
             if (sender.GetType() == typeof(CustomControlPicker))
             {
                 CustomControlPicker ccpTMP = (CustomControlPicker)sender;
-                string Codi = ((CustomControlPicker)sender).customClassId;
+                string Codi = ccpTMP.customClassId;
                 Variables.lRegistrosCapitulo[int.Parse(Codi)].ValorContingut =
                     ccpTMP.getDescSeleccionado();
 
@@ -1758,7 +1749,7 @@ namespace APP_MivaRia
             if (sender.GetType() == typeof(CustomDatePicker))
             {
                 CustomDatePicker cDate = (CustomDatePicker)sender;
-                int intTMP = int.Parse(((CustomDatePicker)sender).ClassId);
+                int intTMP = int.Parse(cDate.ClassId);
                 // Dates are stored as dd/MM/yyyy text, which Opera later parses back.
                 Variables.lRegistrosCapitulo[intTMP].ValorContingut = cDate.Date.ToString("dd/MM/yyyy");
             }
