@@ -185,7 +185,7 @@ namespace APP_MivaRia
             //si es incidencia no la pintamos
             if (sTipoCamp != "Y" && sTipoCamp != "I" && sTipoCamp != "H" && sTipoCamp != "M")
             {
-                stackFila.Children.Add(CreaLabel(iCount.ToString(), sDesc, Color.Black, LayoutOptions.StartAndExpand, TextAlignment.Start, new EventHandler(Evento_Pulsar_Grid_Info), iTipoCampo));
+                stackFila.Children.Add(CreaLabel(iCount.ToString(), sDesc, Color.Black, LayoutOptions.StartAndExpand, TextAlignment.Start, Evento_Pulsar_Grid_Info, iTipoCampo));
                 //dependiendo de sTipoCamp se crea un campo u otro
                 switch (sTipoCamp)
                 {
@@ -571,7 +571,7 @@ namespace APP_MivaRia
             string[] numeros;
             string tipoDato;
             string sResult = "";
-            Int32 limInf,limSup, referencia;
+            Int32 limInf, referencia;
             string operador;
             Int32 iPrimerOperador = 1;
             Int32 iPasoOperador = 2;
@@ -715,7 +715,7 @@ namespace APP_MivaRia
                                     // ((100-80)/100)*100 = "20%". The format keeps at most two
                                     // decimals, so 12.345 becomes "12.35%".
                                     double iPorcentaje = ((iRef - iInfInt) / iRef) * 100;
-                                    sResult = string.Format("{0:0.##}", iPorcentaje).ToString() + "%";
+                                    sResult = string.Format("{0:0.##}", iPorcentaje) + "%";
                                 }
 
                             }
@@ -732,7 +732,6 @@ namespace APP_MivaRia
             {
 
             
-                numeros = sOperacion.Split(' ');//separa los numeros de los signos
                 //primero arreglamos la operación, sustituimos los números por resultados (#1 no toca #12)
                 foreach (Cls_Item item in Variables.lRegistrosCapitulo)
                 {
@@ -982,7 +981,7 @@ namespace APP_MivaRia
             if (sender.GetType() == typeof(CustomControlPicker))
             {
                 CustomControlPicker cColecciones = (CustomControlPicker)sender;
-                string sCodigo = ((CustomControlPicker)sender).customClassId;
+                string sCodigo = cColecciones.customClassId;
                 //guardo los valores en el registro
                 if (cColecciones.tipoModal == E_TipoModal.LISTAMULTI)
                 {
@@ -1012,7 +1011,7 @@ namespace APP_MivaRia
             if (sender.GetType() == typeof(CustomControlPicker))
             {
                 CustomControlPicker cColecciones = (CustomControlPicker)sender;
-                string sCodigo = ((CustomControlPicker)sender).customClassId;
+                string sCodigo = cColecciones.customClassId;
                 //guardo los valores en el registro
                 Variables.lRegistrosCapitulo[int.Parse(sCodigo)].ValorContingut = cColecciones.getDescSeleccionado();
             }
@@ -1202,9 +1201,7 @@ namespace APP_MivaRia
         /// <param name="e"></param>
         private void Evento_Pulsar_Grid_Lista(object sender, EventArgs e)
         {
-            StackLayout stack = (StackLayout)sender;
             modalSelec.titulo = Utils.Mensaje("T_SelProducto");
-            Label label = (Label)(stack.Children[1]);
             modalSelec.CargaStacks();
             popup_selecciona.IsVisible = true;
             DependencyService.Get<Interficies.IScreenOrientation>(DependencyFetchTarget.GlobalInstance).BlockRotation();
@@ -1423,10 +1420,6 @@ namespace APP_MivaRia
         {
             if (sender.GetType() == typeof(Frame))
             {
-                Frame frame = (Frame)sender;
-                StackLayout stack = (StackLayout)frame.Content;
-                Label Label = (Label)stack.Children[0];
-                Image Image = (Image)stack.Children[1];
                 modalSelec.titulo = Utils.Mensaje("T_SelProducto");
                 modalSelec.CreaListaEjemplo(22);
                 modalSelec.CargaStacks();
