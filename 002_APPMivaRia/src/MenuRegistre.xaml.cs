@@ -144,10 +144,7 @@ namespace APP_MivaRia
         }
         private void Evento_Pulsar_Grid_Lista(object sender, EventArgs e)
         {
-            StackLayout tmpStack = (StackLayout)sender;
             modalSelec.titulo = Utils.Mensaje("T_SelProducto");
-
-            Label lblValor = (Label)tmpStack.Children[1];
 
             modalSelec.CargaStacks();
 
@@ -169,14 +166,14 @@ namespace APP_MivaRia
                                 
                 switch (iTipoCap)
                 {
-                    case 35:
+                    case (int)E_TipoCapitulo.PERIODICOS:
                         Cod_Centro = Variables.lRegistrosCapitulo[intCodiRegistre].Lin_Consulta;
                         Cod_Articulo = Variables.lRegistrosCapitulo[intCodiRegistre].Item_Cod;
                         break;
-                    case 33:
-                    case 34:
-                    case 36:
-                    case 37:
+                    case (int)E_TipoCapitulo.MASTERPLANNING_VIGILANCIAGENERALCONGELADOS:
+                    case (int)E_TipoCapitulo.MASTERPLANNING_CONTROLTEMPERATURAS2HORAS:
+                    case (int)E_TipoCapitulo.PERIODICOS_MULTIVALOR:
+                    case (int)E_TipoCapitulo.PAUS_INCICENTS:
                         Cod_Articulo = Variables.lRegistrosCapitulo[intCodiRegistre].Linea;
                         Cod_Centro = Variables.lRegistrosCapitulo[intCodiRegistre].Item_Cod;
                         break;
@@ -202,9 +199,9 @@ namespace APP_MivaRia
                 StackLayout tmpStack = (StackLayout)sender;
                 Image tmpImage = (Image)tmpStack.Children[0];
                 Label tmpLabel = (Label)tmpStack.Children[1];
-                string tmpClassId = Variables.lRegistrosCapitulo[int.Parse(tmpStack.ClassId)].Valor;
+                string sTitulo = Variables.lRegistrosCapitulo[int.Parse(tmpStack.ClassId)].Valor;
 
-                modalcrono.Inicialitza("MenuRegistre", tmpLabel, tmpImage, tmpClassId);
+                modalcrono.Inicialitza("MenuRegistre", tmpLabel, tmpImage, sTitulo);
                 
                 popup_cronometre.IsVisible = true;
                 DependencyService.Get<IScreenOrientation>().BlockRotation();
@@ -395,10 +392,6 @@ namespace APP_MivaRia
         {
             if (sender.GetType() == typeof(Frame))
             {
-                Frame tmpFrame = (Frame)sender;
-                StackLayout stTMP = (StackLayout)tmpFrame.Content;
-                Label lblTMP = (Label)stTMP.Children[0];
-                Image imgTMP = (Image)stTMP.Children[1];
                 modalSelec.titulo = Utils.Mensaje("T_SelProducto");
 
                 modalSelec.CreaListaEjemplo(22);
@@ -434,7 +427,7 @@ namespace APP_MivaRia
                     {
                         cTecladoNum.sinSigno = false;
                     }
-                    if (iTipoCap == 35)
+                    if (iTipoCap == (int)E_TipoCapitulo.PERIODICOS)
                     {
                         // Chapter 35 numeric fields are always the second of a pair, so
                         // intCodigo-1 is the principal record.
@@ -475,7 +468,7 @@ namespace APP_MivaRia
                 {
                     cTecladoNum.sinSigno = false;
                 }
-                if (iTipoCap == 35)
+                if (iTipoCap == (int)E_TipoCapitulo.PERIODICOS)
                 {
                     cTecladoNum.SubTitulo = Variables.lRegistrosCapitulo[intCodigo - 1].ValorContingut;
                 }
@@ -588,12 +581,12 @@ namespace APP_MivaRia
             iLinSelector = -1;
             switch (iTipoCap)
             {
-                case 31: //Entrada Valores
-                case 32: //Entrada Valores Check
+                case (int)E_TipoCapitulo.MASTERPLANNING_INSPECCIONSENSORIAL: //Entrada Valores
+                case (int)E_TipoCapitulo.MASTERPLANNING_VIGILANCIAGENERALREFRIGERADOS: //Entrada Valores Check
                     bCont = await Utils.CargaItemsEntradaValores(oPlan.Codigo, oCapitulo.Codigo);
                     break;
-                case 33: //Esporadicas
-                case 34: //Esporadicas check (No Implementado)
+                case (int)E_TipoCapitulo.MASTERPLANNING_VIGILANCIAGENERALCONGELADOS: //Esporadicas
+                case (int)E_TipoCapitulo.MASTERPLANNING_CONTROLTEMPERATURAS2HORAS: //Esporadicas check (No Implementado)
                     bCont = await Utils.CargaItemsEsporadicas(oPlan.Codigo, oCapitulo.Codigo, iTipoCap, false);
                     if (bCont)
                     {
@@ -608,11 +601,11 @@ namespace APP_MivaRia
                         bCont = await Utils.CargaItemsValorEsporadicas(oPlan.Codigo, oCapitulo.Codigo, Variables.lSelectorMultiPeriodico[0].Linea, iTipoCap);
                     }
                     break;
-                case 35: //Entrada Valores Doble
+                case (int)E_TipoCapitulo.PERIODICOS: //Entrada Valores Doble
                     bCont = await Utils.CargaItems35(oPlan.Codigo, oCapitulo.Codigo);
                     break;
-                case 36: //Periodicos multi valor
-                case 37: //Periodicos 2 fases
+                case (int)E_TipoCapitulo.PERIODICOS_MULTIVALOR: //Periodicos multi valor
+                case (int)E_TipoCapitulo.PAUS_INCICENTS: //Periodicos 2 fases
                     bCont = await Utils.CargaItemsPeriodicosMultiValor(oPlan.Codigo, oCapitulo.Codigo, iTipoCap);
                     if (bCont)
                     {
@@ -626,10 +619,10 @@ namespace APP_MivaRia
                         }
                         switch (iTipoCap)
                         {
-                            case 36:
+                            case (int)E_TipoCapitulo.PERIODICOS_MULTIVALOR:
                                 bCont = await Utils.CargaItemsValorPeriodicosMultiValor(oPlan.Codigo, oCapitulo.Codigo, Variables.lSelectorMultiPeriodico[0].Linea);
                                 break;
-                            case 37:
+                            case (int)E_TipoCapitulo.PAUS_INCICENTS:
                                 bCont = await Utils.CargaItemsValorStandBy(oPlan.Codigo, oCapitulo.Codigo, -1, Variables.lSelectorMultiPeriodico[0].Linea, Variables.iFaseActual);
                                 break;
                         }
@@ -676,18 +669,18 @@ namespace APP_MivaRia
 
             switch (iTipoCap)
             {
-                case 31: //Entrada Valores
-                case 32: //Entrada Valores Check
+                case (int)E_TipoCapitulo.MASTERPLANNING_INSPECCIONSENSORIAL: //Entrada Valores
+                case (int)E_TipoCapitulo.MASTERPLANNING_VIGILANCIAGENERALREFRIGERADOS: //Entrada Valores Check
                     iEspacioColumnas = 1;
                     break;
-                case 33: //Esporadicas
-                case 34: //Esporadicas check (No Implementado)
-                case 36: //Periodicos multi valor
-                case 37: //Periodicos 2 fases
+                case (int)E_TipoCapitulo.MASTERPLANNING_VIGILANCIAGENERALCONGELADOS: //Esporadicas
+                case (int)E_TipoCapitulo.MASTERPLANNING_CONTROLTEMPERATURAS2HORAS: //Esporadicas check (No Implementado)
+                case (int)E_TipoCapitulo.PERIODICOS_MULTIVALOR: //Periodicos multi valor
+                case (int)E_TipoCapitulo.PAUS_INCICENTS: //Periodicos 2 fases
                     iEspacioColumnas = 1;
                     bIsMulti = true;                  
                     break;
-                case 35: //Entrada Valores Doble
+                case (int)E_TipoCapitulo.PERIODICOS: //Entrada Valores Doble
                     iEspacioColumnas = 2;
                     break;
             }
@@ -706,13 +699,13 @@ namespace APP_MivaRia
 
             switch (iTipoCap)
             {
-                case 31: //Entrada Valores
+                case (int)E_TipoCapitulo.MASTERPLANNING_INSPECCIONSENSORIAL: //Entrada Valores
                     foreach (Cls_Item item in Variables.lRegistrosCapitulo)
                     {
                         InsertaFila(item.Valor, item.ValorContingut, "N");
                     }
                     break;
-                case 32: //Entrada Valores Check
+                case (int)E_TipoCapitulo.MASTERPLANNING_VIGILANCIAGENERALREFRIGERADOS: //Entrada Valores Check
                     foreach (Cls_Item item in Variables.lRegistrosCapitulo)
                     {
                         // A tick record that already has an incidence is always shown as the red
@@ -724,17 +717,17 @@ namespace APP_MivaRia
                         InsertaFila(item.Valor, item.ValorContingut, "B");
                     }
                     break;
-                case 35: //Entrada Valores Doble
+                case (int)E_TipoCapitulo.PERIODICOS: //Entrada Valores Doble
                     for (int i = 0; i < Variables.lRegistrosCapitulo.Count; i += 2)
                     {
                         InsertaFila_Doble(Variables.lRegistrosCapitulo[i].Valor, Variables.lRegistrosCapitulo[i].ValorContingut, Variables.lRegistrosCapitulo[i + 1].ValorContingut, Variables.lRegistrosCapitulo[i + 1].Tipo);
                     }
                     break;
 
-                case 33: //Esporadicas
-                case 34: //Esporadicas check (No Implementado)
-                case 36: //Periodicos multi valor
-                case 37: //Periodicos 2 fases
+                case (int)E_TipoCapitulo.MASTERPLANNING_VIGILANCIAGENERALCONGELADOS: //Esporadicas
+                case (int)E_TipoCapitulo.MASTERPLANNING_CONTROLTEMPERATURAS2HORAS: //Esporadicas check (No Implementado)
+                case (int)E_TipoCapitulo.PERIODICOS_MULTIVALOR: //Periodicos multi valor
+                case (int)E_TipoCapitulo.PAUS_INCICENTS: //Periodicos 2 fases
                     grdTareas.RowDefinitions.Add(new RowDefinition { Height = new GridLength(65) });
                     grdTareas.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1) });
 
@@ -837,21 +830,21 @@ namespace APP_MivaRia
                 {
                     switch (iTipoCap)
                     {
-                        case 31: //Entrada Valores
-                        case 32: //Entrada Valores Check
+                        case (int)E_TipoCapitulo.MASTERPLANNING_INSPECCIONSENSORIAL: //Entrada Valores
+                        case (int)E_TipoCapitulo.MASTERPLANNING_VIGILANCIAGENERALREFRIGERADOS: //Entrada Valores Check
                             if (!await Utils.GuardarValoresItems(Variables.lItemsAGuardar, oPlan.Codigo, oCapitulo.Codigo, iTipoCap, colaborador))
                             {
                                 Resultado = E_EstadoGuardarRegistros.NOTOK;
                             }
                             break;
-                        case 35: //Entrada Valores Doble
+                        case (int)E_TipoCapitulo.PERIODICOS: //Entrada Valores Doble
                             if (!await Utils.GuardarValoresItems35(Variables.lItemsAGuardar, oPlan.Codigo, oCapitulo.Codigo, colaborador))
                             {
                                 Resultado = E_EstadoGuardarRegistros.NOTOK;
                             }
                             break;
-                        case 33: //Esporadicas
-                        case 34: //Esporadicas check (No Implementado)
+                        case (int)E_TipoCapitulo.MASTERPLANNING_VIGILANCIAGENERALCONGELADOS: //Esporadicas
+                        case (int)E_TipoCapitulo.MASTERPLANNING_CONTROLTEMPERATURAS2HORAS: //Esporadicas check (No Implementado)
                             // The sporadic and two-phase saves need the selector description of
                             // the line being saved; this is taken from the first item to save.
                             foreach (Cls_Item item in Variables.lSelectorMultiPeriodico)
@@ -867,14 +860,14 @@ namespace APP_MivaRia
                                 Resultado = E_EstadoGuardarRegistros.NOTOK;
                             }
                             break;
-                        case 36: //Periodicos Multi valor
+                        case (int)E_TipoCapitulo.PERIODICOS_MULTIVALOR: //Periodicos Multi valor
                             if (!await Utils.GuardaValoresItemsPeriodicoMultiValor(Variables.lItemsAGuardar,
                                 oPlan.Codigo, oCapitulo.Codigo, colaborador))
                             {
                                 Resultado = E_EstadoGuardarRegistros.NOTOK;
                             }
                             break;
-                        case 37: //Periodicos 2 Pasos
+                        case (int)E_TipoCapitulo.PAUS_INCICENTS: //Periodicos 2 Pasos
                             foreach (Cls_Item item in Variables.lSelectorMultiPeriodico)
                             {
                                 if (item.Linea == Variables.lItemsAGuardar[0].Linea)
@@ -900,7 +893,7 @@ namespace APP_MivaRia
 
                     if (cRetorno.RESP_Status == 0)
                     {
-                        if(iTipoCap == 37)
+                        if(iTipoCap == (int)E_TipoCapitulo.PAUS_INCICENTS)
                         {
                             foreach (Cls_Item item in Variables.lSelectorMultiPeriodico)
                             {
@@ -1286,50 +1279,50 @@ namespace APP_MivaRia
         /// </summary>
         public static string Opera(int iNumListaReg)
         {
-            string ans = Variables.lRegistrosCapitulo[iNumListaReg].sOperacion;
+            string sOperacion = Variables.lRegistrosCapitulo[iNumListaReg].sOperacion;
             string[] result;
             int iCampIniOp;
-            int ipasos = 1;
-            int ipasos2 = 2;
+            int iPrimerSigno = 1;
+            int iPasoSigno = 2;
             string sTipCamp="";
             string sSigno;
             string sResult = "";
             int iPosReg;
-            bool bExisteix = false;
-            bool bExisteix2 = false;
+            bool bHayRestaFecha = false;
+            bool bHayPorcentaje = false;
 
             //Comprobar si es una operacion de fecha o una operacion normal
             foreach (Cls_Item item in Variables.lRegistrosCapitulo)
             {
-                // The single & evaluates both sides, so ans must not be null here; any record of
+                // The single & evaluates both sides, so sOperacion must not be null here; any record of
                 // type "D" named in the formula switches the whole formula into date mode.
-                if (item.Tipo.Equals("D") & Regex.IsMatch(ans, "#" + item.Item_Cod.ToString() + @"(?!\d)"))
+                if (item.Tipo.Equals("D") & Regex.IsMatch(sOperacion, "#" + item.Item_Cod.ToString() + @"(?!\d)"))
                 {
-                    bExisteix = true;
+                    bHayRestaFecha = true;
                     break;
                 }
             }
 
-            if(!bExisteix)
+            if(!bHayRestaFecha)
             {
                 //Comprobar si es una operacion de porcentaje
                 foreach (Cls_Item item in Variables.lRegistrosCapitulo)
                 {
-                    if (item.Tipo.Equals("Z") & Regex.IsMatch(ans, "#" + item.Item_Cod.ToString() + @"(?!\d)"))
+                    if (item.Tipo.Equals("Z") & Regex.IsMatch(sOperacion, "#" + item.Item_Cod.ToString() + @"(?!\d)"))
                     {
-                        bExisteix2 = true;
+                        bHayPorcentaje = true;
                         break;
                     }
                 }
             }
 
-            if (bExisteix)
+            if (bHayRestaFecha)
             {
-                if (ans != "")
+                if (sOperacion != "")
                 {
                     //Separa los campos de la operacion
                     string[] stringSep = new string[] { " " };
-                    result = ans.Split(stringSep, StringSplitOptions.None);
+                    result = sOperacion.Split(stringSep, StringSplitOptions.None);
 
                     //Buscar campo actual
                     iCampIniOp = int.Parse(result[0].Replace("#", "")) - 1;
@@ -1343,11 +1336,11 @@ namespace APP_MivaRia
                         // by 4 instead of starting at 1 and stepping by 2.
                         if (sTipCamp == "D")
                         {
-                            ipasos2 = 4;
-                            ipasos = 2;
+                            iPasoSigno = 4;
+                            iPrimerSigno = 2;
                         }
 
-                        for (int i = ipasos; i < result.Length; i += ipasos2)
+                        for (int i = iPrimerSigno; i < result.Length; i += iPasoSigno)
                         {
                             sSigno = result[i];
                             iPosReg = int.Parse(result[i + 1].Replace("#", "")) - 1;
@@ -1423,14 +1416,14 @@ namespace APP_MivaRia
                         sResult = "";
                     }
                 }
-            }else if(bExisteix2){
+            }else if(bHayPorcentaje){
                 //Si la operación es de porcentajes
-                if (ans != "")
+                if (sOperacion != "")
                 {
                     //Se separa la operación en el tipo de campo a cambiar(Valor principal ó Fijo), 
                     //El valor a calcular del porcentaje(Secundario) y su operador (%,+,-,*,/)
                     string[] stringSep = new string[] { " " };
-                    result = ans.Split(stringSep, StringSplitOptions.None);
+                    result = sOperacion.Split(stringSep, StringSplitOptions.None);
 
                     //Buscar campo actual
                     iCampIniOp = int.Parse(result[0].Replace("#", "")) - 1;
@@ -1442,11 +1435,11 @@ namespace APP_MivaRia
                     {
                         if (sTipCamp == "D")
                         {
-                            ipasos2 = 4;
-                            ipasos = 2;
+                            iPasoSigno = 4;
+                            iPrimerSigno = 2;
                         }
 
-                        for (int i = ipasos; i < result.Length; i += ipasos2)
+                        for (int i = iPrimerSigno; i < result.Length; i += iPasoSigno)
                         {
                             sSigno = result[i];
                             iPosReg = int.Parse(result[i + 1].Replace("#", "")) - 1;
@@ -1459,10 +1452,10 @@ namespace APP_MivaRia
                                 switch (sSigno)
                                 {
                                     case "%":
-                                        double dPorcentaje = (double)double.Parse(sResult);
+                                        double dPorcentaje = double.Parse(sResult);
                                         double dCampoSec = double.Parse(Variables.lRegistrosCapitulo[iPosReg].ValorContingut);
                                         double resultado = ((dCampoSec - dPorcentaje) / dCampoSec) * 100;
-                                        sResult = string.Format("{0:0.##}", resultado).ToString() + "%";
+                                        sResult = string.Format("{0:0.##}", resultado) + "%";
                                         break;
                                 }
                             }
@@ -1477,23 +1470,22 @@ namespace APP_MivaRia
             else
             {
                 //Operaciones Numericas
-                result = ans.Split(' ');
                 // Each "#code" (not followed by another digit, so #1 leaves #12 alone) is replaced
                 // by that record's value. Empty values are skipped, so any reference left
                 // unreplaced keeps its "#" and produces an empty result.
                 foreach (Cls_Item item in Variables.lRegistrosCapitulo)
                 {
                     if (item.ValorContingut == "") { continue; }
-                    ans = Regex.Replace(ans, "#" + item.Item_Cod.ToString() + @"(?!\d)", m => item.ValorContingut);
+                    sOperacion = Regex.Replace(sOperacion, "#" + item.Item_Cod.ToString() + @"(?!\d)", m => item.ValorContingut);
                 }
                 // A formula is evaluated only once every reference has been substituted.
-                if (!ans.Contains("#"))
+                if (!sOperacion.Contains("#"))
                 {
                     try
                     {
                         // Commas become dots so DataTable.Compute can read decimal values; the
                         // expression syntax is DataColumn's.
-                        double dblResult = Evaluar(ans.Replace(",", "."));
+                        double dblResult = Evaluar(sOperacion.Replace(",", "."));
                         // Non-integral results are rounded to two decimals, e.g. 7.456 becomes "7.46";
                         // whole numbers are printed without decimals.
                         if (dblResult != Math.Floor(dblResult))
@@ -1604,7 +1596,7 @@ namespace APP_MivaRia
 
             if (EventoPulsar != null)
             {
-                gestureReconizerPulsado.Tapped += new EventHandler(EventoPulsar);
+                gestureReconizerPulsado.Tapped += EventoPulsar;
                 tmpLabelDesc.GestureRecognizers.Add(gestureReconizerPulsado);
             }
 
@@ -1618,13 +1610,12 @@ namespace APP_MivaRia
             TapGestureRecognizer gestureReconizerPulsado = new TapGestureRecognizer();
             gestureReconizerPulsado.Tapped += new EventHandler(EventoPulsar);
 
-            Label lblResult = lbl;
-            lblResult.HorizontalOptions = LayoutOptions.End;
-            lblResult.VerticalOptions = LayoutOptions.CenterAndExpand;
-            lblResult.BackgroundColor = Color.White;
-            lblResult.WidthRequest = 50; 
+            lbl.HorizontalOptions = LayoutOptions.End;
+            lbl.VerticalOptions = LayoutOptions.CenterAndExpand;
+            lbl.BackgroundColor = Color.White;
+            lbl.WidthRequest = 50; 
             
-            PintaLabelOperacion(lblResult, Variables.lRegistrosCapitulo[int.Parse(sCodi)]);
+            PintaLabelOperacion(lbl, Variables.lRegistrosCapitulo[int.Parse(sCodi)]);
 
             StackLayout stack = new StackLayout
             {
@@ -1636,7 +1627,7 @@ namespace APP_MivaRia
             };
 
             stack.GestureRecognizers.Add(gestureReconizerPulsado);
-            stack.Children.Add(lblResult);
+            stack.Children.Add(lbl);
 
             return stack;
         }
@@ -1659,7 +1650,7 @@ namespace APP_MivaRia
             if (sender.GetType() == typeof(CustomControlPicker))
             {
                 CustomControlPicker ccpTMP = (CustomControlPicker)sender;
-                string Codi = ((CustomControlPicker)sender).customClassId;
+                string Codi = ccpTMP.customClassId;
                 if (ccpTMP.tipoModal == E_TipoModal.LISTAMULTI)
                 {
                     Variables.lRegistrosCapitulo[int.Parse(Codi)].ValorContingut =
@@ -1682,7 +1673,7 @@ namespace APP_MivaRia
             if (sender.GetType() == typeof(CustomControlPicker))
             {
                 CustomControlPicker ccpTMP = (CustomControlPicker)sender;
-                string Codi = ((CustomControlPicker)sender).customClassId;
+                string Codi = ccpTMP.customClassId;
                 Variables.lRegistrosCapitulo[int.Parse(Codi)].ValorContingut =
                     ccpTMP.getDescSeleccionado();
             }
@@ -1697,7 +1688,7 @@ namespace APP_MivaRia
             if (sender.GetType() == typeof(CustomControlPicker))
             {
                 CustomControlPicker ccpTMP = (CustomControlPicker)sender;
-                string Codi = ((CustomControlPicker)sender).getCodigoSeleccionado();
+                string Codi = ccpTMP.getCodigoSeleccionado();
 
                 if (Codi != "")
                 {
@@ -1711,14 +1702,14 @@ namespace APP_MivaRia
                     iLinSelector = int.Parse(Codi);
                     switch (iTipoCap)
                     {
-                        case 33:
-                        case 34:
+                        case (int)E_TipoCapitulo.MASTERPLANNING_VIGILANCIAGENERALCONGELADOS:
+                        case (int)E_TipoCapitulo.MASTERPLANNING_CONTROLTEMPERATURAS2HORAS:
                             bCont = await Utils.CargaItemsValorEsporadicas(oPlan.Codigo, oCapitulo.Codigo, int.Parse(Codi), iTipoCap);
                             break;
-                        case 36:
+                        case (int)E_TipoCapitulo.PERIODICOS_MULTIVALOR:
                             bCont = await Utils.CargaItemsValorPeriodicosMultiValor(oPlan.Codigo, oCapitulo.Codigo, int.Parse(Codi));
                             break;
-                        case 37:
+                        case (int)E_TipoCapitulo.PAUS_INCICENTS:
                             bCont = await Utils.CargaItemsValorStandBy(oPlan.Codigo, oCapitulo.Codigo, -1, int.Parse(Codi), 1);
                             break;
                     }
@@ -1740,7 +1731,7 @@ namespace APP_MivaRia
             if (sender.GetType() == typeof(CustomControlPicker))
             {
                 CustomControlPicker ccpTMP = (CustomControlPicker)sender;
-                string Codi = ((CustomControlPicker)sender).customClassId;
+                string Codi = ccpTMP.customClassId;
                 Variables.lRegistrosCapitulo[int.Parse(Codi)].ValorContingut =
                     ccpTMP.getDescSeleccionado();
 
@@ -1758,7 +1749,7 @@ namespace APP_MivaRia
             if (sender.GetType() == typeof(CustomDatePicker))
             {
                 CustomDatePicker cDate = (CustomDatePicker)sender;
-                int intTMP = int.Parse(((CustomDatePicker)sender).ClassId);
+                int intTMP = int.Parse(cDate.ClassId);
                 // Dates are stored as dd/MM/yyyy text, which Opera later parses back.
                 Variables.lRegistrosCapitulo[intTMP].ValorContingut = cDate.Date.ToString("dd/MM/yyyy");
             }
@@ -1830,7 +1821,7 @@ namespace APP_MivaRia
                     Registre = Variables.lRegistrosCapitulo[intCodi],
                     Valor = numero
                 };
-                if (iTipoCap == 35)
+                if (iTipoCap == (int)E_TipoCapitulo.PERIODICOS)
                 {
                     // In chapter 35 the secondary value sits right after its principal, so index-1
                     // gives the principal's text as subtitle.

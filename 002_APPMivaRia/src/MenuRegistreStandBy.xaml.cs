@@ -45,11 +45,11 @@ namespace APP_MivaRia
             // Fixed positions in ParametrosStandBy: [0] title, [1] line description, [3] multi id,
             // [4] last completed step, [5] line. The step being filled is the stored step plus
             // one.
-            iLinea = int.Parse(ParametrosStandBy[5]);
-            Variables.iFaseActual = int.Parse(ParametrosStandBy[4]) + 1;
-            iMultiId = int.Parse(ParametrosStandBy[3]);
-            sDescLin = ParametrosStandBy[1];
-            sTituloStandBy = ParametrosStandBy[0] + " " + sDescLin;
+            iLinea = int.Parse(ParametrosStandBy[(int)E_ColConsultaStandBy.SPPILIN]);
+            Variables.iFaseActual = int.Parse(ParametrosStandBy[(int)E_ColConsultaStandBy.NUMPASO]) + 1;
+            iMultiId = int.Parse(ParametrosStandBy[(int)E_ColConsultaStandBy.MULTIID]);
+            sDescLin = ParametrosStandBy[(int)E_ColConsultaStandBy.LINDESC];
+            sTituloStandBy = ParametrosStandBy[(int)E_ColConsultaStandBy.FECHA] + " " + sDescLin;
             sTituloStandBy = sTituloStandBy + " " + Utils.Mensaje("T_fase") + " " + Variables.iFaseActual;
             InitializeComponent();
             Inicialitza();
@@ -185,7 +185,7 @@ namespace APP_MivaRia
             //si es incidencia no la pintamos
             if (sTipoCamp != "Y" && sTipoCamp != "I" && sTipoCamp != "H" && sTipoCamp != "M")
             {
-                stackFila.Children.Add(CreaLabel(iCount.ToString(), sDesc, Color.Black, LayoutOptions.StartAndExpand, TextAlignment.Start, new EventHandler(Evento_Pulsar_Grid_Info), iTipoCampo));
+                stackFila.Children.Add(CreaLabel(iCount.ToString(), sDesc, Color.Black, LayoutOptions.StartAndExpand, TextAlignment.Start, Evento_Pulsar_Grid_Info, iTipoCampo));
                 //dependiendo de sTipoCamp se crea un campo u otro
                 switch (sTipoCamp)
                 {
@@ -385,7 +385,7 @@ namespace APP_MivaRia
         public static Label CreaLabel(string codigo, string textoDesc, Color colorTexto, LayoutOptions Horizontal, TextAlignment centradoTexto, EventHandler EventoPulsar, int tipoCampo)
         {   // crea un label con texto
             TapGestureRecognizer tapHistRegistre = new TapGestureRecognizer();
-            Label Label = new Label()
+            Label label = new Label()
             {
                 Text = textoDesc,
                 ClassId = codigo,
@@ -402,8 +402,8 @@ namespace APP_MivaRia
             // Operation rows (type 2) are bold and slightly larger.
             if (tipoCampo == 2)
             {
-                Label.FontAttributes = FontAttributes.Bold;
-                Label.FontSize = Variables.FontSizeGrid + 1;
+                label.FontAttributes = FontAttributes.Bold;
+                label.FontSize = Variables.FontSizeGrid + 1;
             }
 
             // A tap handler is attached only for current-step rows (type 1), so earlier steps and
@@ -411,9 +411,9 @@ namespace APP_MivaRia
             if (EventoPulsar != null && tipoCampo==1)
             {
                 tapHistRegistre.Tapped += EventoPulsar;
-                Label.GestureRecognizers.Add(tapHistRegistre);
+                label.GestureRecognizers.Add(tapHistRegistre);
             }
-            return Label;
+            return label;
         }
         /// <summary>
         /// Crea un label con los parametros enviados.
@@ -429,7 +429,7 @@ namespace APP_MivaRia
         public static Label CreaLabelDesc(string codigo, string textoDesc, Color colorTexto, LayoutOptions Horizontal, TextAlignment centradoTexto, EventHandler EventoPulsar, int tipoCampo)
         {   // crea un label con texto
             TapGestureRecognizer tapHistRegistre = new TapGestureRecognizer();
-            Label Label = new Label()
+            Label label = new Label()
             {
                 Text = textoDesc,
                 ClassId = codigo,
@@ -445,16 +445,16 @@ namespace APP_MivaRia
             };
             if (tipoCampo == 2)
             {
-                Label.FontAttributes = FontAttributes.Bold;
-                Label.FontSize = Variables.FontSizeGrid;
+                label.FontAttributes = FontAttributes.Bold;
+                label.FontSize = Variables.FontSizeGrid;
             }
 
             if (EventoPulsar != null && tipoCampo==1)
             {
                 tapHistRegistre.Tapped += EventoPulsar;
-                Label.GestureRecognizers.Add(tapHistRegistre);
+                label.GestureRecognizers.Add(tapHistRegistre);
             }
-            return Label;
+            return label;
         }
         /// <summary>
         /// Busca el valor segun un codi de paramtro.
@@ -538,7 +538,7 @@ namespace APP_MivaRia
                                 }
                                 if (!bCalculado)
                                 {
-                                    Cls_Param_Incidencia paramInci = new Cls_Param_Incidencia() { Plan = oPlan, Capitulo=oCapitulo, TipoCap= 37, Valor = lOperador.Text, Registre = Variables.lRegistrosCapitulo[codigo],lblResultat=lOperador};
+                                    Cls_Param_Incidencia paramInci = new Cls_Param_Incidencia() { Plan = oPlan, Capitulo=oCapitulo, TipoCap= (int)E_TipoCapitulo.PAUS_INCICENTS, Valor = lOperador.Text, Registre = Variables.lRegistrosCapitulo[codigo],lblResultat=lOperador};
                                     lParamInci.Add(paramInci);
                                 }
                                 // The out-of-range value is blanked here. The queued incident
@@ -571,10 +571,10 @@ namespace APP_MivaRia
             string[] numeros;
             string tipoDato;
             string sResult = "";
-            Int32 limInf,limSup, referencia;
+            Int32 limInf, referencia;
             string operador;
-            Int32 listaReferencias = 1;
-            Int32 numReferencias = 2;
+            Int32 iPrimerOperador = 1;
+            Int32 iPasoOperador = 2;
             bool bHayRestaFecha = false;
             bool bHayPorcentaje = false;
             string sOpArreglada = sOperacion;
@@ -620,13 +620,13 @@ namespace APP_MivaRia
                         // date at i+1 and the two times at i-1 and i+2.
                         if (tipoDato == "D")//si es fecha, la operacion es de horas y no funciona igual. Por cada 4, solo cogemos 2. A prueba de bomba, el cliente tiene sus primeros en poner en la operacion x-x-x-x-x, pero mejor asegurarnos.
                         {
-                            numReferencias = 4;
-                            listaReferencias = 2;
+                            iPasoOperador = 4;
+                            iPrimerOperador = 2;
                         }
                         // For time-only operands the layout is "#A - #B ...". The loop starts at
                         // token 1 and steps by 2, taking the operator at i and the reference at
                         // i+1.
-                        for (int i = listaReferencias; i < numeros.Length; i+=numReferencias)
+                        for (int i = iPrimerOperador; i < numeros.Length; i+=iPasoOperador)
                         {
                             operador = numeros[i];
                             referencia = Int32.Parse(numeros[i + 1].Replace("#", "")) - 1;
@@ -697,10 +697,10 @@ namespace APP_MivaRia
                     {
                         if (tipoDato == "D")//si es fecha, la operacion es de horas y no funciona igual. Por cada 4, solo cogemos 2. A prueba de bomba, el cliente tiene sus primeros en poner en la operacion x-x-x-x-x, pero mejor asegurarnos.
                         {
-                            numReferencias = 4;
-                            listaReferencias = 2;
+                            iPasoOperador = 4;
+                            iPrimerOperador = 2;
                         }
-                        for (int i = listaReferencias; i < numeros.Length; i += numReferencias)
+                        for (int i = iPrimerOperador; i < numeros.Length; i += iPasoOperador)
                         {
                             operador = numeros[i];
                             referencia = Int32.Parse(numeros[i + 1].Replace("#", "")) - 1;
@@ -715,7 +715,7 @@ namespace APP_MivaRia
                                     // ((100-80)/100)*100 = "20%". The format keeps at most two
                                     // decimals, so 12.345 becomes "12.35%".
                                     double iPorcentaje = ((iRef - iInfInt) / iRef) * 100;
-                                    sResult = string.Format("{0:0.##}", iPorcentaje).ToString() + "%";
+                                    sResult = string.Format("{0:0.##}", iPorcentaje) + "%";
                                 }
 
                             }
@@ -732,7 +732,6 @@ namespace APP_MivaRia
             {
 
             
-                numeros = sOperacion.Split(' ');//separa los numeros de los signos
                 //primero arreglamos la operación, sustituimos los números por resultados (#1 no toca #12)
                 foreach (Cls_Item item in Variables.lRegistrosCapitulo)
                 {
@@ -950,7 +949,7 @@ namespace APP_MivaRia
         public static Label CreaLabel(string codigo, string textoDesc, Color colorTexto, TextAlignment centradoTexto, EventHandler EventoPulsar)
         {   // crea un label con texto
             TapGestureRecognizer tapHistRegistre = new TapGestureRecognizer();
-            Label Label = new Label()
+            Label label = new Label()
             {
                 Text = textoDesc,
                 ClassId = codigo,
@@ -967,9 +966,9 @@ namespace APP_MivaRia
             if (EventoPulsar != null)
             {
                 tapHistRegistre.Tapped += EventoPulsar;
-                Label.GestureRecognizers.Add(tapHistRegistre);
+                label.GestureRecognizers.Add(tapHistRegistre);
             }
-            return Label;
+            return label;
         }
 
         /// <summary>
@@ -982,7 +981,7 @@ namespace APP_MivaRia
             if (sender.GetType() == typeof(CustomControlPicker))
             {
                 CustomControlPicker cColecciones = (CustomControlPicker)sender;
-                string sCodigo = ((CustomControlPicker)sender).customClassId;
+                string sCodigo = cColecciones.customClassId;
                 //guardo los valores en el registro
                 if (cColecciones.tipoModal == E_TipoModal.LISTAMULTI)
                 {
@@ -1012,7 +1011,7 @@ namespace APP_MivaRia
             if (sender.GetType() == typeof(CustomControlPicker))
             {
                 CustomControlPicker cColecciones = (CustomControlPicker)sender;
-                string sCodigo = ((CustomControlPicker)sender).customClassId;
+                string sCodigo = cColecciones.customClassId;
                 //guardo los valores en el registro
                 Variables.lRegistrosCapitulo[int.Parse(sCodigo)].ValorContingut = cColecciones.getDescSeleccionado();
             }
@@ -1043,9 +1042,9 @@ namespace APP_MivaRia
         {
             // The numeric stack holds the "+" image at child 0 and the value label at child 1. The
             // label's ClassId is the item index.
-            Label Label = (Label)tmpStack.Children[1];
-            Label.Text = numero;
-            Int32 iCodi = Int32.Parse(Label.ClassId);
+            Label label = (Label)tmpStack.Children[1];
+            label.Text = numero;
+            Int32 iCodi = Int32.Parse(label.ClassId);
             // An empty value or a lone "-" clears the field and shows the "+" image again.
             if (numero.Equals("") || numero.Equals("-"))//si no b hay nr (le hemos dado al -) dejamos valor       en blanco y mostramos el "+"
             {
@@ -1065,14 +1064,14 @@ namespace APP_MivaRia
             if (double.Parse(numero) < MinValue || double.Parse(numero) > MaxValue)
             {
                 modalCargando.IsVisible = true;
-                Cls_Param_Incidencia paramInci = new Cls_Param_Incidencia() { Plan = oPlan, Capitulo=oCapitulo, TipoCap=37, Registre = Variables.lRegistrosCapitulo[iCodi], Valor=numero };
+                Cls_Param_Incidencia paramInci = new Cls_Param_Incidencia() { Plan = oPlan, Capitulo=oCapitulo, TipoCap=(int)E_TipoCapitulo.PAUS_INCICENTS, Registre = Variables.lRegistrosCapitulo[iCodi], Valor=numero };
                 bIncidenciaAbierta = true;
                 await Navigation.PushAsync(new Incidencias(paramInci));
             }
             else
             {
                 CanviaValor(iCodi, numero);
-                Label.TextColor = Color.Green;
+                label.TextColor = Color.Green;
             }
         }
 
@@ -1141,8 +1140,8 @@ namespace APP_MivaRia
                         }
                         break;
                     case "img_guardar":
-                        string sRes2 = await Utils.ModalPregunta(this, "GUARDARREGISTRES");
-                        if (sRes2 != null && sRes2.Equals(Utils.Mensaje("T_Si")))//pregunta si se desea guardar registres
+                        string sResPregGuardar = await Utils.ModalPregunta(this, "GUARDARREGISTRES");
+                        if (sResPregGuardar != null && sResPregGuardar.Equals(Utils.Mensaje("T_Si")))//pregunta si se desea guardar registres
                         {
                             string sMirarSiPedimosColab = await Utils.ValorInfoGenUCS("SW03GEN");
                             // "U" in SW03GEN means save with the current collaborator. Any other
@@ -1202,9 +1201,7 @@ namespace APP_MivaRia
         /// <param name="e"></param>
         private void Evento_Pulsar_Grid_Lista(object sender, EventArgs e)
         {
-            StackLayout stack = (StackLayout)sender;
             modalSelec.titulo = Utils.Mensaje("T_SelProducto");
-            Label label = (Label)(stack.Children[1]);
             modalSelec.CargaStacks();
             popup_selecciona.IsVisible = true;
             DependencyService.Get<Interficies.IScreenOrientation>(DependencyFetchTarget.GlobalInstance).BlockRotation();
@@ -1225,7 +1222,7 @@ namespace APP_MivaRia
                 int iLinea = Variables.lRegistrosCapitulo[iCodi].Linea;
                 int iRegCodi = Variables.lRegistrosCapitulo[iCodi].Item_Cod;
                 // Help is loaded by line and item code with chapter type 37.
-                if (await Utils.CargaAyudaItem(oPlan.Codigo, Int32.Parse(oCapitulo.Codigo), iLinea, iRegCodi, 37))
+                if (await Utils.CargaAyudaItem(oPlan.Codigo, Int32.Parse(oCapitulo.Codigo), iLinea, iRegCodi, (int)E_TipoCapitulo.PAUS_INCICENTS))
                 {
                     modalInfo.CargaStacks();
                     popup_info.IsVisible = true;
@@ -1247,8 +1244,8 @@ namespace APP_MivaRia
                 StackLayout stack = (StackLayout)sender;
                 Image image = (Image)stack.Children[0];
                 Label label = (Label)stack.Children[1];
-                string sTiempo = Variables.lRegistrosCapitulo[Int32.Parse(stack.ClassId)].Valor;
-                modalcrono.Inicialitza("MenuRegistre", label, image, sTiempo);
+                string sTitulo = Variables.lRegistrosCapitulo[Int32.Parse(stack.ClassId)].Valor;
+                modalcrono.Inicialitza("MenuRegistre", label, image, sTitulo);
                 popup_cronometre.IsVisible = true;
                 DependencyService.Get<Interficies.IScreenOrientation>(DependencyFetchTarget.GlobalInstance).BlockRotation();
             }
@@ -1300,7 +1297,7 @@ namespace APP_MivaRia
                     case "N":
                         modalCargando.Text = Utils.Mensaje("T_AbrirIncidencia");
                         modalCargando.IsVisible = true;
-                        Cls_Param_Incidencia paramInci = new Cls_Param_Incidencia() { Plan = oPlan, Capitulo=oCapitulo, TipoCap=37, Valor = Variables.lRegistrosCapitulo[Int32.Parse(tmpImatge.ClassId)].ValorContingut, Registre = Variables.lRegistrosCapitulo[Int32.Parse(tmpImatge.ClassId)] };
+                        Cls_Param_Incidencia paramInci = new Cls_Param_Incidencia() { Plan = oPlan, Capitulo=oCapitulo, TipoCap=(int)E_TipoCapitulo.PAUS_INCICENTS, Valor = Variables.lRegistrosCapitulo[Int32.Parse(tmpImatge.ClassId)].ValorContingut, Registre = Variables.lRegistrosCapitulo[Int32.Parse(tmpImatge.ClassId)] };
                         bIncidenciaAbierta = true;
                         await Navigation.PushAsync(new Incidencias(paramInci));
                         break;
@@ -1348,7 +1345,7 @@ namespace APP_MivaRia
                             modalCargando.IsVisible = true;
                             // The item index comes from sCodiRegistre, stored when the popup
                             // opened.
-                            Cls_Param_Incidencia paramInci = new Cls_Param_Incidencia() { Plan = oPlan, Capitulo = oCapitulo, TipoCap = 37, Registre = Variables.lRegistrosCapitulo[Int32.Parse(sCodiRegistre)] };
+                            Cls_Param_Incidencia paramInci = new Cls_Param_Incidencia() { Plan = oPlan, Capitulo = oCapitulo, TipoCap = (int)E_TipoCapitulo.PAUS_INCICENTS, Registre = Variables.lRegistrosCapitulo[Int32.Parse(sCodiRegistre)] };
                             bIncidenciaAbierta = true;
                             await Navigation.PushAsync(new Incidencias(paramInci));
                             break;
@@ -1392,25 +1389,25 @@ namespace APP_MivaRia
             {
                 Image img = (Image)sender;
                 StackLayout stack = (StackLayout)img.Parent;
-                Entry Entry = (Entry)stack.Children[1];
-                Entry.IsVisible = true;
+                Entry entry = (Entry)stack.Children[1];
+                entry.IsVisible = true;
                 img.IsVisible = false;
                 // The short delay lets the entry become visible before it takes focus.
                 await Task.Delay(100);
-                Entry.Focus();
+                entry.Focus();
                 // Each tap adds the handler again, so repeated taps attach it more than once.
-                Entry.TextChanged += Actualitza_Text;
+                entry.TextChanged += Actualitza_Text;
             }
             else if (sender.GetType() == typeof(StackLayout))
             {
                 StackLayout stack = (StackLayout)sender;
                 Image img = (Image)stack.Children[0];
-                Entry Entry = (Entry)stack.Children[1];
-                Entry.IsVisible = true;
+                Entry entry = (Entry)stack.Children[1];
+                entry.IsVisible = true;
                 img.IsVisible = false;
                 await Task.Delay(100);
-                Entry.Focus();
-                Entry.TextChanged += Actualitza_Text;
+                entry.Focus();
+                entry.TextChanged += Actualitza_Text;
             }
         }
 
@@ -1423,10 +1420,6 @@ namespace APP_MivaRia
         {
             if (sender.GetType() == typeof(Frame))
             {
-                Frame stack = (Frame)sender;
-                StackLayout stack2 = (StackLayout)stack.Content;
-                Label Label = (Label)stack2.Children[0];
-                Image Image = (Image)stack2.Children[1];
                 modalSelec.titulo = Utils.Mensaje("T_SelProducto");
                 modalSelec.CreaListaEjemplo(22);
                 modalSelec.CargaStacks();
@@ -1470,7 +1463,7 @@ namespace APP_MivaRia
                 else
                 {
                     modalCargando.IsVisible = true;
-                    Cls_Param_Incidencia paramInci = new Cls_Param_Incidencia() { Plan = oPlan, Capitulo = oCapitulo, TipoCap = 37, Registre = Variables.lRegistrosCapitulo[iCodi], Valor = Variables.lRegistrosCapitulo[iCodi].ValorContingut };
+                    Cls_Param_Incidencia paramInci = new Cls_Param_Incidencia() { Plan = oPlan, Capitulo = oCapitulo, TipoCap = (int)E_TipoCapitulo.PAUS_INCICENTS, Registre = Variables.lRegistrosCapitulo[iCodi], Valor = Variables.lRegistrosCapitulo[iCodi].ValorContingut };
                     bIncidenciaAbierta = true;
                     await Navigation.PushAsync(new Incidencias(paramInci));
                 }
@@ -1506,8 +1499,8 @@ namespace APP_MivaRia
             Cls_Documento_Adjunto cDocAdj = new Cls_Documento_Adjunto();
             if (sender.GetType() == typeof(StackLayout))
             {
-                StackLayout tmpStack_2 = (StackLayout)sender;
-                int iIndex = Int32.Parse(tmpStack_2.ClassId);
+                StackLayout stack = (StackLayout)sender;
+                int iIndex = Int32.Parse(stack.ClassId);
                 //comprobamos si la camara está activa o no
                 string valor = await Utils.DevuelveValorCapituloParametroTCS(oPlan.Codigo, oCapitulo.Codigo, "20");
                 // When chapter parameter "20" is empty, the photo comes straight from the camera
@@ -1523,8 +1516,8 @@ namespace APP_MivaRia
                 }
 
                 //aquí actualizamos los cambios en el grid.
-                Image img = (Image)tmpStack_2.Children[0];
-                Label label = (Label)tmpStack_2.Children[1];
+                Image img = (Image)stack.Children[0];
+                Label label = (Label)stack.Children[1];
 
                 if (cDocAdj != null)
                 {
@@ -1620,7 +1613,7 @@ namespace APP_MivaRia
         private async Task<E_EstadoGuardarRegistros> GuardaRegistros(string colaborador)
         {
             // Items must pass the type-37 check before anything is sent.
-            bool bItemsCorrectos = Utils.CompruebaItems(Variables.lRegistrosCapitulo, 37);
+            bool bItemsCorrectos = Utils.CompruebaItems(Variables.lRegistrosCapitulo, (int)E_TipoCapitulo.PAUS_INCICENTS);
             E_EstadoGuardarRegistros eRet = E_EstadoGuardarRegistros.NOTOK;
             if (bItemsCorrectos)
             {
@@ -1641,7 +1634,7 @@ namespace APP_MivaRia
                 }
                 if (itemIncidencia != null)
                 {
-                    Cls_Param_Incidencia paramInci = new Cls_Param_Incidencia() { Plan = oPlan, Capitulo = oCapitulo, TipoCap = 37, Registre = itemIncidencia };
+                    Cls_Param_Incidencia paramInci = new Cls_Param_Incidencia() { Plan = oPlan, Capitulo = oCapitulo, TipoCap = (int)E_TipoCapitulo.PAUS_INCICENTS, Registre = itemIncidencia };
                     modalCargando.Text = Utils.Mensaje("T_AbrirIncidencia");
                     modalCargando.IsVisible = true;
                     bIncidenciaAbierta = true;
