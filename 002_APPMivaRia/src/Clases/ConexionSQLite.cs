@@ -129,7 +129,6 @@ namespace APP_MivaRia.Clases
             catch (Exception e)
             {
                 bRet = false;
-                string errorCreate = e.Message;
             }
             return bRet;
         }

@@ -928,7 +928,6 @@ namespace APP_MivaRia.Clases.ConexionSqlite
         public async static Task<Cls_RetornoString_SQLite> UpdateUsuario(APP_MivaRia.Clases.Cls_Usuario Usuario)
         {
             Cls_RetornoString_SQLite cRet = new Cls_RetornoString_SQLite();
-            int iRet;
             try
             {
                 string sConsulta = "UPDATE Cls_Usuario SET Token = \"" + EscapaSQL(Usuario.Token) + "\", " +
@@ -938,7 +937,7 @@ namespace APP_MivaRia.Clases.ConexionSqlite
                 "  TCSDesc =  \"" + EscapaSQL(Usuario.TCSDesc) + "\", " +
                 "  Idioma = \"" + EscapaSQL(Usuario.Idioma) + "\", " +
                 "  EstadoConexion = \"" + Usuario.EstadoConexion.ToString() + "\"";
-                iRet = await conexionBBDD.ExecutaQuerrySinRetorno(sConsulta);
+                await conexionBBDD.ExecutaQuerrySinRetorno(sConsulta);
             }
             catch (Exception e)
             {
