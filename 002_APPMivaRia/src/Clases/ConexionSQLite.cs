@@ -22,8 +22,8 @@ namespace APP_MivaRia.Clases
         {
             SQLiteAsyncConnection con = new SQLiteAsyncConnection(ConstantsSqlite.DatabasePath, ConstantsSqlite.Flags, true);
             // The bundled SQLite is built with SQLITE_DQS=0, and the queries here write their
-            // string literals in double quotes: turn that legacy form back on (SQLITE_DBCONFIG_DQS_DML).
-            SQLitePCL.raw.sqlite3_db_config(con.GetConnection().Handle, 1013, 1, out int _);
+            // string literals in double quotes: turn that legacy form back on.
+            SQLitePCL.raw.sqlite3_db_config(con.GetConnection().Handle, SQLitePCL.raw.SQLITE_DBCONFIG_DQS_DML, 1, out int _);
             return con;
         });
 
