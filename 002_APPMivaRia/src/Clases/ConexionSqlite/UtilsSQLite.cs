@@ -426,17 +426,17 @@ namespace APP_MivaRia.Clases.ConexionSqlite
                 switch (tipoCap)
                 {
                     //Sin multi: 
-                    case 30:
-                    case 31:
-                    case 32:
+                    case (int)E_TipoCapitulo.MASTERPLANNING:
+                    case (int)E_TipoCapitulo.MASTERPLANNING_INSPECCIONSENSORIAL:
+                    case (int)E_TipoCapitulo.MASTERPLANNING_VIGILANCIAGENERALREFRIGERADOS:
                         await conexionBBDD.ExecutaQuerrySinRetorno("DELETE FROM Cls_Item WHERE Pla_Cod = ? AND Cap_Cod = ? AND Linea = ?", new object[] { item.Pla_Cod, item.Cap_Cod, item.Linea });
                         break;
                     //Con multi: 
-                    case 33:
-                    case 34:
-                    case 35:
-                    case 36:
-                    case 37:
+                    case (int)E_TipoCapitulo.MASTERPLANNING_VIGILANCIAGENERALCONGELADOS:
+                    case (int)E_TipoCapitulo.MASTERPLANNING_CONTROLTEMPERATURAS2HORAS:
+                    case (int)E_TipoCapitulo.PERIODICOS:
+                    case (int)E_TipoCapitulo.PERIODICOS_MULTIVALOR:
+                    case (int)E_TipoCapitulo.PAUS_INCICENTS:
                         await conexionBBDD.ExecutaQuerrySinRetorno("DELETE FROM Cls_Item WHERE Pla_Cod = ? AND Cap_Cod = ? AND Linea = ? AND Multi_Id = ?", new object[] { item.Pla_Cod, item.Cap_Cod, item.Linea, item.Multi_Id });
                         break;
                 }
@@ -639,7 +639,7 @@ namespace APP_MivaRia.Clases.ConexionSqlite
                 string sConsulta = " SELECT Titulo, Valor " +                   
                 " FROM Cls_Ayuda " +                   
                 " WHERE Pla_Cod = \"" + EscapaSQL(sCodPlan) + "\" AND Cap_Cod = \"" + sCodCap.ToString() + "\""+
-                    (iTipoCap == 33 || iTipoCap == 34 || iTipoCap == 36 || iTipoCap == 37 || iTipoCap == 38
+                    (iTipoCap == (int)E_TipoCapitulo.MASTERPLANNING_VIGILANCIAGENERALCONGELADOS || iTipoCap == (int)E_TipoCapitulo.MASTERPLANNING_CONTROLTEMPERATURAS2HORAS || iTipoCap == (int)E_TipoCapitulo.PERIODICOS_MULTIVALOR || iTipoCap == (int)E_TipoCapitulo.PAUS_INCICENTS || iTipoCap == 38
                         ? " AND Linea = " + SppiLin.ToString() + " AND Item_Cod = " + ItemCod.ToString()+" "
                         : " AND Item_Cod = " + SppiLin.ToString() + " AND Linea = " + ItemCod.ToString()+" "
                      )+
@@ -975,7 +975,7 @@ namespace APP_MivaRia.Clases.ConexionSqlite
                 // A new recorded instance needs the next Multi_Id for this plan, chapter and line.
                 // If the maximum is 3 the new id is 4. No rows gives 0 and then 1. A maximum of -1
                 // means only template rows exist, and the new id is 1 as well.
-                if (iTipoCap == 33 || iTipoCap == 34 || (iTipoCap == 37 && bCierreStandBy))
+                if (iTipoCap == (int)E_TipoCapitulo.MASTERPLANNING_VIGILANCIAGENERALCONGELADOS || iTipoCap == (int)E_TipoCapitulo.MASTERPLANNING_CONTROLTEMPERATURAS2HORAS || (iTipoCap == (int)E_TipoCapitulo.PAUS_INCICENTS && bCierreStandBy))
                 {
                     sConsulta = "SELECT IFNULL(MAX(Multi_Id),0) AS Multi_Id FROM Cls_Item " +
                         "WHERE Pla_Cod = '" + EscapaSQL(lListaItems[0].Pla_Cod, "'") + "' AND " +
@@ -1000,7 +1000,7 @@ namespace APP_MivaRia.Clases.ConexionSqlite
                     // list order.
                     iCountSeg = iCountSeg + 1;
                     // Type 37 goes through the stand-by path unless this is the closing save.
-                    if (iTipoCap != 37 || bCierreStandBy)
+                    if (iTipoCap != (int)E_TipoCapitulo.PAUS_INCICENTS || bCierreStandBy)
                     {
                         // Any item carrying an incident is saved as open ("O").
                         if (item.Incidencia_Tipo != -1)
@@ -1013,7 +1013,7 @@ namespace APP_MivaRia.Clases.ConexionSqlite
                         {
                             colaborador = item.Colaborador;
                         }
-                        if (iTipoCap == 33 || iTipoCap == 34 || iTipoCap == 37)
+                        if (iTipoCap == (int)E_TipoCapitulo.MASTERPLANNING_VIGILANCIAGENERALCONGELADOS || iTipoCap == (int)E_TipoCapitulo.MASTERPLANNING_CONTROLTEMPERATURAS2HORAS || iTipoCap == (int)E_TipoCapitulo.PAUS_INCICENTS)
                         {
                             dTimeItem = DateTime.Now.AddSeconds(iCountSeg);
                             // The values follow the table's column order with no column list.
@@ -1150,28 +1150,28 @@ namespace APP_MivaRia.Clases.ConexionSqlite
                 // not listed, leaves 0.
                 switch (iTipoCap)
                 {
-                    case 30:
+                    case (int)E_TipoCapitulo.MASTERPLANNING:
                         sTipoTarea = "HOY";
                         break;
-                    case 31:
-                    case 32:
+                    case (int)E_TipoCapitulo.MASTERPLANNING_INSPECCIONSENSORIAL:
+                    case (int)E_TipoCapitulo.MASTERPLANNING_VIGILANCIAGENERALREFRIGERADOS:
                         numItemsModificats = numliniesmodificades;
                         sTipoTarea = "HOY";
                         break;
-                    case 35:
+                    case (int)E_TipoCapitulo.PERIODICOS:
                         numItemsModificats = numliniesmodificades / 2;
                         sTipoTarea = "HOY";
                         break;
-                    case 33:
-                    case 34:
+                    case (int)E_TipoCapitulo.MASTERPLANNING_VIGILANCIAGENERALCONGELADOS:
+                    case (int)E_TipoCapitulo.MASTERPLANNING_CONTROLTEMPERATURAS2HORAS:
                         numItemsModificats = 0;
                         sTipoTarea = "ESPORADICAS";
                         break;
-                    case 36:
+                    case (int)E_TipoCapitulo.PERIODICOS_MULTIVALOR:
                         numItemsModificats = 1;
                         sTipoTarea = "HOY";
                         break;
-                    case 37:
+                    case (int)E_TipoCapitulo.PAUS_INCICENTS:
                         // On a type-37 close or a later phase, the pending count stays as it is.
                         // Opening the first phase gives -1, and the subtraction below turns that
                         // into one more pending item.
@@ -1601,15 +1601,15 @@ namespace APP_MivaRia.Clases.ConexionSqlite
                         " AND (NOT ValorContingut = \"\" OR it.Incidencia_Tipo <> -1)  ORDER BY it.Pla_Cod, it.Cap_Cod, it.Linea";
                 switch (iTipoCap)
                 {
-                    case 30:
-                    case 31:
-                    case 32:
-                    case 35:
+                    case (int)E_TipoCapitulo.MASTERPLANNING:
+                    case (int)E_TipoCapitulo.MASTERPLANNING_INSPECCIONSENSORIAL:
+                    case (int)E_TipoCapitulo.MASTERPLANNING_VIGILANCIAGENERALREFRIGERADOS:
+                    case (int)E_TipoCapitulo.PERIODICOS:
                         break;
-                    case 33:
-                    case 34:
-                    case 36:
-                    case 37:
+                    case (int)E_TipoCapitulo.MASTERPLANNING_VIGILANCIAGENERALCONGELADOS:
+                    case (int)E_TipoCapitulo.MASTERPLANNING_CONTROLTEMPERATURAS2HORAS:
+                    case (int)E_TipoCapitulo.PERIODICOS_MULTIVALOR:
+                    case (int)E_TipoCapitulo.PAUS_INCICENTS:
                         // These fragments extend the ORDER BY started above. The comma must come
                         // first.
                         consulta += ",it.Multi_Id";
@@ -1774,7 +1774,7 @@ namespace APP_MivaRia.Clases.ConexionSqlite
                     // bCierreStandBy true sends type 37 through the insert path with a new
                     // Multi_Id. The phase -1 only affects the counter step, where the close keeps
                     // the pending count unchanged before BorraItemStandBy subtracts one.
-                    cRet = await UpdateItems(lItemsAGuardar, 37, "", -1, DescLin, true);
+                    cRet = await UpdateItems(lItemsAGuardar, (int)E_TipoCapitulo.PAUS_INCICENTS, "", -1, DescLin, true);
                     if (cRet.RESP_Status == 0) {
                         cRet = await BorraItemStandBy(Plan, Capitulo, Multi_Id, Sppi_lin);
                     }
