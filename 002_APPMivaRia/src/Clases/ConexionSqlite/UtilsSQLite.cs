@@ -630,7 +630,7 @@ namespace APP_MivaRia.Clases.ConexionSqlite
         /// SppiLin against Linea and ItemCod against Item_Cod. Other types match the two arguments
         /// the other way round.
         /// </summary>
-        public async static Task<Cls_RetornoString_SQLite> DevuelveAyudaItem(string sCodPlan, int sCodCap, int iTipoCap, int SppiLin, int ItemCod)
+        public async static Task<Cls_RetornoString_SQLite> DevuelveAyudaItem(string sCodPlan, int iCodCap, int iTipoCap, int SppiLin, int ItemCod)
         {
             Cls_RetornoString_SQLite cRet = new Cls_RetornoString_SQLite();
             List<Cls_Ayuda> lAyudaItem = new List<Cls_Ayuda>();
@@ -638,7 +638,7 @@ namespace APP_MivaRia.Clases.ConexionSqlite
             {
                 string sConsulta = " SELECT Titulo, Valor " +                   
                 " FROM Cls_Ayuda " +                   
-                " WHERE Pla_Cod = \"" + EscapaSQL(sCodPlan) + "\" AND Cap_Cod = \"" + sCodCap.ToString() + "\""+
+                " WHERE Pla_Cod = \"" + EscapaSQL(sCodPlan) + "\" AND Cap_Cod = \"" + iCodCap.ToString() + "\""+
                     (iTipoCap == (int)E_TipoCapitulo.MASTERPLANNING_VIGILANCIAGENERALCONGELADOS || iTipoCap == (int)E_TipoCapitulo.MASTERPLANNING_CONTROLTEMPERATURAS2HORAS || iTipoCap == (int)E_TipoCapitulo.PERIODICOS_MULTIVALOR || iTipoCap == (int)E_TipoCapitulo.PAUS_INCICENTS || iTipoCap == 38
                         ? " AND Linea = " + SppiLin.ToString() + " AND Item_Cod = " + ItemCod.ToString()+" "
                         : " AND Item_Cod = " + SppiLin.ToString() + " AND Linea = " + ItemCod.ToString()+" "
